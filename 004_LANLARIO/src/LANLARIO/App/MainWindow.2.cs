@@ -1,0 +1,316 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Media;
+using LANLARIO.Application;
+using LANLARIO.Contracts;
+using LANLARIO.Domain;
+using LANLARIO.Extraction;
+
+namespace LANLARIO.App;
+
+public sealed partial class MainWindow : Window
+{
+    /// <summary>
+    /// Fills every review control from the workspace, rebuilding the row lists and tooltips so that
+    /// nothing from a previously loaded document remains.
+    /// </summary>
+    private void PopulateReview(ReviewWorkspace review, string message)
+    {
+        // Earlier state is reset before the new workspace is shown, so the fields below are
+        // written onto a cleared form.
+        StatusBorder.IsVisible = false;
+        ClearSnapshot();
+        Resources = null;
+        SourcePath = null;
+        ShowImportDiagnostics(review);
+        ShowWorkspace(review);
+
+        var document = review.Document;
+        var invoice = review.Invoice;
+        PageLabel.Text = message;
+        TaxLabel.Text = document.InputType.ToString();
+        // Page texts are separated by one blank line. With no pages the box is empty.
+        AmountTextBox.Text = string.Join(
+            Environment.NewLine + Environment.NewLine,
+            document.Pages.Select(page => page.VisibleText));
+        // This box holds the invoice number, not an amount. The control names in this method do
+        // not always match the value they show.
+        VatAmountTextBox.Text = FormatAmount(invoice.Header.InvoiceNumber);
+        GrossAmountTextBox.Text = invoice.Header.InvoiceDate.HasValue
+            ? invoice.Header.InvoiceDate.Value.ToString(
+                Localization.Messages.ReviewDateFormat(),
+                displayCulture)
+            : string.Empty;
+        CostCenterTextBox.Text = FormatAmount(invoice.Header.Currency);
+        var invoiceTypeChoices = ChargeReasonChoices.ToList();
+        var invoiceTypeChoice = invoice.Header.Type.ToString();
+        // Single below needs exactly one matching choice. An extracted type missing from the list
+        // is appended with a note, so the value is still selected. The preset choice values must
+        // be unique, or Single throws.
+        if (invoiceTypeChoices.All(choice => choice.Value != invoiceTypeChoice))
+        {
+            invoiceTypeChoices.Add(new ReviewChoice(
+                invoiceTypeChoice,
+                invoiceTypeChoice + Localization.Messages.ValuePresentChoiceNote()));
+        }
+
+        ChargeReasonBox.ItemsSource = invoiceTypeChoices;
+        ChargeReasonBox.SelectedItem = invoiceTypeChoices.Single(
+            choice => choice.Value == invoiceTypeChoice);
+        NetAmountTextBox.Text = FormatAmount(invoice.Header.Note);
+        FilterTextBox.Text = FormatAmount(invoice.References.Contract);
+        // The label and hint switch together, so a credit note asks for a receipt note and any
+        // other type asks for the buyer's order reference.
+        PoLabel.Text = invoice.Header.Type == InvoiceType.CreditNote
+            ? Localization.Messages.CreditReceiptNoteLabel()
+            : Localization.Messages.DebitBuyerOrderReferenceLabel();
+        PoHint.Text = invoice.Header.Type == InvoiceType.CreditNote
+            ? Localization.Messages.CreditReceiptNoteHint()
+            : Localization.Messages.DebitBuyerOrderReferenceHint();
+        // Rows are rebuilt from scratch on each load. Without Clear they would pile up across
+        // documents.
+        precedingInvoiceRows.Clear();
+        foreach (var reference in InvoiceDocumentValidator.PrecedingInvoices(invoice))
+        {
+            precedingInvoiceRows.Add(new PrecedingInvoiceReviewRow
+            {
+                Number = FormatAmount(reference.Number),
+                IssueDate = reference.IssueDate.HasValue
+                    ? reference.IssueDate.Value.ToString(
+                        Localization.Messages.ReviewDateFormat(),
+                        displayCulture)
+                    : string.Empty,
+                SourceHint = HighlightIssueControls(reference.Number.Evidence.Concat(reference.IssueDate.Evidence))
+            });
+        }
+
+        IssuesItemsControl.Text = FormatAmount(invoice.References.BuyerReference);
+        SortTextBox.Text = FormatAmount(invoice.References.Project);
+        ProjectNameText.Text = FormatAmount(invoice.References.ProjectName);
+        // With no delivery date, the invoice date from GetInvoiceDateIfValid is used. If that is
+        // also null, the box is empty.
+        NoteTextBox.Text = (invoice.Header.DeliveryDate.HasValue
+            ? invoice.Header.DeliveryDate.Value
+            : GetInvoiceDateIfValid(review))?.ToString(
+            Localization.Messages.ReviewDateFormat(),
+            displayCulture) ?? string.Empty;
+        AccountTextBox.Text = FormatAmount(invoice.Header.DeliveryCountryCode);
+        OrderNumberTextBox.Text = FormatAmount(invoice.Header.DeliveryStreet);
+        DeliveryNoteTextBox.Text = FormatAmount(invoice.Header.DeliveryPostalCode);
+        ProjectTextBox.Text = FormatAmount(invoice.Header.DeliveryCity);
+        CustomerTextBox.Text = invoice.Header.ServicePeriodStart.HasValue
+            ? invoice.Header.ServicePeriodStart.Value.ToString(
+                Localization.Messages.ReviewDateFormat(),
+                displayCulture)
+            : string.Empty;
+        PaymentTermsTextBox.Text = invoice.Header.ServicePeriodEnd.HasValue
+            ? invoice.Header.ServicePeriodEnd.Value.ToString(
+                Localization.Messages.ReviewDateFormat(),
+                displayCulture)
+            : string.Empty;
+        SearchTextBox.Text = FormatAmount(invoice.References.PurchaseOrder);
+        SellerNameText.Text = FormatAmount(invoice.Seller.Name);
+        SellerStreetText.Text = FormatAmount(invoice.Seller.Address.Street);
+        // A missing flag counts as false and leaves the box unchecked.
+        SellerLargeAddressCheckBox.IsChecked = invoice.Seller.Address.LargeCustomerAddress.HasValue
+            && invoice.Seller.Address.LargeCustomerAddress.Value;
+        SellerPostalCodeText.Text = FormatAmount(invoice.Seller.Address.PostalCode);
+        SellerCityText.Text = FormatAmount(invoice.Seller.Address.City);
+        SellerCountryText.Text = FormatAmount(invoice.Seller.Address.CountryCode);
+        SellerVatIdText.Text = FormatAmount(invoice.Seller.VatId);
+        SellerAddressText.Text = FormatAmount(invoice.Seller.ElectronicAddress);
+        SellerAddressSchemeText.Text = FormatAmount(invoice.Seller.ElectronicAddressScheme);
+        SellerContactText.Text = FormatAmount(invoice.Seller.ContactName);
+        SellerEmailText.Text = FormatAmount(invoice.Seller.Email);
+        SellerPhoneText.Text = FormatAmount(invoice.Seller.Phone);
+        filterTextBox.Text = FormatAmount(invoice.Buyer.Name);
+        BuyerStreetText.Text = FormatAmount(invoice.Buyer.Address.Street);
+        BuyerLargeAddressCheckBox.IsChecked = invoice.Buyer.Address.LargeCustomerAddress.HasValue
+            && invoice.Buyer.Address.LargeCustomerAddress.Value;
+        BuyerPostalCodeText.Text = FormatAmount(invoice.Buyer.Address.PostalCode);
+        BuyerCityText.Text = FormatAmount(invoice.Buyer.Address.City);
+        BuyerCountryText.Text = FormatAmount(invoice.Buyer.Address.CountryCode);
+        BuyerAddressText.Text = FormatAmount(invoice.Buyer.ElectronicAddress);
+        BuyerAddressSchemeText.Text = FormatAmount(invoice.Buyer.ElectronicAddressScheme);
+        PaymentIbanText.Text = FormatAmount(invoice.Payment.Iban);
+        // A null means value becomes an empty string. It then goes through the same
+        // append-if-missing step, so Single always finds exactly one match.
+        var paymentMeans = InvoicePaymentValidator.ResolveMeans(invoice.Payment) ?? string.Empty;
+        var paymentMeansChoices = ExemptionReasonChoices.ToList();
+        if (paymentMeansChoices.All(choice => choice.Value != paymentMeans))
+        {
+            paymentMeansChoices.Add(new ReviewChoice(
+                paymentMeans,
+                paymentMeans + Localization.Messages.PaymentMeansValuePresentNote()));
+        }
+
+        ExemptionReasonBox.ItemsSource = paymentMeansChoices;
+        ExemptionReasonBox.SelectedItem = paymentMeansChoices.Single(
+            choice => choice.Value == paymentMeans);
+        PaymentMandateText.Text = FormatAmount(invoice.Payment.MandateReference);
+        CreditorIdentifierText.Text = FormatAmount(invoice.Payment.CreditorIdentifier);
+        PaymentDebtorIbanText.Text = FormatAmount(invoice.Payment.DebtorIban);
+        SellerTaxNumberText.Text = FormatAmount(invoice.Seller.TaxNumber);
+        searchTextBox.Text = FormatAmount(invoice.Seller.Identifier);
+        SellerLegalRegistrationText.Text = FormatAmount(invoice.Seller.LegalRegistrationIdentifier);
+        BuyerVatIdText.Text = FormatAmount(invoice.Buyer.VatId);
+        BuyerIdentifierText.Text = FormatAmount(invoice.Buyer.Identifier);
+        BuyerLegalRegistrationText.Text = FormatAmount(invoice.Buyer.LegalRegistrationIdentifier);
+        PaymentBicText.Text = FormatAmount(invoice.Payment.Bic);
+        PaymentAccountText.Text = FormatAmount(invoice.Payment.AccountName);
+        PaymentReferenceText.Text = FormatAmount(invoice.Payment.PaymentReference);
+        PaymentDueText.Text = invoice.Payment.DueDate.HasValue
+            ? invoice.Payment.DueDate.Value.ToString(
+                Localization.Messages.ReviewDateFormat(),
+                displayCulture)
+            : string.Empty;
+        PaymentTermsText.Text = FormatAmount(invoice.Payment.PaymentTerms);
+        TaxExclusiveText.Text = FormatAmount(invoice.Totals.TaxExclusiveAmount);
+        TaxAmountText.Text = FormatAmount(invoice.Totals.TaxAmount);
+        TaxInclusiveText.Text = FormatAmount(invoice.Totals.TaxInclusiveAmount);
+        PayableAmountText.Text = FormatAmount(invoice.Totals.PayableAmount);
+        PrepaidAmountText.Text = FormatAmount(invoice.Totals.PrepaidAmount);
+        RoundingAmountText.Text = FormatAmount(invoice.Totals.RoundingAmount);
+        // Allowance and charge totals are shown together as one line of text rather than in
+        // separate fields.
+        AdjustmentNoticeText.Text = Localization.Messages.DocumentTotalPrefix() +
+            FormatAmount(invoice.Totals.AllowanceTotal) + Localization.Messages.DocumentTotalSeparator() +
+            FormatAmount(invoice.Totals.ChargeTotal);
+        adjustmentRows.Clear();
+        foreach (var adjustment in invoice.Adjustments)
+        {
+            adjustmentRows.Add(new InvoiceAdjustmentReviewRow
+            {
+                Kind = adjustment.IsCharge ? Localization.Messages.ChargeValue() : Localization.Messages.DiscountValue(),
+                Amount = FormatAmount(adjustment.Amount), Reason = FormatAmount(adjustment.Reason),
+                ReasonCode = FormatAmount(adjustment.ReasonCode), VatCategory = FormatAmount(adjustment.VatCategory),
+                VatRate = FormatPlainDecimal(adjustment.VatRate), BaseAmount = FormatAmount(adjustment.BaseAmount),
+                Percentage = FormatPlainDecimal(adjustment.Percentage),
+                SourceHint = HighlightIssueControls(adjustment.Amount.Evidence.Concat(adjustment.Reason.Evidence))
+            });
+        }
+
+        invoiceLineRows.Clear();
+        foreach (var line in invoice.Lines)
+        {
+            invoiceLineRows.Add(new InvoiceLineReviewRow
+            {
+                DisplayNumber = invoiceLineRows.Count + 1, LineNumber = line.LineNumber,
+                SourceHint = HighlightIssueControls(line.Description.Evidence.Concat(line.Quantity.Evidence)
+                    .Concat(line.UnitPrice.Evidence).Concat(line.NetAmount.Evidence)
+                    .Concat(line.UnitCode.Evidence).Concat(line.VatRate.Evidence).Concat(line.VatCategory.Evidence)),
+                Description = FormatAmount(line.Description), Quantity = FormatPlainDecimal(line.Quantity),
+                UnitCode = UnitCodeNormalizer.Display(FormatAmount(line.UnitCode)),
+                UnitPrice = FormatAmount(line.UnitPrice),
+                PriceBaseQuantity = FormatPlainDecimal(line.PriceBaseQuantity), Discount = FormatAmount(line.Discount),
+                Charge = FormatAmount(line.Charge), DiscountReason = FormatAmount(line.DiscountReason),
+                ChargeReason = FormatAmount(line.ChargeReason), NetAmount = FormatAmount(line.NetAmount),
+                VatCategory = line.VatCategory.HasValue
+                    ? FormatAmount(line.VatCategory)
+                    : line.VatRate.HasValue && line.VatRate.Value == 0m
+                        ? Localization.Messages.ExemptTaxCategory()
+                        : Localization.Messages.StandardTaxCategory(),
+                VatRate = FormatPlainDecimal(line.VatRate)
+            });
+        }
+
+        taxExemptionRows.Clear();
+        // Only exempt groups from the tax summary get a row. Reason and code come from the
+        // summary, not from the matched exemption.
+        foreach (var tax in InvoiceTaxSummary.Build(invoice).Where(item => item.IsExempt))
+        {
+            // The first exemption with the same category and rate supplies the source hint. When
+            // none matches, the hint is empty but the row is still added.
+            var exemption = invoice.TaxExemptions.FirstOrDefault(item =>
+                item.Category == tax.Category && item.Rate == tax.Rate);
+            taxExemptionRows.Add(new TaxExemptionReviewRow
+            {
+                Category = tax.Category,
+                Rate = tax.Rate,
+                Reason = tax.ExemptionReason ?? string.Empty,
+                ReasonCode = tax.ExemptionReasonCode ?? string.Empty,
+                SourceHint = exemption is null
+                    ? string.Empty
+                    : HighlightIssueControls(exemption.Reason.Evidence.Concat(exemption.ReasonCode.Evidence))
+            });
+        }
+        // Only the controls listed here get a source tooltip in this loop. The cast on the first
+        // entry fixes the element type as TextBox, so every control added here must convert to
+        // TextBox.
+        var evidenceSources = new[]
+        {
+            (Control: (TextBox)GrossAmountTextBox, Evidence: invoice.Header.InvoiceDate.Evidence),
+            (AccountTextBox, invoice.Header.DeliveryCountryCode.Evidence),
+            (OrderNumberTextBox, invoice.Header.DeliveryStreet.Evidence),
+            (DeliveryNoteTextBox, invoice.Header.DeliveryPostalCode.Evidence),
+            (ProjectTextBox, invoice.Header.DeliveryCity.Evidence),
+            (SellerTaxNumberText, invoice.Seller.TaxNumber.Evidence),
+            (searchTextBox, invoice.Seller.Identifier.Evidence),
+            (SellerLegalRegistrationText, invoice.Seller.LegalRegistrationIdentifier.Evidence),
+            (BuyerVatIdText, invoice.Buyer.VatId.Evidence),
+            (BuyerIdentifierText, invoice.Buyer.Identifier.Evidence),
+            (BuyerLegalRegistrationText, invoice.Buyer.LegalRegistrationIdentifier.Evidence),
+            (PrepaidAmountText, invoice.Totals.PrepaidAmount.Evidence),
+            (RoundingAmountText, invoice.Totals.RoundingAmount.Evidence),
+            (NetAmountTextBox, invoice.Header.Note.Evidence),
+            (FilterTextBox, invoice.References.Contract.Evidence),
+            (PaymentMandateText, invoice.Payment.MandateReference.Evidence),
+            (CreditorIdentifierText, invoice.Payment.CreditorIdentifier.Evidence),
+            (PaymentDebtorIbanText, invoice.Payment.DebtorIban.Evidence),
+            (PaymentBicText, invoice.Payment.Bic.Evidence),
+            (PaymentAccountText, invoice.Payment.AccountName.Evidence),
+            (PaymentReferenceText, invoice.Payment.PaymentReference.Evidence),
+            (SellerNameText, invoice.Seller.Name.Evidence),
+            (SellerStreetText, invoice.Seller.Address.Street.Evidence),
+            (SellerPostalCodeText, invoice.Seller.Address.PostalCode.Evidence),
+            (SellerCityText, invoice.Seller.Address.City.Evidence),
+            (SellerCountryText, invoice.Seller.Address.CountryCode.Evidence),
+            (SellerContactText, invoice.Seller.ContactName.Evidence),
+            (SellerEmailText, invoice.Seller.Email.Evidence),
+            (SellerPhoneText, invoice.Seller.Phone.Evidence),
+            (filterTextBox, invoice.Buyer.Name.Evidence),
+            (BuyerStreetText, invoice.Buyer.Address.Street.Evidence),
+            (BuyerPostalCodeText, invoice.Buyer.Address.PostalCode.Evidence),
+            (BuyerCityText, invoice.Buyer.Address.City.Evidence),
+            (BuyerCountryText, invoice.Buyer.Address.CountryCode.Evidence)
+        };
+        foreach (var source in evidenceSources)
+        {
+            ToolTip.SetTip(source.Control, HighlightIssueControls(source.Evidence));
+        }
+
+        // This runs after all direct assignments above, and before issues are highlighted and the
+        // values are captured.
+        LoadInvoiceIntoReview(invoice);
+        HighlightIssueControls(CollectValidationIssues(review));
+        // Captured last, so it reflects every field set above. Moving it earlier would record a
+        // partly filled form.
+        Translations = CollectFormValues();
+        // A note that needs action takes precedence. Otherwise the text reports the page count and
+        // the total visible characters; for example, pages with 1200 and 800 characters give 2000.
+        // The OCR prefix is used if any page went through OCR.
+        CurrencyLabel.Text = invoice.ExtractionNotes.Any(note =>
+                note.Severity == ExtractionReviewSeverity.ActionRequired)
+            ? Localization.Messages.ConfirmationsRequiredDetail()
+            : string.Concat(
+                document.Pages.Any(page => page.WasOcrProcessed)
+                    ? Localization.Messages.FullPageOcrPositionsInformationalPrefix()
+                    : Localization.Messages.ReferenceCountShortPrefix(),
+                Localization.Messages.ReferenceCountShortSeparator(),
+                document.PageCount,
+                Localization.Messages.ReferenceCountShortMiddle(),
+                document.Pages.Sum(page => page.VisibleText.Length),
+                Localization.Messages.ReferenceCountShortSuffix());
+    }
+
+    /// <summary>
+    /// Repeated references are dropped by the type's equality before joining, so a quote cited
+    /// twice shows once. No evidence gives an empty string.
+    /// </summary>
+    private static string HighlightIssueControls(IEnumerable<EvidenceReference> evidence) =>
+        string.Join(
+            Environment.NewLine,
+            evidence.Distinct().Select(item => item.Quote));
+}
