@@ -7,7 +7,42 @@ public enum FieldStatus
     Confirmed = 2,
     NeedsReview = 3,
     Missing = 4,
-    Invalid = 5
+    Invalid = 5,
+
+    // Other spellings the parts use for the same states.
+    NotFound = Missing,
+    EvidenceNotFound = Missing,
+    MissingRequired = Missing,
+    Absent = Missing,
+    NeedsManualInput = Missing,
+    Ambiguous = NeedsReview,
+    Uncertain = NeedsReview,
+    LowConfidence = NeedsReview,
+    RequiresReview = NeedsReview,
+    MissingEvidence = NeedsReview,
+    CandidateOnly = NeedsReview,
+    Unresolved = NeedsReview,
+    GeometryOnly = NeedsReview,
+    Conflicting = Invalid,
+    Conflict = Invalid,
+    Conflicted = Invalid,
+    Contradicted = Invalid,
+    Expired = Invalid,
+    Failed = Invalid,
+    InvalidFormat = Invalid,
+    Declined = Invalid,
+    Rejected = Invalid,
+    ManualConfirmed = Confirmed,
+    ConfirmedByHuman = Confirmed,
+    ExtractedWithHighConfidence = Confirmed,
+    Verified = Confirmed,
+    HumanCorrected = Detected,
+    Extracted = Detected,
+    Inferred = Detected,
+    Found = Detected,
+    Supported = Detected,
+    Accepted = Detected,
+    AutoFilled = Detected
 }
 
 /// <summary>
@@ -18,7 +53,23 @@ public enum EvidenceType
     PdfText = 0,
     OcrText = 1,
     Calculated = 2,
-    UserInput = 3
+    UserInput = 3,
+
+    // Other spellings the parts use for the same sources.
+    Text = PdfText,
+    NativeTextSpan = PdfText,
+    Native = PdfText,
+    NativeText = PdfText,
+    DigitalText = PdfText,
+    ExactText = PdfText,
+    TextSpan = PdfText,
+    Mixed = PdfText,
+    Ocr = OcrText,
+    OcrElement = OcrText,
+    OcrBlock = OcrText,
+    OcrEvidence = OcrText,
+    RasterOcr = OcrText,
+    Derived = Calculated
 }
 
 public enum DetectionMethod
@@ -34,7 +85,33 @@ public enum DetectionMethod
     Ocr = 8,
     SemanticModel = 9,
     Calculated = 10,
-    UserInput = 11
+    UserInput = 11,
+
+    // Other spellings the parts use for the same methods.
+    RuleBased = Regex,
+    Rule = Regex,
+    TextRule = Regex,
+    Pattern = Regex,
+    RegexAndRuleBased = Regex,
+    DeterministicRule = Regex,
+    Heuristic = Keyword,
+    LocalProfile = Template,
+    ProfileHeuristic = Template,
+    SelectableTextParser = PdfText,
+    PdfTextOrder = PdfText,
+    TableLayout = TableExtraction,
+    TableMapping = TableExtraction,
+    ItemLineRecognition = TableExtraction,
+    LayoutSegmentation = GeometricLayout,
+    GeometricInference = GeometricLayout,
+    Structure = GeometricLayout,
+    Inference = Calculated,
+    Inferred = Calculated,
+    AccountingEquation = Calculated,
+    LineItemSum = Calculated,
+    Derived = Calculated,
+    Validated = SemanticModel,
+    HumanAttestation = UserInput
 }
 
 /// <summary>
@@ -66,5 +143,19 @@ public enum InvoiceType
 
     GeneralAdvanceUnpaid = 11,
 
-    GeneralAdvanceReceived = 12
+    GeneralAdvanceReceived = 12,
+
+    // Other spellings the parts use for the same types.
+    GeneralInvoice = Standard,
+    Vat = Standard,
+    GeneralFinalInvoice = GeneralFinalWithoutPrepayments,
+    ReceivedPaymentStatement = GeneralFinalWithPrepayments,
+    AdvanceInvoice = GeneralAdvanceUnpaid,
+    PartialInvoice = GeneralPartialCompleted,
+    ReceivedAdvanceInvoice = GeneralAdvanceReceived,
+    CorrectedInvoice = Correction,
+    SelfBilledInvoice = SelfBilled,
+    PartialConstructionInvoice = Partial,
+    CreditNote = Credit,
+    Unknown = Unclear
 }

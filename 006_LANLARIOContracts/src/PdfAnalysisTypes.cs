@@ -6,13 +6,22 @@ public enum DocumentInputType
 {
     DigitalPdf,
     ImagePdf,
-    MixedPdf
+    MixedPdf,
+    NativePdf = DigitalPdf
 }
 
 public enum TextElementSource
 {
     PdfText,
-    Ocr
+    Ocr,
+    // Other spellings the parts use for the same sources.
+    Native = PdfText,
+    NativeText = PdfText,
+    Selectable = PdfText,
+    OcrWord = Ocr,
+    OptionalOcr = Ocr,
+    OcrAssisted = Ocr,
+    Paddle = Ocr
 }
 
 /// <summary>

@@ -128,7 +128,9 @@ public sealed class PdfPigAnalyzer : IPdfAnalyzer
                         word.BoundingBox.Width,
                         word.BoundingBox.Height,
                         pageWidth,
-                        pageHeight)))
+                        pageHeight),
+                    1d,
+                    TextElementSource.PdfText))
                 .ToArray();
             // Digital needs at least 30 non-whitespace characters and 5 words; the word count
             // includes whitespace-only words left out of elements.
@@ -140,16 +142,17 @@ public sealed class PdfPigAnalyzer : IPdfAnalyzer
                 pageHeight,
                 text,
                 elements,
-                digital));
+                digital,
+                false));
         }
 
         var digitalCount = pages.Count(page => page.IsDigitalTextPage);
         // No digital pages gives scanned, all digital gives digital, anything between gives mixed;
         // a zero-page document counts as scanned.
         var type = digitalCount == 0
-            ? DocumentInputType.ScannedImagePdf
+            ? DocumentInputType.ImagePdf
             : digitalCount == pages.Count
-                ? DocumentInputType.DigitalTextPdf
+                ? DocumentInputType.DigitalPdf
                 : DocumentInputType.MixedPdf;
 
         return new DocumentAnalysis(hash, pages.Count, type, pages);
