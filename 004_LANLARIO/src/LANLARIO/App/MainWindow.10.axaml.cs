@@ -36,7 +36,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private static class ContentBuilder
+    private static partial class ContentBuilder
     {
         /// <summary>
         /// Each call returns a new mutable brush, so changing one caller's brush leaves the others

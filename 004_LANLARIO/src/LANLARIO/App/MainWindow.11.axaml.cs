@@ -9,7 +9,7 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Avalonia.Controls.Window
 {
-    private partial class ContentBuilder
+    private static partial class ContentBuilder
     {
         public static object BuildContent2(IServiceProvider serviceProvider)
         {

@@ -10,7 +10,7 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Window
 {
-    private partial class ContentBuilder
+    private static partial class ContentBuilder
     {
         /// <summary>
         /// Builds one payment card. Every binding has no source, so it resolves against the
@@ -84,7 +84,7 @@ public sealed partial class MainWindow : Window
             var allocationsList = new ItemsControl
             {
                 ItemTemplate = new FuncDataTemplate<ReceivedPaymentAllocationReviewRow>(
-                    (_, _) => (Control)BuildFormPanel(context))
+                    (_, _) => BuildFormPanel(window))
             };
             allocationsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Allocations"));
             panel.Children.Add(allocationsList);

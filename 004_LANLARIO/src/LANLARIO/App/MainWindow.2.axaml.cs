@@ -279,6 +279,13 @@ public sealed partial class MainWindow : Window
         IssuesBorder.AddHandler(DragDrop.DragLeaveEvent, OnDragOver2, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         IssuesBorder.AddHandler(DragDrop.DropEvent, OnFileDropped, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         Closed += CloseDocuments;
+        Opened += (_, _) => InitializeWindow();
+        QuinaryButton.Click += (_, _) => UpdateVerificationAsync();
+        DenaryButtonEighth.Click += (_, _) => LoadProfiles();
+        // The tab pages and their buttons carry the same tags, in the same order.
+        string[] tabs = [Messages.ReviewTab(), Messages.LineItemsTab(), Messages.AdditionalDetailsTab()];
+        for (var index = 0; index < tabs.Length; index++)
+            LineItemsStackPanel.Children[index].Tag = TagsWrapPanel.Children[index].Tag = tabs[index];
     }
     /// <summary>
     /// Extensions are compared case-insensitively, so ".PDF" is accepted.
@@ -322,14 +329,14 @@ public sealed partial class MainWindow : Window
         IsLoaded = false;
         ActionStackPanel.IsVisible = false;
         RejectButton.IsEnabled = true;
-        ReviewWorkspace = session.GetWorkspace();
-        PdfBytes = session.GetPdfBytes();
+        ReviewWorkspace = session.Workspace;
+        PdfBytes = session.PdfBytes;
         // These are cleared so the unchanged-form shortcut in TryPrepareSubmission cannot match a
         // snapshot taken for another session.
         Translations = null;
         Resources = null;
         SourcePath = null;
-        ErrorText = session.GetReviewStatus()?.Diagnostics;
+        ErrorText = session.ReviewStatus?.Diagnostics;
         ClearErrorHighlights();
         ResetPreview();
         SelectTab(Messages.ReviewTab());
@@ -340,14 +347,14 @@ public sealed partial class MainWindow : Window
         AutoApproveCheckBox.IsChecked = false;
         SkipReviewCheckBox.IsChecked = false;
         LearnMappingCheckBox.IsChecked = false;
-        ContentGrid.IsVisible = session.GetWorkspace() is not null;
-        ActionBorder.IsVisible = session.GetWorkspace() is null;
-        StatusBorder.IsVisible = session.GetWorkspace() is null;
-        ReviewWorkspace workspace = session.GetWorkspace();
+        ContentGrid.IsVisible = session.Workspace is not null;
+        ActionBorder.IsVisible = session.Workspace is null;
+        StatusBorder.IsVisible = session.Workspace is null;
+        ReviewWorkspace workspace = session.Workspace;
         if (workspace is not null)
         {
             PopulateReview(workspace, session.Name);
-            ReviewSnapshot snapshot = session.GetReviewStatus();
+            ReviewSnapshot snapshot = session.ReviewStatus;
             if (snapshot is not null) ApplyReviewState(snapshot);
             byte[] pdfBytes = PdfBytes;
             // Analysis is started only when auto-validation is on and the PDF bytes exist, and it
@@ -356,11 +363,11 @@ public sealed partial class MainWindow : Window
         }
         else
         {
-            TotalLabel.Text = session.GetEInvoice() is null ? Messages.NotAnEInvoice() : Messages.EInvoiceDetected();
+            TotalLabel.Text = session.EInvoice is null ? Messages.NotAnEInvoice() : Messages.EInvoiceDetected();
             DateLabel.Text = session.Name;
-            VendorLabel.Text = session.GetEInvoice() is null ? session.GetStatusMessage() : Messages.EInvoiceStatus();
-            VendorTextBox.Text = session.GetEInvoice()?.DisplayText ?? Messages.NoEInvoiceText();
-            NextPageButton.IsVisible = session.GetEInvoice() is not null;
+            VendorLabel.Text = session.EInvoice is null ? session.StatusMessage : Messages.EInvoiceStatus();
+            VendorTextBox.Text = session.EInvoice?.DisplayText ?? Messages.NoEInvoiceText();
+            NextPageButton.IsVisible = session.EInvoice is not null;
         }
     }
 }

@@ -8,6 +8,7 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -80,8 +81,8 @@ public sealed partial class MainWindow : Window
             // A snapshot counts only for the same Document instance, compared by reference, and
             // only while the form values still equal the stored ones. Any edit makes it stale
             // until the values match again.
-            if (snapshot is not null && ReferenceEquals(ReviewWorkspace.Document, snapshot.GetDocument()))
-                return AreDictionariesEqual(CollectFormValues(), snapshot.GetValues());
+            if (snapshot is not null && ReferenceEquals(ReviewWorkspace.Document, snapshot.Document))
+                return AreDictionariesEqual(CollectFormValues(), snapshot.Values);
         }
         return false;
     }
@@ -198,6 +199,10 @@ public sealed partial class MainWindow : Window
     {
         SuggestionsItemsControl.ItemsSource = receivedPaymentRows;
         MappingItemsControl.ItemsSource = supportingDocumentRows;
+        InvoiceLinesList.ItemTemplate = ContentBuilder.Template<InvoiceLineReviewRow>(this, ContentBuilder.Build2);
+        AdjustmentsList.ItemTemplate = ContentBuilder.Template<InvoiceAdjustmentReviewRow>(this, ContentBuilder.BuildContent2);
+        SuggestionsItemsControl.ItemTemplate = ContentBuilder.Template<ReceivedPaymentReviewRow>(this, ContentBuilder.BuildContent);
+        MappingItemsControl.ItemTemplate = new FuncDataTemplate<SupportingDocumentReviewRow>((_, _) => ContentBuilder.BuildInfoPanel(this));
     }
 
     private void OnAddPaymentClicked(object? sender, RoutedEventArgs e)
@@ -382,7 +387,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// Internal so the analysis step can be replaced. It reads and writes imageReader.
     /// </summary>
-    internal Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> DocumentAnalyzer
+    internal Func<byte[], int, CancellationToken, Task<RenderedPage>> DocumentAnalyzer
     {
         get => imageReader;
         set => imageReader = value;

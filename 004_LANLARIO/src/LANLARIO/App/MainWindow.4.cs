@@ -317,7 +317,7 @@ public sealed partial class MainWindow : Window
         public ReviewSession Opener;
 
         internal void HandleClick(object sender, EventArgs e) =>
-            Opener.SetReaderWindow(null);
+            Opener.ReaderWindow = null;
     }
 
     private async void OnActivationRequestedAsync(object sender, RoutedEventArgs e)

@@ -26,6 +26,7 @@ public sealed partial class MainWindow : Window
         foreach (var textBox in textBoxes)
         {
             textBox.LostFocus += OnChipClicked;
+            textBox.LostFocus += new TextBoxFocusHandler { input = textBox, owner = this }.ValidateOnLostFocus;
         }
 
         // handledEventsToo is true, so edits and selection changes inside row editors are seen
@@ -118,7 +119,7 @@ public sealed partial class MainWindow : Window
                 Margin = new Thickness(0, 0, 5, 3),
                 Padding = new Thickness(7, 2)
             };
-            locate.Click += (_, _) => NavigateToIssue(group.First());
+            locate.Click += new IssueGroupHandler { issueGroup = group, owner = this }.NavigateToIssue;
             ReviewWrapPanel.Children.Add(locate);
         }
 

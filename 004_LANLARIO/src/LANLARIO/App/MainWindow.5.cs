@@ -321,7 +321,7 @@ public sealed partial class MainWindow : Window
         await this.SetLoadingAsync(false);
     }
 
-    private async void OnActivationRequestedAsync(object? sender, RoutedEventArgs e)
+    private async void OnDeactivationRequestedAsync(object? sender, RoutedEventArgs e)
     {
         await this.RunLicenseAction(this.DeactivateAsync, Localization.Messages.lj(), false, false);
     }

@@ -196,9 +196,9 @@ public sealed partial class MainWindow : Window
                         ReviewWorkspace.Invoice,
                         EInvoiceProfile.XRechnung30));
                 var validation = await new LocalKositValidatorClient(
-                    paths.GetSettingsFile(),
-                    paths.GetRulesFile(),
-                    paths.GetTemplatesFile()).ValidateAsync(invoice);
+                    paths.SettingsFile,
+                    paths.RulesFile,
+                    paths.TemplatesFile).ValidateAsync(invoice);
                 // An invalid result becomes the same exception as a generator failure, so both are
                 // shown through ShowValidationIssues.
                 if (!validation.IsValid)

@@ -142,9 +142,9 @@ public sealed partial class MainWindow : Window
         /// <summary>
         /// A session without PDF bytes counts as length 0.
         /// </summary>
-        internal long GetContentLength(ReviewSession session) => session.GetPdfBytes()?.Length ?? 0;
+        internal long GetContentLength(ReviewSession session) => session.PdfBytes?.Length ?? 0;
 
-        internal bool HasContent(ReviewSession session) => session.GetStatusMessage() != null;
+        internal bool HasContent(ReviewSession session) => session.StatusMessage != null;
 
         /// <summary>
         /// Suffix match is ordinal. Unnamed controls never match.
@@ -303,7 +303,7 @@ public sealed partial class MainWindow : Window
         public string FileName = null!;
         public byte[] Content = null!;
 
-        internal DocumentResult CreateDocument() => new DocumentResult(null, ReadDocument(FileName, Content), null);
+        internal DocumentResult CreateDocument() => ReadDocument(FileName, Content);
     }
 
     private sealed class MetadataPairMatcher
@@ -323,7 +323,7 @@ public sealed partial class MainWindow : Window
         public string FileName = null!;
         public byte[] Content = null!;
 
-        internal DocumentResult CreateDocument() => new DocumentResult(null, ReadDocument(FileName, Content), null);
+        internal DocumentResult CreateDocument() => ReadDocument(FileName, Content);
     }
 
     /// <summary>

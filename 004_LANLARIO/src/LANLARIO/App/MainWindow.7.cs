@@ -166,20 +166,20 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            DocumentAnalysisResult result = await Task.Run(() => ReviewWorkspace!.RenderPageAsync(pdfBytes, pageIndex, newCancellation.Token));
+            RenderedPage result = await Task.Run(() => ReviewWorkspace!.RenderPageAsync(pdfBytes, pageIndex, newCancellation.Token));
             // A newer render or a different document may have arrived during the await, so a stale
             // result is dropped without touching the preview.
             if (newCancellation.IsCancellationRequested || !ReferenceEquals(pdfBytes, PdfBytes)) return;
-            using MemoryStream stream = new(result.GetPreviewPng(), false);
+            using MemoryStream stream = new(result.PreviewPng, false);
             Bitmap bitmap = new(stream);
             PreviewImage.Source = bitmap;
             // The old bitmap is disposed only after the image shows the new one.
             PreviewBitmap?.Dispose();
             PreviewBitmap = bitmap;
             CurrentPageIndex = pageIndex;
-            PageCount = result.GetPageCount();
+            PageCount = result.PageCount;
             // The page number is shown 1-based: page index 0 of 3 pages shows 1 and 3.
-            ZoomLabel.Text = global::Localization.Messages.LK() + (pageIndex + 1) + global::Localization.Messages.dz() + result.GetPageCount();
+            ZoomLabel.Text = global::Localization.Messages.LK() + (pageIndex + 1) + global::Localization.Messages.dz() + result.PageCount;
             HeaderText.Text = global::Localization.Messages.cK();
             if (isAutoValidationEnabled) SetPreviewState(true);
         }

@@ -180,21 +180,21 @@ public sealed partial class MainWindow : Window
                     break;
                 }
                 var file = files[index];
-                var item = new ReviewSession(file.GetSourceName());
+                var item = new ReviewSession(file.SourceName);
                 // Added before loading so a failed file still appears in the list with its error.
                 added.Add(item);
                 openDocuments.Add(item);
                 item.StatusText = Localization.Messages.Mr();
-                InvoiceNumberLabel.Text = $"{Localization.Messages.MS()}{index + 1}{Localization.Messages.dz()}{files.Count}{Localization.Messages.ca()}{file.GetSourceName()}";
+                InvoiceNumberLabel.Text = $"{Localization.Messages.MS()}{index + 1}{Localization.Messages.dz()}{files.Count}{Localization.Messages.ca()}{file.SourceName}";
                 try
                 {
                     var loader = new EInvoiceLoader();
                     loader.Window = this;
-                    if (!IsSupportedFileExtension(file.GetSourceName()))
+                    if (!IsSupportedFileExtension(file.SourceName))
                     {
                         throw new NotSupportedException(Localization.Messages.Ms());
                     }
-                    await using var stream = await file.GetOpenStream()();
+                    await using var stream = await file.OpenStream();
                     loader.AnalysisInput = await EInvoiceOriginal.ReadLimitedAsync(stream);
                     if (loader.AnalysisInput.Length == 0)
                     {
@@ -202,16 +202,16 @@ public sealed partial class MainWindow : Window
                     }
                     // The limit covers the combined size of all open documents plus this file, not
                     // just this file.
-                    if (openDocuments.Sum(session => session.ContentLength) + loader.AnalysisInput.Length > MaxFileSizeBytes)
+                    if (openDocuments.Sum(session => DelegateCache.Instance.GetContentLength(session)) + loader.AnalysisInput.Length > MaxFileSizeBytes)
                     {
                         throw new InvalidDataException(Localization.Messages.Mt());
                     }
-                    var result = await FileSaver(file.GetSourceName(), loader.AnalysisInput);
+                    var result = await FileSaver(file.SourceName, loader.AnalysisInput);
                     loader.InvoiceBytes = result.GetXmlBytes();
                     if (loader.InvoiceBytes is not null)
                     {
-                        item.SetEInvoice(await Task.Run(loader.ReadInvoice));
-                        item.SetXmlBytes(loader.InvoiceBytes);
+                        item.EInvoice = await Task.Run(loader.ReadInvoice);
+                        item.XmlBytes = loader.InvoiceBytes;
                         item.StatusText = Localization.Messages.MU();
                     }
                     else
@@ -221,7 +221,7 @@ public sealed partial class MainWindow : Window
                         preparer.Analysis = result.GetAnalysis();
                         if (preparer.Analysis is not null)
                         {
-                            item.SetWorkspace(await Task.Run(preparer.PrepareReview));
+                            item.Workspace = await Task.Run(preparer.PrepareReview);
                             item.StatusText = Localization.Messages.dS();
                         }
                         else
@@ -233,26 +233,26 @@ public sealed partial class MainWindow : Window
                             streamPreparer.ContentStream = new MemoryStream(streamPreparer.Preparer.Loader.AnalysisInput, writable: false);
                             await using (streamPreparer.ContentStream)
                             {
-                                item.SetWorkspace(await Task.Run(streamPreparer.PrepareFromStream));
+                                item.Workspace = await Task.Run(streamPreparer.PrepareFromStream);
                                 item.StatusText = Localization.Messages.dS();
                             }
                         }
                     }
                     // Skipped when any earlier step throws, so failed sessions get no PDF bytes.
-                    item.SetPdfBytes(loader.AnalysisInput);
+                    item.PdfBytes = loader.AnalysisInput;
                 }
                 catch (Exception error)
                 {
                     // Only these exception types carry messages meant for the user. Others show a
                     // fixed message.
                     var expected = error is InvalidDataException or NotSupportedException or XmlException;
-                    item.SetStatusMessage(expected ? error.Message : Localization.Messages.Mu());
+                    item.StatusMessage = expected ? error.Message : Localization.Messages.Mu();
                     item.StatusText = Localization.Messages.MV();
                 }
             }
             await LoadProfileAsync(null);
             SelectItem(added.First());
-            var flagged = added.Count(session => session.HasContent);
+            var flagged = added.Count(DelegateCache.Instance.HasContent);
             InvoiceNumberLabel.Text = flagged != 0
                 ? $"{added.Count - flagged}{Localization.Messages.Mv()}{flagged}{Localization.Messages.MW()}"
                 : $"{added.Count}{Localization.Messages.Mw()}";

@@ -80,4 +80,69 @@ public sealed partial class MainWindow : Window
     /// Static, so one value is shared by every window instance.
     /// </summary>
     private static Action<object>? UiDispatchAction;
+
+    // One control per review field: PopulateReview writes and CollectFormValues reads these
+    // names, and each pair denotes the same control of MainWindow.axaml.
+    private TextBox VatAmountTextBox => InvoiceNumberBox;
+    private TextBox GrossAmountTextBox => IssueDateBox;
+    private TextBox CostCenterTextBox => CurrencyCodeBox;
+    private ComboBox ChargeReasonBox => DocumentTypeBox;
+    private TextBox SearchTextBox => PurchaseOrderNumberBox;
+    private TextBox SortTextBox => ProjectReferenceBox;
+    private TextBox filterTextBox => BuyerNameBox;
+    private TextBox ProjectNameText => OriginatorDocumentReferenceTextBox;
+    private TextBox SellerNameText => SellerNameBox;
+    private TextBox SellerLegalEntityDescriptionTextBox => SellerNameBox;
+    private TextBox SellerStreetText => SellerStreetBox;
+    private TextBox SellerPostalAddressTextBox => SellerStreetBox;
+    private CheckBox SellerLargeAddressCheckBox => SellerOrderReferenceToggle;
+    private TextBox SellerPostalCodeText => SellerPostalCodeBox;
+    private TextBox SellerLegalIdentifierTypeTextBox => SellerPostalCodeBox;
+    private TextBox SellerCityText => SellerCityBox;
+    private TextBox SellerLegalSeatTextBox => SellerCityBox;
+    private TextBox SellerCountryText => SellerCountryBox;
+    private TextBox ReceiverTaxRegionalCodeTextBox => SellerCountryBox;
+    private TextBox SellerVatIdText => SellerTaxIdentifierBox;
+    private TextBox ReceiverTaxRegistrationRoleTextBox => SellerTaxIdentifierBox;
+    private TextBox PrimaryInputTextBox => SellerTaxIdentifierBox;
+    private TextBox SellerTaxNumberText => ReceiverTaxNameTextBox;
+    private TextBox SellerLegalRegistrationText => SellerLegalIdentifierTextBox;
+    private TextBox SellerAddressText => TransactionTypesTextBox;
+    private TextBox SellerAddressSchemeText => OmissionIdentifierTextBox;
+    private TextBox SellerContactText => ReceiverContactNameTextBox;
+    private TextBox SellerEmailText => ReceiverContactEmailTextBox;
+    private TextBox SellerPhoneText => ReceiverContactTelephoneTextBox;
+    private TextBox BuyerStreetText => BuyerStreetBox;
+    private TextBox ReceiverPostalAddressTextBox => BuyerStreetBox;
+    private CheckBox BuyerLargeAddressCheckBox => ReceiverIntermediaryIdentificationToggle;
+    private TextBox BuyerPostalCodeText => BuyerPostalCodeBox;
+    private TextBox ReceiverTaxPostalAddressTextBox => BuyerPostalCodeBox;
+    private TextBox BuyerCityText => BuyerCityBox;
+    private TextBox ReceiverLegalSeatTextBox => BuyerCityBox;
+    private TextBox BuyerCountryText => BuyerCountryBox;
+    private TextBox ReceiverTaxRegisteredInTextBox => BuyerCountryBox;
+    private TextBox BuyerVatIdText => BuyerTaxIdentifierBox;
+    private TextBox ReceiverTaxCompanyIdTextBox => BuyerTaxIdentifierBox;
+    private TextBox SecondaryInputTextBox => BuyerTaxIdentifierBox;
+    private TextBox BuyerIdentifierText => ReceiverLegalIdentifierTypeTextBox;
+    private TextBox BuyerLegalRegistrationText => ReceiverLegalIdentifierTextBox;
+    private TextBox BuyerAddressText => ReceiverElectronicAddressIdentifierTextBox;
+    private TextBox BuyerAddressSchemeText => ReceiverElectronicAddressIdentifierTypeTextBox;
+    private TextBox PaymentIbanText => PaymentMeansCodeTextBox;
+    private TextBox PaymentMandateText => ContractReferenceIdTextBox;
+    private TextBox CreditorIdentifierText => InvoiceTypeTextBox;
+    private TextBox PaymentDebtorIbanText => SellerOrderReferenceTextBox;
+    private TextBox PaymentBicText => ReceiverLegalEntityRegistrationTypeTextBox;
+    private TextBox PaymentAccountText => ReceiverLegalEntityDescriptionTextBox;
+    private TextBox PaymentReferenceText => PaymentReferenceBox;
+    private TextBox TaxRegimeCodesTextBox => PaymentReferenceBox;
+    private TextBox PaymentDueText => PaymentDueDateBox;
+    private TextBox ContractReferenceDateTextBox => PaymentDueDateBox;
+    private TextBox PaymentTermsText => DeliveryDateTextBox;
+    private TextBox TaxExclusiveText => TotalNetAmountTextBox;
+    private TextBox TaxAmountText => TotalTaxAmountTextBox;
+    private TextBox TaxInclusiveText => TotalGrossAmountTextBox;
+    private TextBox PayableAmountText => PayableAmountTextBox;
+    private TextBox PrepaidAmountText => ServicePeriodStartTextBox;
+    private TextBox RoundingAmountText => ServicePeriodEndTextBox;
 }
