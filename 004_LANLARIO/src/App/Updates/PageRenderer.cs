@@ -14,7 +14,7 @@ internal static class PageRenderer
     /// InvalidDataException when the worker fails, reports too few pages, or leaves its output
     /// missing or over 12 MiB.
     /// </summary>
-    internal static async Task<RenderedPage> RenderPageAsync(byte[] pdfBytes, int pageIndex, CancellationToken cancellationToken)
+    internal static async Task<DocumentAnalysisResult> RenderPageAsync(byte[] pdfBytes, int pageIndex, CancellationToken cancellationToken)
     {
         var workerPath = WorkspacePaths.CreateFromBaseDirectory().GetLogFile();
         var extractedDir = Path.Combine(AppContext.BaseDirectory, ArtifactsPolicy.PayloadPath, AppRuntimePaths.ExtractedDirectory, WorkerAssetLocations.DecoderExe);
@@ -74,7 +74,7 @@ internal static class PageRenderer
                 // Only the caller's token applies here, so the 15-second cap no longer limits the
                 // read once the worker has exited.
                 var data = await File.ReadAllBytesAsync(outputPath, cancellationToken).ConfigureAwait(false);
-                return new RenderedPage(data, reportedPages);
+                return new DocumentAnalysisResult(data, reportedPages);
             }
             finally
             {

@@ -50,4 +50,20 @@ internal sealed class ReviewSession : INotifyPropertyChanged
     public EInvoiceReaderWindow? ReaderWindow { get; set; }
 
     public event PropertyChangedEventHandler? PropertyChanged;
+
+    // The window reads and writes the session through these.
+    public byte[]? GetPdfBytes() => PdfBytes;
+    public void SetPdfBytes(byte[]? value) => PdfBytes = value;
+    public byte[]? GetXmlBytes() => XmlBytes;
+    public void SetXmlBytes(byte[]? value) => XmlBytes = value;
+    public ReadEInvoice? GetEInvoice() => EInvoice;
+    public void SetEInvoice(ReadEInvoice? value) => EInvoice = value;
+    public ReviewWorkspace? GetWorkspace() => Workspace;
+    public void SetWorkspace(ReviewWorkspace? value) => Workspace = value;
+    public ReviewSnapshot? GetReviewStatus() => ReviewStatus;
+    public void SetReviewStatus(ReviewSnapshot? value) => ReviewStatus = value;
+    public string? GetStatusMessage() => StatusMessage;
+    public void SetStatusMessage(string? value) => StatusMessage = value;
+    public EInvoiceReaderWindow? GetReaderWindow() => ReaderWindow;
+    public void SetReaderWindow(EInvoiceReaderWindow? value) => ReaderWindow = value;
 }

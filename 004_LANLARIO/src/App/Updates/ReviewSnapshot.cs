@@ -22,4 +22,14 @@ internal sealed record ReviewSnapshot(
     string ValidationMessage,
     string Status,
     string Diagnostics,
-    ReviewSnapshot2 OriginalConfirmation);
+    ReviewSnapshot2 OriginalConfirmation)
+{
+    // The window restores the rows and runs the callbacks through these.
+    public Action GetOnComplete() => OnComplete;
+    public InvoiceLineReviewRow[] GetInvoiceLineRows() => InvoiceLineRows;
+    public TaxExemptionReviewRow[] GetTaxExemptionRows() => TaxExemptionRows;
+    public PrecedingInvoiceReviewRow[] GetPrecedingInvoiceRows() => PrecedingInvoiceRows;
+    public InvoiceAdjustmentReviewRow[] GetAdjustmentRows() => AdjustmentRows;
+    public ReceivedPaymentReviewRow[] GetReceivedPaymentRows() => ReceivedPaymentRows;
+    public SupportingDocumentReviewRow[] GetSupportingDocumentRows() => SupportingDocumentRows;
+}

@@ -23,6 +23,13 @@ internal sealed record WorkspacePaths(
         get => Path.Combine(Path.GetDirectoryName(ReportFile)!, Messages.EInvoiceRootFolderName, Messages.EInvoiceOutputFolderName);
     }
 
+    // The window and the page renderer read the paths through these.
+    public string GetSettingsFile() => SettingsFile;
+    public string GetRulesFile() => RulesFile;
+    public string GetTemplatesFile() => TemplatesFile;
+    public string GetCacheFile() => CacheFile;
+    public string GetLogFile() => LogFile;
+
     public static WorkspacePaths CreateFromBaseDirectory()
     {
         var productDirectory = Path.Combine(AppContext.BaseDirectory, Messages.ProductFolderName);
