@@ -83,3 +83,23 @@ public sealed class UpdatesTests : IAsyncLifetime
         return dir.FullName;
     }
 }
+
+public sealed class ConsoleRequestTests
+{
+    [Fact]
+    public void UninstallRequestRemovesUserDataAndKeepsWorkers()
+    {
+        var paths = WorkspacePaths.CreateFromBaseDirectory();
+        Directory.CreateDirectory(Path.GetDirectoryName(paths.ReportFile)!);
+        File.WriteAllText(paths.ReportFile, "report");
+        Directory.CreateDirectory(Path.Combine(paths.OutputFolder, "sub"));
+        Directory.CreateDirectory(paths.ArchiveFolder);
+
+        Assert.Equal(0, ConsoleRequestRunner.ProcessRequest());
+
+        Assert.False(File.Exists(paths.ReportFile));
+        Assert.False(Directory.Exists(paths.OutputFolder));
+        Assert.False(Directory.Exists(paths.ArchiveFolder));
+        Assert.True(File.Exists(paths.LogFile));
+    }
+}
