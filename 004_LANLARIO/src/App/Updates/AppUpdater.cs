@@ -15,12 +15,16 @@ internal sealed class AppUpdater : IUpdateService, IDisposable
         manager = new UpdateManager(new UpdateSource(client, config, freshnessPath), new UpdateOptions { ExplicitChannel = config.Channel }, locator);
     }
 
-    /// <summary>Null when updates are disabled (tray start) or not configured.</summary>
+    /// <summary>
+    /// Null when updates are disabled (tray start), not configured, or Velopack has no locator
+    /// (VelopackApp did not run in this process).
+    /// </summary>
     internal static IUpdateService? TryLoad()
     {
         if (Program.UpdateDisabled || UpdateConfig.Load() is not { } config) return null;
         var freshnessPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LANLARIO", "updates", "sequence");
-        return new AppUpdater(config, freshnessPath);
+        try { return new AppUpdater(config, freshnessPath); }
+        catch (InvalidOperationException) { return null; }
     }
 
     public bool IsInstalled => manager.IsInstalled;
