@@ -147,7 +147,7 @@ public sealed class EInvoiceReaderWindow : Window
                 // message.
                 if (paths.GetPrimaryPaths().Count > 0)
                     throw new FileNotFoundException();
-                results.Add(await new LocalKositValidatorClient(paths.SettingsFile, paths.RulesFile, paths.TemplatesFile, null)
+                results.Add(await new LocalKositValidatorClient(paths.GetSettingsFile(), paths.GetRulesFile(), paths.GetTemplatesFile(), null)
                     .ValidateXmlAsync(_generateXml, _closed.Token));
             }
 
@@ -157,7 +157,7 @@ public sealed class EInvoiceReaderWindow : Window
             {
                 if (paths.GetSecondaryPaths().Count > 0)
                     throw new FileNotFoundException();
-                results.Add(await new ImportedInvoiceValidator(paths.SettingsFile, paths.CacheFile)
+                results.Add(await new ImportedInvoiceValidator(paths.GetSettingsFile(), paths.GetCacheFile())
                     .ValidateAsync(_original, _closed.Token));
             }
 

@@ -37,7 +37,7 @@ public sealed partial class MainWindow : Window
                 IsThreeState = true,
                 Content = Localization.Messages.NF()
             };
-            receivedBox.Bind(ToggleButton.IsCheckedProperty, new Binding("Received", BindingMode.TwoWay));
+            receivedBox.Bind(ToggleButton.IsCheckedProperty, new Binding("Received") { Mode = BindingMode.TwoWay });
             // The tooltip is bound per payment, unlike the fixed payment-date tooltip further
             // down.
             receivedBox.Bind(ToolTip.TipProperty, new Binding("SourceHint"));
@@ -47,21 +47,21 @@ public sealed partial class MainWindow : Window
             {
                 PlaceholderText = Localization.Messages.Nf()
             };
-            invoiceNumberBox.Bind(TextBox.TextProperty, new Binding("InvoiceNumber", BindingMode.TwoWay));
+            invoiceNumberBox.Bind(TextBox.TextProperty, new Binding("InvoiceNumber") { Mode = BindingMode.TwoWay });
             panel.Children.Add(invoiceNumberBox);
 
             var invoiceDateBox = new TextBox
             {
                 PlaceholderText = Localization.Messages.NG()
             };
-            invoiceDateBox.Bind(TextBox.TextProperty, new Binding("InvoiceDate", BindingMode.TwoWay));
+            invoiceDateBox.Bind(TextBox.TextProperty, new Binding("InvoiceDate") { Mode = BindingMode.TwoWay });
             panel.Children.Add(invoiceDateBox);
 
             var paymentDateBox = new TextBox
             {
                 PlaceholderText = Localization.Messages.Ng()
             };
-            paymentDateBox.Bind(TextBox.TextProperty, new Binding("PaymentDate", BindingMode.TwoWay));
+            paymentDateBox.Bind(TextBox.TextProperty, new Binding("PaymentDate") { Mode = BindingMode.TwoWay });
             ToolTip.SetTip(paymentDateBox, Localization.Messages.NH());
             panel.Children.Add(paymentDateBox);
 
@@ -69,14 +69,14 @@ public sealed partial class MainWindow : Window
             {
                 PlaceholderText = Localization.Messages.Nh()
             };
-            paymentMonthBox.Bind(TextBox.TextProperty, new Binding("PaymentMonth", BindingMode.TwoWay));
+            paymentMonthBox.Bind(TextBox.TextProperty, new Binding("PaymentMonth") { Mode = BindingMode.TwoWay });
             panel.Children.Add(paymentMonthBox);
 
             var receiptReferenceBox = new TextBox
             {
                 PlaceholderText = Localization.Messages.NI()
             };
-            receiptReferenceBox.Bind(TextBox.TextProperty, new Binding("ReceiptReference", BindingMode.TwoWay));
+            receiptReferenceBox.Bind(TextBox.TextProperty, new Binding("ReceiptReference") { Mode = BindingMode.TwoWay });
             panel.Children.Add(receiptReferenceBox);
 
             // The template ignores the item it is given; each allocation panel picks up its row

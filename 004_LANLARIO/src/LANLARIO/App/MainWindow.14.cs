@@ -22,6 +22,16 @@ public sealed partial class MainWindow : Window
 
     private static string Modified => Messages.HighlightClass();
 
+    /// <summary>
+    /// The list the picker options are built from.
+    /// </summary>
+    private sealed class ItemList<T>(params T[] items) : List<T>(items);
+
+    /// <summary>
+    /// The key itself names a review item.
+    /// </summary>
+    private static string BuindReviewItemDisplayName(string key) => key;
+
     private void OnCreateClicked(object? sender, RoutedEventArgs e) => CreateAsync();
 
     /// <summary>

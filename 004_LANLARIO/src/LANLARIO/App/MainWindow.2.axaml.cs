@@ -105,7 +105,7 @@ public sealed partial class MainWindow : Window
         foreach (var row in invoiceLineRows)
         {
             var prefix = $"{Messages.Line()}{row.DisplayNumber}{Messages.Separator()}";
-            values[prefix + Messages.Description()] = row.Description; values[prefix + Messages.Quantity()] = row.Quantity; values[prefix + Messages.Unit()] = row.UnitCode; values[prefix + Messages.UnitPrice()] = row.UnitPrice; values[prefix + Messages.PriceQuantity()] = row.PriceBaseQuantity; values[prefix + Messages.Discount()] = row.Discount; values[prefix + Messages.DiscountBasis()] = row.DiscountReason; values[prefix + Messages.Charge()] = row.Charge; values[prefix + Messages.ChargeBasis()] = row.ChargeReason; values[prefix + Messages.NetAmount()] = row.NetAmount; values[prefix + Messages.LineRate()] = row.VatRate; values[prefix + Messages.LineVatCategory()] = row.VatCategory;
+            values[prefix + Messages.Description()] = row.Description; values[prefix + Messages.Quantity()] = row.Quantity; values[prefix + Messages.Unit()] = row.UnitCode; values[prefix + Messages.UnitPrice()] = row.UnitPrice; values[prefix + Messages.PriceQuantity()] = row.PriceBaseQuantity; values[prefix + Messages.Discount()] = row.Discount; values[prefix + Messages.DiscountBasis()] = row.DiscountReason; values[prefix + Messages.Charge] = row.Charge; values[prefix + Messages.ChargeBasis()] = row.ChargeReason; values[prefix + Messages.NetAmount()] = row.NetAmount; values[prefix + Messages.LineRate()] = row.VatRate; values[prefix + Messages.LineVatCategory()] = row.VatCategory;
         }
         // Exemption keys are built from the row label, so two rows with the same label write to
         // the same keys and the later row's values are kept.
@@ -192,7 +192,7 @@ public sealed partial class MainWindow : Window
         // the delete is also ignored.
         try { if (Directory.Exists(path)) Directory.Delete(path, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
-    private static string FormatText(DetectedField<string> field) => field.HasValue ? field.Value : string.Empty;
+    private static string FormatAmount(DetectedField<string> field) => field.HasValue ? field.Value : string.Empty;
     private static DateOnly? GetInvoiceDateIfValid(ReviewWorkspace workspace)
     {
         InvoiceHeader header = workspace.Invoice.Header;
@@ -329,14 +329,14 @@ public sealed partial class MainWindow : Window
         IsLoaded = false;
         ActionStackPanel.IsVisible = false;
         RejectButton.IsEnabled = true;
-        ReviewWorkspace = session.Workspace;
-        PdfBytes = session.PdfBytes;
+        ReviewWorkspace = session.GetWorkspace();
+        PdfBytes = session.GetPdfBytes();
         // These are cleared so the unchanged-form shortcut in TryPrepareSubmission cannot match a
         // snapshot taken for another session.
         Translations = null;
         Resources = null;
         SourcePath = null;
-        ErrorText = session.ReviewStatus?.Diagnostics;
+        ErrorText = session.GetReviewStatus()?.Diagnostics;
         ClearErrorHighlights();
         ResetPreview();
         SelectTab(Messages.ReviewTab());
@@ -347,14 +347,14 @@ public sealed partial class MainWindow : Window
         AutoApproveCheckBox.IsChecked = false;
         SkipReviewCheckBox.IsChecked = false;
         LearnMappingCheckBox.IsChecked = false;
-        ContentGrid.IsVisible = session.Workspace is not null;
-        ActionBorder.IsVisible = session.Workspace is null;
-        StatusBorder.IsVisible = session.Workspace is null;
-        ReviewWorkspace workspace = session.Workspace;
+        ContentGrid.IsVisible = session.GetWorkspace() is not null;
+        ActionBorder.IsVisible = session.GetWorkspace() is null;
+        StatusBorder.IsVisible = session.GetWorkspace() is null;
+        ReviewWorkspace workspace = session.GetWorkspace();
         if (workspace is not null)
         {
             PopulateReview(workspace, session.Name);
-            ReviewSnapshot snapshot = session.ReviewStatus;
+            ReviewSnapshot snapshot = session.GetReviewStatus();
             if (snapshot is not null) ApplyReviewState(snapshot);
             byte[] pdfBytes = PdfBytes;
             // Analysis is started only when auto-validation is on and the PDF bytes exist, and it
@@ -363,11 +363,11 @@ public sealed partial class MainWindow : Window
         }
         else
         {
-            TotalLabel.Text = session.EInvoice is null ? Messages.NotAnEInvoice() : Messages.EInvoiceDetected();
+            TotalLabel.Text = session.GetEInvoice() is null ? Messages.NotAnEInvoice() : Messages.EInvoiceDetected();
             DateLabel.Text = session.Name;
-            VendorLabel.Text = session.EInvoice is null ? session.StatusMessage : Messages.EInvoiceStatus();
-            VendorTextBox.Text = session.EInvoice?.DisplayText ?? Messages.NoEInvoiceText();
-            NextPageButton.IsVisible = session.EInvoice is not null;
+            VendorLabel.Text = session.GetEInvoice() is null ? session.GetStatusMessage() : Messages.EInvoiceStatus();
+            VendorTextBox.Text = session.GetEInvoice()?.DisplayText ?? Messages.NoEInvoiceText();
+            NextPageButton.IsVisible = session.GetEInvoice() is not null;
         }
     }
 }

@@ -34,7 +34,7 @@ public sealed partial class MainWindow : Window
         // Page texts are separated by one blank line. With no pages the box is empty.
         AmountTextBox.Text = string.Join(
             Environment.NewLine + Environment.NewLine,
-            document.Pages.Select(page => page.VisibleText));
+            document.Pages.Select(page => page.Text));
         // This box holds the invoice number, not an amount. The control names in this method do
         // not always match the value they show.
         VatAmountTextBox.Text = FormatAmount(invoice.Header.InvoiceNumber);
@@ -49,7 +49,7 @@ public sealed partial class MainWindow : Window
         // Single below needs exactly one matching choice. An extracted type missing from the list
         // is appended with a note, so the value is still selected. The preset choice values must
         // be unique, or Single throws.
-        if (invoiceTypeChoices.All(choice => choice.Value != invoiceTypeChoice))
+        if (invoiceTypeChoices.All(choice => choice.Code != invoiceTypeChoice))
         {
             invoiceTypeChoices.Add(new ReviewChoice(
                 invoiceTypeChoice,
@@ -58,7 +58,7 @@ public sealed partial class MainWindow : Window
 
         ChargeReasonBox.ItemsSource = invoiceTypeChoices;
         ChargeReasonBox.SelectedItem = invoiceTypeChoices.Single(
-            choice => choice.Value == invoiceTypeChoice);
+            choice => choice.Code == invoiceTypeChoice);
         NetAmountTextBox.Text = FormatAmount(invoice.Header.Note);
         FilterTextBox.Text = FormatAmount(invoice.References.Contract);
         // The label and hint switch together, so a credit note asks for a receipt note and any
@@ -139,7 +139,7 @@ public sealed partial class MainWindow : Window
         // append-if-missing step, so Single always finds exactly one match.
         var paymentMeans = InvoicePaymentValidator.ResolveMeans(invoice.Payment) ?? string.Empty;
         var paymentMeansChoices = ExemptionReasonChoices.ToList();
-        if (paymentMeansChoices.All(choice => choice.Value != paymentMeans))
+        if (paymentMeansChoices.All(choice => choice.Code != paymentMeans))
         {
             paymentMeansChoices.Add(new ReviewChoice(
                 paymentMeans,
@@ -148,7 +148,7 @@ public sealed partial class MainWindow : Window
 
         ExemptionReasonBox.ItemsSource = paymentMeansChoices;
         ExemptionReasonBox.SelectedItem = paymentMeansChoices.Single(
-            choice => choice.Value == paymentMeans);
+            choice => choice.Code == paymentMeans);
         PaymentMandateText.Text = FormatAmount(invoice.Payment.MandateReference);
         CreditorIdentifierText.Text = FormatAmount(invoice.Payment.CreditorIdentifier);
         PaymentDebtorIbanText.Text = FormatAmount(invoice.Payment.DebtorIban);
@@ -219,7 +219,7 @@ public sealed partial class MainWindow : Window
         taxExemptionRows.Clear();
         // Only exempt groups from the tax summary get a row. Reason and code come from the
         // summary, not from the matched exemption.
-        foreach (var tax in InvoiceTaxSummary.Build(invoice).Where(item => item.IsExempt))
+        foreach (var tax in InvoiceTaxSummary.Build(invoice).Where(item => !DelegateCache.Instance.IsOrdinaryCategory(item)))
         {
             // The first exemption with the same category and rate supplies the source hint. When
             // none matches, the hint is empty but the row is still added.
@@ -278,7 +278,7 @@ public sealed partial class MainWindow : Window
         };
         foreach (var source in evidenceSources)
         {
-            ToolTip.SetTip(source.Control, HighlightIssueControls(source.Evidence));
+            ToolTip.SetTip(source.Item1, HighlightIssueControls(source.Evidence));
         }
 
         // This runs after all direct assignments above, and before issues are highlighted and the
@@ -291,17 +291,16 @@ public sealed partial class MainWindow : Window
         // A note that needs action takes precedence. Otherwise the text reports the page count and
         // the total visible characters; for example, pages with 1200 and 800 characters give 2000.
         // The OCR prefix is used if any page went through OCR.
-        CurrencyLabel.Text = invoice.ExtractionNotes.Any(note =>
-                note.Severity == ExtractionReviewSeverity.ActionRequired)
+        CurrencyLabel.Text = invoice.ExtractionNotes.Any(DelegateCache.Instance.MatchesReviewCode)
             ? Localization.Messages.ConfirmationsRequiredDetail()
             : string.Concat(
-                document.Pages.Any(page => page.WasOcrProcessed)
+                document.Pages.Any(DelegateCache.Instance.UsedOcr)
                     ? Localization.Messages.FullPageOcrPositionsInformationalPrefix()
                     : Localization.Messages.ReferenceCountShortPrefix(),
                 Localization.Messages.ReferenceCountShortSeparator(),
                 document.PageCount,
                 Localization.Messages.ReferenceCountShortMiddle(),
-                document.Pages.Sum(page => page.VisibleText.Length),
+                document.Pages.Sum(page => page.Text.Length),
                 Localization.Messages.ReferenceCountShortSuffix());
     }
 
@@ -312,5 +311,5 @@ public sealed partial class MainWindow : Window
     private static string HighlightIssueControls(IEnumerable<EvidenceReference> evidence) =>
         string.Join(
             Environment.NewLine,
-            evidence.Distinct().Select(item => item.Quote));
+            evidence.Distinct().Select(item => item.Text));
 }

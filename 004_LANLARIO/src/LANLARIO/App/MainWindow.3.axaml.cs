@@ -81,8 +81,8 @@ public sealed partial class MainWindow : Window
             LineItemsScrollViewer.Offset = scrollOffset;
         });
 
-        RenderState.Workspace = ReviewWorkspace;
-        RenderState.ReviewStatus = new ReviewSnapshot(
+        RenderState.SetWorkspace(ReviewWorkspace);
+        RenderState.SetReviewStatus(new ReviewSnapshot(
             () =>
             {
                 foreach (var callback in callbacks)
@@ -101,7 +101,7 @@ public sealed partial class MainWindow : Window
             ReferenceLabel.Text,
             CurrencyLabel.Text,
             ErrorText,
-            ComparisonState);
+            ComparisonState));
 
         var values = CollectFormValues();
         // Reports pending changes when there are no reviewed values, when the key counts differ,
@@ -117,13 +117,13 @@ public sealed partial class MainWindow : Window
     {
         // Rows are replaced before the saved callbacks run, so the restored field values and
         // selections are applied to the restored rows.
-        ReplaceAll(invoiceLineRows, snapshot.InvoiceLineRows);
-        ReplaceAll(taxExemptionRows, snapshot.TaxExemptionRows);
-        ReplaceAll(precedingInvoiceRows, snapshot.PrecedingInvoiceRows);
-        ReplaceAll(adjustmentRows, snapshot.AdjustmentRows);
-        ReplaceAll(receivedPaymentRows, snapshot.ReceivedPaymentRows);
-        ReplaceAll(supportingDocumentRows, snapshot.SupportingDocumentRows);
-        snapshot.OnComplete();
+        ReplaceAll(invoiceLineRows, snapshot.GetInvoiceLineRows());
+        ReplaceAll(taxExemptionRows, snapshot.GetTaxExemptionRows());
+        ReplaceAll(precedingInvoiceRows, snapshot.GetPrecedingInvoiceRows());
+        ReplaceAll(adjustmentRows, snapshot.GetAdjustmentRows());
+        ReplaceAll(receivedPaymentRows, snapshot.GetReceivedPaymentRows());
+        ReplaceAll(supportingDocumentRows, snapshot.GetSupportingDocumentRows());
+        snapshot.GetOnComplete()();
         Translations = snapshot.ReviewedValues;
         Resources = snapshot.FailedValues;
         SourcePath = snapshot.FailedMessage;
@@ -143,12 +143,12 @@ public sealed partial class MainWindow : Window
         var session = RenderState;
         // The reader opens only when the e-invoice, its XML and the PDF bytes are all available.
         if (IsBusy || session is null ||
-            session.EInvoice is not { } einvoice ||
-            session.XmlBytes is not { } xml ||
-            session.PdfBytes is not { } pdf)
+            session.GetEInvoice() is not { } einvoice ||
+            session.GetXmlBytes() is not { } xml ||
+            session.GetPdfBytes() is not { } pdf)
             return;
 
-        var existing = session.ReaderWindow;
+        var existing = session.GetReaderWindow();
         // Each session has at most one reader window. A second click brings the existing window to
         // the front instead of opening another.
         if (existing is not null)
@@ -158,10 +158,10 @@ public sealed partial class MainWindow : Window
         }
 
         var readerWindow = new EInvoiceReaderWindow(new EInvoiceOriginal(session.Name, pdf), einvoice, xml);
-        session.ReaderWindow = readerWindow;
+        session.SetReaderWindow(readerWindow);
         // Clears the session's reference when the window closes, so the next click opens a new
         // reader.
-        readerWindow.Closed += (_, _) => session.ReaderWindow = null;
+        readerWindow.Closed += (_, _) => session.SetReaderWindow(null);
         readerWindow.Show(this);
     }
 
@@ -259,7 +259,7 @@ public sealed partial class MainWindow : Window
         openDocuments.Remove(session);
         IsLoaded = false;
         // The reader window belongs to the removed session and is closed with it.
-        session.ReaderWindow?.Close();
+        session.GetReaderWindow()?.Close();
         ResetPreview2();
         ClearSnapshot();
         RenderState = null;

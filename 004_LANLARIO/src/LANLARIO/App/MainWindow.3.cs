@@ -28,7 +28,7 @@ public sealed partial class MainWindow : Window
             new ControlEntry(BottomGrid, Localization.Messages.FX(), Localization.Messages.Fx()),
         };
         // Hidden controls are dropped from the steps; with none left, the tour does not start.
-        rowSlots = entries.Where(entry => entry.Control.IsVisible).ToArray();
+        rowSlots = entries.Where(entry => entry.GetControl().IsVisible).ToArray();
         if (rowSlots.Length == 0)
         {
             return false;
@@ -49,8 +49,8 @@ public sealed partial class MainWindow : Window
     {
         var entry = rowSlots[SelectedIssueIndex];
         RightTextBlock.Text = $"{Localization.Messages.FY()}{SelectedIssueIndex + 1}{Localization.Messages.dz()}{rowSlots.Length}";
-        LeftTextBlock.Text = entry.Name;
-        CenterTextBlock.Text = entry.Tag;
+        LeftTextBlock.Text = entry.GetName();
+        CenterTextBlock.Text = entry.GetTag();
         SecondaryButton.IsEnabled = SelectedIssueIndex > 0;
         TertiaryButton.Content = SelectedIssueIndex + 1 == rowSlots.Length
             ? Localization.Messages.FZ()
@@ -61,7 +61,7 @@ public sealed partial class MainWindow : Window
 
     private void UpdateCutout(object? sender, EventArgs e)
     {
-        var target = rowSlots[SelectedIssueIndex].Control;
+        var target = rowSlots[SelectedIssueIndex].GetControl();
         // A null result means the control cannot be placed against the overlay, so the previous
         // cutout stays.
         if (target.TranslatePoint(default, RightGrid) is not { } origin)

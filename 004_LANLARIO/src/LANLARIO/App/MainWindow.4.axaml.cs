@@ -81,8 +81,8 @@ public sealed partial class MainWindow : Window
             // A snapshot counts only for the same Document instance, compared by reference, and
             // only while the form values still equal the stored ones. Any edit makes it stale
             // until the values match again.
-            if (snapshot is not null && ReferenceEquals(ReviewWorkspace.Document, snapshot.Document))
-                return AreDictionariesEqual(CollectFormValues(), snapshot.Values);
+            if (snapshot is not null && ReferenceEquals(ReviewWorkspace.Document, snapshot.GetDocument()))
+                return AreDictionariesEqual(CollectFormValues(), snapshot.GetValues());
         }
         return false;
     }
@@ -387,7 +387,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// Internal so the analysis step can be replaced. It reads and writes imageReader.
     /// </summary>
-    internal Func<byte[], int, CancellationToken, Task<RenderedPage>> DocumentAnalyzer
+    internal Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> DocumentAnalyzer
     {
         get => imageReader;
         set => imageReader = value;

@@ -317,7 +317,7 @@ public sealed partial class MainWindow : Window
         public ReviewSession Opener;
 
         internal void HandleClick(object sender, EventArgs e) =>
-            Opener.ReaderWindow = null;
+            Opener.SetReaderWindow(null);
     }
 
     private async void OnActivationRequestedAsync(object sender, RoutedEventArgs e)

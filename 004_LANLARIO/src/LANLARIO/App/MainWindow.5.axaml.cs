@@ -98,7 +98,7 @@ public sealed partial class MainWindow : Window
         var groups = blockingIssues.GroupBy(GetIssueCategory).ToArray();
         // This counts form sections, not individual issues.
         ReviewTextBlock.Text = groups.Length == 1 ? "1 invoice issue" : $"{groups.Length} invoice issues";
-        var firstIssue = blockingIssues.FirstOrDefault(static issue => issue.IsBlocking);
+        var firstIssue = blockingIssues.FirstOrDefault(static issue => issue.Severity == ValidationSeverity.Error);
         if (firstIssue is not null)
         {
             ReviewTextBlock.Text += $" · {firstIssue.Message}";
@@ -287,7 +287,7 @@ public sealed partial class MainWindow : Window
         {
             var row = match.Success
                 ? invoiceLineRows.ElementAtOrDefault(int.Parse(match.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture))
-                : invoiceLineRows.FirstOrDefault(candidate => candidate.LineNumber == rowMatch.Groups[1].Value);
+                : invoiceLineRows.FirstOrDefault(new ControlLookupState { match = rowMatch }.MatchesLineNumber);
             // The first word after the last colon picks the cell. "NetUnitPrice" maps to the
             // UnitPrice tag, and anything unrecognised maps to LineNetAmount. If no cell matches,
             // the whole list is returned.
@@ -369,8 +369,8 @@ public sealed partial class MainWindow : Window
         ShowMessage(UiT.DiagnosticDetailsCopied, UiT.DiagnosticDetailsCopyFailed, false, false);
         // The block lists app version, OS, process architecture and runtime version, one per line,
         // followed by the startup timing report.
-        var diagnostic = $"Version: {GetAppVersion()}{Environment.NewLine}{Environment.OSVersion.VersionString}{Environment.NewLine}{RuntimeInformation.ProcessArchitecture}{Environment.NewLine}.NET {Environment.Version}{Environment.NewLine}{(TrialPolicy.IsExportLimitEnabled() ? "licensed" : "trial")}{Environment.NewLine}";
-        SeptenaryTextBox.Text = diagnostic + StartupTimingReporter.GetReportText();
+        var diagnostic = $"Version: {GetAppVersion()}{Environment.NewLine}{Environment.OSVersion.VersionString}{Environment.NewLine}{RuntimeInformation.ProcessArchitecture}{Environment.NewLine}.NET {Environment.Version}{Environment.NewLine}{(TrialPolicy.IsExportLimitEnabled ? "licensed" : "trial")}{Environment.NewLine}";
+        SeptenaryTextBox.Text = diagnostic + StartupTimingReporter.ReportText;
         OctonaryTextBlock.Text = string.Empty;
         SeptenaryStackPanel.IsVisible = true;
     }

@@ -58,7 +58,7 @@ public sealed partial class MainWindow : Window
 
     private async void LoadProfiles()
     {
-        await RunAsyncAction(LoadProfilesAsync);
+        await RunAsyncAction(ExportLicenseRequestAsync);
     }
 
     private async void UpdateVerificationAsync()
@@ -194,11 +194,11 @@ public sealed partial class MainWindow : Window
                         omitCoreTaxGroups)
                     : generator.GenerateAsync(
                         ReviewWorkspace.Invoice,
-                        EInvoiceProfile.XRechnung30));
+                        EInvoiceProfile.XRechnungUbl));
                 var validation = await new LocalKositValidatorClient(
-                    paths.SettingsFile,
-                    paths.RulesFile,
-                    paths.TemplatesFile).ValidateAsync(invoice);
+                    paths.GetSettingsFile(),
+                    paths.GetRulesFile(),
+                    paths.GetTemplatesFile()).ValidateAsync(invoice);
                 // An invalid result becomes the same exception as a generator failure, so both are
                 // shown through ShowValidationIssues.
                 if (!validation.IsValid)
@@ -269,7 +269,7 @@ public sealed partial class MainWindow : Window
             if (CommercialAccess.TrialRegistrationRequired)
             {
                 // Declining the tour ends the check without a message or a status refresh.
-                if (!await StartTourAsync())
+                if (!await ShowActivationDialogAsync())
                 {
                     return false;
                 }

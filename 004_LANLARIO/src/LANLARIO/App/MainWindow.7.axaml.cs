@@ -13,7 +13,12 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Window
 {
-    private sealed record ControlEntry(Control Control, string Name, string Tag);
+    private sealed record ControlEntry(Control Control, string Name, string Tag)
+    {
+        public Control GetControl() => Control;
+        public string GetName() => Name;
+        public string GetTag() => Tag;
+    }
 
     /// <summary>
     /// The static fields are delegate slots that stay null until assigned. Instance supplies the
@@ -142,9 +147,9 @@ public sealed partial class MainWindow : Window
         /// <summary>
         /// A session without PDF bytes counts as length 0.
         /// </summary>
-        internal long GetContentLength(ReviewSession session) => session.PdfBytes?.Length ?? 0;
+        internal long GetContentLength(ReviewSession session) => session.GetPdfBytes()?.Length ?? 0;
 
-        internal bool HasContent(ReviewSession session) => session.StatusMessage != null;
+        internal bool HasContent(ReviewSession session) => session.GetStatusMessage() != null;
 
         /// <summary>
         /// Suffix match is ordinal. Unnamed controls never match.
@@ -391,7 +396,7 @@ public sealed partial class MainWindow : Window
                 row.ReceiptReference,
                 row.Allocations.Select<ReceivedPaymentAllocationReviewRow, ReceivedPaymentAllocationEdit>(allocationFactory.BuildAllocationEdit).ToArray());
             // The month is parsed after construction, so its report comes last for this row.
-            edit.PaymentMonth = ParseMonth(row.PaymentMonth, $"{Messages.FH()}{allocationFactory.Index + 1}{Messages.Lo()}");
+            edit = edit with { PaymentMonth = ParseMonth(row.PaymentMonth, $"{Messages.FH()}{allocationFactory.Index + 1}{Messages.Lo()}") };
             return edit;
         }
     }

@@ -112,7 +112,7 @@ public sealed partial class MainWindow : Window
     {
         try
         {
-            await ImportDroppedFilesAsync(files.Select(static file => ToSourceFile(file)).ToArray());
+            await ImportDroppedFilesAsync(files.Select(DelegateCache.Instance.ToSourceFile).ToArray());
         }
         finally
         {
@@ -166,20 +166,20 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            RenderedPage result = await Task.Run(() => ReviewWorkspace!.RenderPageAsync(pdfBytes, pageIndex, newCancellation.Token));
+            DocumentAnalysisResult result = await Task.Run(new PageRenderContext { owner = this, data = pdfBytes, length = pageIndex, cancellationSource = newCancellation }.ParseAsync);
             // A newer render or a different document may have arrived during the await, so a stale
             // result is dropped without touching the preview.
             if (newCancellation.IsCancellationRequested || !ReferenceEquals(pdfBytes, PdfBytes)) return;
-            using MemoryStream stream = new(result.PreviewPng, false);
+            using MemoryStream stream = new(result.GetPreviewPng(), false);
             Bitmap bitmap = new(stream);
             PreviewImage.Source = bitmap;
             // The old bitmap is disposed only after the image shows the new one.
             PreviewBitmap?.Dispose();
             PreviewBitmap = bitmap;
             CurrentPageIndex = pageIndex;
-            PageCount = result.PageCount;
+            PageCount = result.GetPageCount();
             // The page number is shown 1-based: page index 0 of 3 pages shows 1 and 3.
-            ZoomLabel.Text = global::Localization.Messages.LK() + (pageIndex + 1) + global::Localization.Messages.dz() + result.PageCount;
+            ZoomLabel.Text = global::Localization.Messages.LK() + (pageIndex + 1) + global::Localization.Messages.dz() + result.GetPageCount();
             HeaderText.Text = global::Localization.Messages.cK();
             if (isAutoValidationEnabled) SetPreviewState(true);
         }

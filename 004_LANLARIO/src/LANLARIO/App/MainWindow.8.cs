@@ -199,7 +199,7 @@ public sealed partial class MainWindow : Window
             var invoice = ReviewWorkspace.Invoice;
             // Learning runs off the UI thread. The token given to Task.Run only stops the task
             // from starting if it is already cancelled.
-            var (learned, appliedProfile) = await Task.Run(() => RunLearningAsync(profileName, document, invoice, cts.Token), cts.Token);
+            var (learned, appliedProfile) = await Task.Run(new LearningContext { CancellationSource = cts, Owner = this, ProfileName = profileName, Analysis = document, Invoice = invoice }.RunLearningAsync, cts.Token);
             // Reloads the list and selects the profile just saved, by its Id.
             await LoadProfileAsync(learned.Profile.Id);
 

@@ -180,21 +180,21 @@ public sealed partial class MainWindow : Window
                     break;
                 }
                 var file = files[index];
-                var item = new ReviewSession(file.SourceName);
+                var item = new ReviewSession(file.GetSourceName());
                 // Added before loading so a failed file still appears in the list with its error.
                 added.Add(item);
                 openDocuments.Add(item);
                 item.StatusText = Localization.Messages.Mr();
-                InvoiceNumberLabel.Text = $"{Localization.Messages.MS()}{index + 1}{Localization.Messages.dz()}{files.Count}{Localization.Messages.ca()}{file.SourceName}";
+                InvoiceNumberLabel.Text = $"{Localization.Messages.MS()}{index + 1}{Localization.Messages.dz()}{files.Count}{Localization.Messages.ca()}{file.GetSourceName()}";
                 try
                 {
                     var loader = new EInvoiceLoader();
                     loader.Window = this;
-                    if (!IsSupportedFileExtension(file.SourceName))
+                    if (!IsSupportedFileExtension(file.GetSourceName()))
                     {
                         throw new NotSupportedException(Localization.Messages.Ms());
                     }
-                    await using var stream = await file.OpenStream();
+                    await using var stream = await file.GetOpenStream()();
                     loader.AnalysisInput = await EInvoiceOriginal.ReadLimitedAsync(stream);
                     if (loader.AnalysisInput.Length == 0)
                     {
@@ -202,16 +202,16 @@ public sealed partial class MainWindow : Window
                     }
                     // The limit covers the combined size of all open documents plus this file, not
                     // just this file.
-                    if (openDocuments.Sum(session => DelegateCache.Instance.GetContentLength(session)) + loader.AnalysisInput.Length > MaxFileSizeBytes)
+                    if (openDocuments.Sum(DelegateCache.Instance.GetContentLength) + loader.AnalysisInput.Length > MaxFileSizeBytes)
                     {
                         throw new InvalidDataException(Localization.Messages.Mt());
                     }
-                    var result = await FileSaver(file.SourceName, loader.AnalysisInput);
+                    var result = await FileSaver(file.GetSourceName(), loader.AnalysisInput);
                     loader.InvoiceBytes = result.GetXmlBytes();
                     if (loader.InvoiceBytes is not null)
                     {
-                        item.EInvoice = await Task.Run(loader.ReadInvoice);
-                        item.XmlBytes = loader.InvoiceBytes;
+                        item.SetEInvoice(await Task.Run(loader.ReadInvoice));
+                        item.SetXmlBytes(loader.InvoiceBytes);
                         item.StatusText = Localization.Messages.MU();
                     }
                     else
@@ -221,7 +221,7 @@ public sealed partial class MainWindow : Window
                         preparer.Analysis = result.GetAnalysis();
                         if (preparer.Analysis is not null)
                         {
-                            item.Workspace = await Task.Run(preparer.PrepareReview);
+                            item.SetWorkspace(await Task.Run(preparer.PrepareReview));
                             item.StatusText = Localization.Messages.dS();
                         }
                         else
@@ -233,20 +233,20 @@ public sealed partial class MainWindow : Window
                             streamPreparer.ContentStream = new MemoryStream(streamPreparer.Preparer.Loader.AnalysisInput, writable: false);
                             await using (streamPreparer.ContentStream)
                             {
-                                item.Workspace = await Task.Run(streamPreparer.PrepareFromStream);
+                                item.SetWorkspace(await Task.Run(streamPreparer.PrepareFromStream));
                                 item.StatusText = Localization.Messages.dS();
                             }
                         }
                     }
                     // Skipped when any earlier step throws, so failed sessions get no PDF bytes.
-                    item.PdfBytes = loader.AnalysisInput;
+                    item.SetPdfBytes(loader.AnalysisInput);
                 }
                 catch (Exception error)
                 {
                     // Only these exception types carry messages meant for the user. Others show a
                     // fixed message.
                     var expected = error is InvalidDataException or NotSupportedException or XmlException;
-                    item.StatusMessage = expected ? error.Message : Localization.Messages.Mu();
+                    item.SetStatusMessage(expected ? error.Message : Localization.Messages.Mu());
                     item.StatusText = Localization.Messages.MV();
                 }
             }

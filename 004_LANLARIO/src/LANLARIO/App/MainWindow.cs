@@ -35,7 +35,7 @@ public sealed partial class MainWindow : Window
     private readonly ObservableCollection<ReceivedPaymentReviewRow> receivedPaymentRows = new ObservableCollection<ReceivedPaymentReviewRow>();
     private readonly ObservableCollection<SupportingDocumentReviewRow> supportingDocumentRows = new ObservableCollection<SupportingDocumentReviewRow>();
     private bool isAutoValidationEnabled = true;
-    private Func<byte[], int, CancellationToken, Task<RenderedPage>> imageReader = PageRenderer.RenderPageAsync;
+    private Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> imageReader = PageRenderer.RenderPageAsync;
     private readonly List<(Control, string)> pendingTooltips = new List<(Control, string)>();
     private readonly ConditionalWeakTable<DocumentAnalysis, Dictionary<string, string>> analysisFieldCache = new ConditionalWeakTable<DocumentAnalysis, Dictionary<string, string>>();
     private ControlEntry[] rowSlots = Array.Empty<ControlEntry>();

@@ -67,7 +67,7 @@ public sealed class ReceivedPaymentReviewRow
 
     public string ReceiptReference { get; set; } = string.Empty;
 
-    public string SourceHint { get; init; } = string.Empty;
+    public string SourceHint { get; set; } = string.Empty;
 
     public ObservableCollection<ReceivedPaymentAllocationReviewRow> Allocations { get; } = new();
 }

@@ -181,58 +181,12 @@ public sealed record ReviewChoice(string Code, string Label)
 }
 
 /// <summary>
-/// Codes the review rows offer: VAT categories (UNTDID 5305) and units (UN/ECE Recommendation 20).
-/// A label is the code itself.
+/// What a file holds: the XML of an e-invoice, or an analysis of the PDF (both null: a PDF left to
+/// the coordinator to analyse).
 /// </summary>
-public static class ReviewValueCodes
-{
-    public const string VatStandard = "S";
-    public const string VatReduced = "AA";
-    public const string VatZero = "Z";
-    public const string VatReverseCharge = "AE";
-    public const string VatIntraCommunityDelivery = "K";
-    public const string VatExport = "G";
-    public const string VatExempt = "E";
-    public const string VatStandardLabel = VatStandard;
-    public const string VatReducedLabel = VatReduced;
-    public const string VatZeroLabel = VatZero;
-    public const string VatReverseChargeLabel = VatReverseCharge;
-    public const string VatIntraCommunityDeliveryLabel = VatIntraCommunityDelivery;
-    public const string VatExportLabel = VatExport;
-    public const string VatExemptLabel = VatExempt;
-    public const string VatRateZero = "0";
-    public const string UnitEach = "C62";
-    public const string UnitKilogram = "KGM";
-    public const string UnitGram = "GRM";
-    public const string UnitLiter = "LTR";
-    public const string UnitMilliliter = "MLT";
-    public const string UnitMeter = "MTR";
-    public const string UnitCentimeter = "CMT";
-    public const string UnitMillimeter = "MMT";
-    public const string UnitBox = "XBX";
-    public const string UnitPackage = "XPK";
-    public const string UnitHour = "HUR";
-}
-
-public static class VatCategoryCodes
-{
-    public const string StandardRate = ReviewValueCodes.VatStandard;
-}
-
-/// <summary>
-/// Review state of the extracted values and the comparison with the original, and the document a
-/// file holds.
-/// </summary>
-internal sealed record ReviewSnapshot2(LANLARIO.Contracts.DocumentAnalysis Document, IReadOnlyDictionary<string, string> Values);
-
 internal sealed class DocumentResult(byte[]? xmlBytes, LANLARIO.Contracts.DocumentAnalysis? analysis)
 {
     public byte[]? GetXmlBytes() => xmlBytes;
 
     public LANLARIO.Contracts.DocumentAnalysis? GetAnalysis() => analysis;
 }
-
-/// <summary>
-/// One rendered page as PNG bytes, with the page count the renderer reported.
-/// </summary>
-internal sealed record RenderedPage(byte[] PreviewPng, int PageCount);
