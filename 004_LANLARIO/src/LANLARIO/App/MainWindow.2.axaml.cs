@@ -4,6 +4,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using LANLARIO.Application;
@@ -286,6 +287,13 @@ public sealed partial class MainWindow : Window
         string[] tabs = [Messages.ReviewTab(), Messages.LineItemsTab(), Messages.AdditionalDetailsTab()];
         for (var index = 0; index < tabs.Length; index++)
             LineItemsStackPanel.Children[index].Tag = TagsWrapPanel.Children[index].Tag = tabs[index];
+        // The review fields' names end with the review suffix that SubmitReview and ResetWorkspace
+        // look for. A styled control keeps its name, so the pages leave the tree while they are named.
+        var pages = LineItemsStackPanel.Children.ToArray();
+        LineItemsStackPanel.Children.Clear();
+        foreach (var field in pages.SelectMany(page => page.GetLogicalDescendants()).OfType<Control>().Where(control => control is TextBox or CheckBox or ComboBox && control.Name is not null))
+            field.Name += Messages.ReviewFieldSuffix();
+        LineItemsStackPanel.Children.AddRange(pages);
     }
     /// <summary>
     /// Extensions are compared case-insensitively, so ".PDF" is accepted.
