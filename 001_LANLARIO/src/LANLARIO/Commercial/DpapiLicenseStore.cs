@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Reflection;
-using ka;
 using LicenseRecords;
 
 namespace LANLARIO.Commercial;

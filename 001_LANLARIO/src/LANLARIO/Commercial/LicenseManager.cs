@@ -167,7 +167,7 @@ public sealed class LicenseManager
 
         var now = GetCurrentSessionUtcNow();
         // A license that has never been verified is measured from its install time.
-        var lastVerified = session.License.LastVerifiedAt ?? session.License.InstalledAt;
+        var lastVerified = session.License.LastVerifiedAt ?? session.License.ActivatedAt;
         // Reaching the interval exactly triggers a refresh. With the defaults, that happens one
         // day after verification.
         var refreshRequired = forceRefresh || now - lastVerified >= _options.RevalidationInterval;
@@ -178,7 +178,7 @@ public sealed class LicenseManager
 
         try
         {
-            var snapshot = await _provider.RevalidateAsync(
+            var snapshot = await _provider.ValidateAsync(
                     session.LicenseKey,
                     session.InstanceId,
                     cancellationToken)
@@ -231,7 +231,7 @@ public sealed class LicenseManager
             return license with { State = LicenseState.Expired };
         }
 
-        var lastVerified = license.LastVerifiedAt ?? license.InstalledAt;
+        var lastVerified = license.LastVerifiedAt ?? license.ActivatedAt;
         // An Active license still inside its revalidation interval stays Active, even though the
         // provider was unreachable.
         if (license.State == LicenseState.Active && now - lastVerified < _options.RevalidationInterval)
@@ -241,7 +241,7 @@ public sealed class LicenseManager
 
         // A missing or passed grace end makes the license VerificationRequired, which the
         // entitlement check denies.
-        if (license.GraceEndsAt is not { } graceEndsAt || graceEndsAt <= now)
+        if (license.GraceUntil is not { } graceEndsAt || graceEndsAt <= now)
         {
             return license with { State = LicenseState.VerificationRequired };
         }
@@ -295,10 +295,10 @@ public sealed class LicenseManager
             Edition: snapshot.Edition,
             Type: snapshot.Type,
             State: state,
-            InstalledAt: installedAt,
+            ActivatedAt: installedAt,
             LastVerifiedAt: verifiedAt,
             ExpiresAt: snapshot.ExpiresAt,
-            GraceEndsAt: graceEndsAt,
+            GraceUntil: graceEndsAt,
             Features: snapshot.Features,
             BillingInterval: snapshot.Type == LicenseType.Subscription
                 ? snapshot.BillingInterval

@@ -132,10 +132,10 @@ public sealed class OfflinePublicLicenseVerifier {
         return new LocalLicense(
             LicenseId: payload.LicenseId,
             Edition: ProductEdition.Public,
-            LicenseType: LicenseType.Coupon,
+            Type: LicenseType.Coupon,
             State: LicenseState.Active,
-            IssuedAt: payload.IssuedAt,
-            ActivatedAt: null,
+            ActivatedAt: payload.IssuedAt,
+            LastVerifiedAt: null,
             ExpiresAt: payload.ExpiresAt,
             GraceUntil: null,
             Features: new HashSet<ProductFeature>(payload.Features),

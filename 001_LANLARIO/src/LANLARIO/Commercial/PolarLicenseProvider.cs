@@ -22,7 +22,7 @@ public sealed class PolarLicenseProvider : ILicenseProvider {
     public PolarLicenseProvider(HttpClient client,Guid organization,IReadOnlyDictionary<Guid,LicenseVariant>benefits,bool sandbox=false,string? expectedInstallationLabel=null){httpClient=client??throw new ArgumentNullException(ResourceStrings.CV());if(organization==Guid.Empty)throw new ArgumentException(ResourceStrings.Cv(),ResourceStrings.CW());if(benefits.Count!=1||benefits.Any(c=>c.Key==Guid.Empty||c.Value.Type!=LicenseType.Subscription||c.Value.BillingInterval!=BillingInterval.Monthly))throw new ArgumentException(ResourceStrings.Cw(),ResourceStrings.CX());
         // Each variant is copied, with Features copied into a new set, so later changes by the
         // caller cannot alter accepted replies.
-        organizationId=organization;installationLabel=expectedInstallationLabel;benefitVariants=benefits.ToDictionary(c=>c.Key,c=>{LicenseVariant value=c.Value with{};value.Features=c.Value.Features.ToHashSet();return value;});baseUri=new Uri(sandbox?ResourceStrings.CY():ResourceStrings.Cx());if(httpClient.DefaultRequestHeaders.Authorization!=null)throw new ArgumentException(ResourceStrings.Cy(),ResourceStrings.CV());
+        organizationId=organization;installationLabel=expectedInstallationLabel;benefitVariants=benefits.ToDictionary(c=>c.Key,c=>{LicenseVariant value=c.Value with{Features=c.Value.Features.ToHashSet()};return value;});baseUri=httpClient.BaseAddress??new Uri(sandbox?ResourceStrings.CY():ResourceStrings.Cx());if(httpClient.DefaultRequestHeaders.Authorization!=null)throw new ArgumentException(ResourceStrings.Cy(),ResourceStrings.CV());
     }
     /// <summary>
     /// The reply's own id becomes the instance id. The licence sits in a nested object, and the

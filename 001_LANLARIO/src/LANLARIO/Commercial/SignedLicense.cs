@@ -6,7 +6,7 @@ using System.Text.Json;
 namespace LANLARIO.Commercial;
 public sealed class SignedLicenseAuthority
 {
-    private static readonly Uri Endpoint = new(ResourceStrings.bL());
+    private static Uri Endpoint => new(ResourceStrings.bL());
     private HttpClient client;
     private string serverKey, deviceId, trialDeviceId;
     private readonly Lazy<IDeviceRequestProof> proof;
@@ -57,7 +57,7 @@ public sealed class SignedLicenseAuthority
         // The 15 s cap covers the whole exchange, including the body read. Only this timeout
         // becomes provider-unavailable; the caller's own cancellation propagates unchanged.
         linked.CancelAfter(TimeSpan.FromSeconds(15));
-        using var message = new HttpRequestMessage(HttpMethod.Post, Endpoint) { Content = new ByteArrayContent(request) };
+        using var message = new HttpRequestMessage(HttpMethod.Post, client.BaseAddress ?? Endpoint) { Content = new ByteArrayContent(request) };
         message.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(ResourceStrings.Ci());
         try
         {
