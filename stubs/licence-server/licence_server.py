@@ -8,7 +8,7 @@ JSON body {"error": ...}, so no licence is ever activated, validated or issued t
 
 Usage: python3 licence_server.py [port]   (port 0 or none: a free port)
 The first line on stdout is the base address, e.g. http://127.0.0.1:40123/ ; point the
-providers' HttpClient.BaseAddress at it (see README: LANLARIO_LICENCE_SERVER).
+providers' HttpClient.BaseAddress at it (setting LANLARIO.LicenceServer, see README).
 """
 import json
 import sys
