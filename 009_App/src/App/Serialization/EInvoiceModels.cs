@@ -45,3 +45,32 @@ internal sealed record TaxSubtotal(
 internal sealed record InvoiceHeader(
     string Id,
     string IssueDate);
+
+/// <summary>
+/// One invoice line of the export model, in the order the worker reads it.
+/// </summary>
+internal sealed record PaymentRecord(
+    string Id,
+    string Description,
+    decimal Quantity,
+    string UnitCode,
+    decimal UnitPrice,
+    decimal? Discount,
+    decimal? Charge,
+    decimal NetAmount,
+    decimal? VatRate,
+    string VatCategory,
+    string? ExemptionReason,
+    string? ExemptionReasonCode,
+    decimal? PriceBaseQuantity,
+    string? DiscountReason,
+    string? ChargeReason);
+
+/// <summary>
+/// The worker's answer line: Type carries the protocol version, OutputPath the file it wrote.
+/// </summary>
+internal sealed record StatementBatch(
+    bool Ok,
+    string? Type,
+    string? Error,
+    string? OutputPath);

@@ -102,16 +102,16 @@ internal static class InvoiceMapper
             // property is then left out of the JSON.
             RenderedXmlPath = invoice.Header.Type switch
             {
-                InvoiceType.Payment => StringTable.CachedString402(),
-                InvoiceType.Cancellation => StringTable.CachedString403(),
-                InvoiceType.PartialPayment => StringTable.CachedString404(),
+                InvoiceType.AdvanceInvoice => StringTable.CachedString402(),
+                InvoiceType.ReceivedPaymentStatement => StringTable.CachedString403(),
+                InvoiceType.PartialInvoice => StringTable.CachedString404(),
                 InvoiceType.Credit => StringTable.CachedString405(),
-                InvoiceType.Statement => StringTable.CachedString406(),
+                InvoiceType.ReceivedAdvanceInvoice => StringTable.CachedString406(),
                 _ => null
             },
-            Statement = invoice.Header.Type == InvoiceType.Statement
+            Statement = invoice.Header.Type == InvoiceType.ReceivedAdvanceInvoice
                 ? new InvoicePaymentStatementBuilder().Build(invoice) : null,
-            PaymentStatementInfo = invoice.Header.Type == InvoiceType.Cancellation
+            PaymentStatementInfo = invoice.Header.Type == InvoiceType.ReceivedPaymentStatement
                 ? new StatementReference(
                     new InvoicePaymentStatementBuilder().Build(invoice),
                     InvoiceDocumentValidator.StatementDocument(invoice).Reference.Value)
@@ -140,10 +140,10 @@ internal static class InvoiceMapper
             Optional(party.Phone));
         // The default flag is set only when the value is true, was extracted, and the user
         // confirmed it. Any other combination clears it.
-        address.SetIsDefault(party.Address.LargeCustomerAddress.HasValue
+        address = address with { IsDefault = party.Address.LargeCustomerAddress.HasValue
             && party.Address.LargeCustomerAddress.Value
             && party.Address.LargeCustomerAddress.Status == FieldStatus.Extracted
-            && party.Address.LargeCustomerAddress.UserConfirmed);
+            && party.Address.LargeCustomerAddress.UserConfirmed };
         return address;
     }
 

@@ -48,9 +48,9 @@ public sealed class LocalZugferdWorkerClient(
             // PDF, always 64 characters.
             request = request with { RenderedPdfPath = Convert.ToHexString(digest).ToLowerInvariant() };
         }
-        var requestJson = JsonSerializer.Serialize(request, PaymentStatementJsonContext.Default2().CountedTypeInfo);
+        var requestJson = JsonSerializer.Serialize(request, PaymentStatementJsonContext.Default.EInvoiceDocument);
         await RunAsync(requestJson, resolvedOutput, cancellationToken).ConfigureAwait(false);
-        return new GeneratedEInvoiceFile(EInvoiceProfile.XInvoiceCii, Path.GetFileName(resolvedOutput), resolvedOutput);
+        return new GeneratedEInvoiceFile(EInvoiceProfile.ZugferdEn16931, Path.GetFileName(resolvedOutput), resolvedOutput);
     }
 
     public async Task<Invoice> GeneratePaymentStatementAsync(Invoice invoice, string outputPdfPath, CancellationToken cancellationToken = default)
@@ -61,7 +61,7 @@ public sealed class LocalZugferdWorkerClient(
 
         var requestJson = JsonSerializer.Serialize(
             new PaymentStatementDocument(ProtocolVersion, "ttf-pdfa3", resolvedOutput, statement),
-            PaymentStatementJsonContext.Default2().StatementTypeInfo);
+            PaymentStatementJsonContext.Default.PaymentStatementDocument);
         await RunAsync(requestJson, resolvedOutput, cancellationToken).ConfigureAwait(false);
         // The whole statement PDF is loaded into memory, and RunAsync has already limited it to
         // 128 MiB.
@@ -97,7 +97,7 @@ public sealed class LocalZugferdWorkerClient(
             // ignored.
             var responseLine = stdout.Split('\n').LastOrDefault(line => line.TrimStart().StartsWith(ZugferdWorkerProtocol.ResultPrefix, StringComparison.Ordinal) || line.TrimStart().StartsWith(ZugferdWorkerProtocol.ErrorPrefix, StringComparison.Ordinal));
             if (string.IsNullOrWhiteSpace(responseLine)) throw new InvalidOperationException("ZUGFeRD Javaワーカーの制御プロトコル応答がありません。");
-            var response = JsonSerializer.Deserialize(responseLine, PaymentStatementJsonContext.Default2().PaymentSummaryInfo) ?? throw new InvalidOperationException("JSONの制御プロトコル応答を読み取れませんでした。");
+            var response = JsonSerializer.Deserialize(responseLine, PaymentStatementJsonContext.Default.StatementBatch) ?? throw new InvalidOperationException("JSONの制御プロトコル応答を読み取れませんでした。");
             // The response is rejected unless it reports success and its Type equals
             // ProtocolVersion ("1").
             if (!response.Ok || response.Type != ProtocolVersion)

@@ -21,5 +21,5 @@ public sealed record ReadEInvoice(
     /// </summary>
     public string DisplayText => string.Join(
         "\n",
-        Sections.Select(section => section.Title + "\n" + string.Join("\n", section.Fields.Select(field => field.Label + ": " + field.Value))));
+        Sections.Select(section => section.Title + "\n" + string.Join("\n", section.Fields.Select(entry => entry.Label + ": " + entry.Value))));
 }

@@ -25,7 +25,7 @@ public sealed class XRechnungUblGenerator : IEInvoiceGenerator
         cancellationToken.ThrowIfCancellationRequested();
         ReleaseCallerGuard.Authorize();
         // Only the XRechnung profile is accepted; any other value throws before validation.
-        if (profile != EInvoiceProfile.XRechnung) { throw new NotSupportedException(StringTable.GetString820()); }
+        if (profile != EInvoiceProfile.XRechnungUbl) { throw new NotSupportedException(StringTable.GetString820()); }
         var issues = _preflightValidator.Validate(invoice);
         // Only Error severity stops generation. Warnings pass, yet the exception carries the full
         // list of issues.
@@ -48,7 +48,7 @@ public sealed class XRechnungUblGenerator : IEInvoiceGenerator
         // The federal checks run first, so their errors are reported before the general preflight
         // inside GenerateAsync. The size check has to come afterwards because it measures the
         // serialized bytes.
-        var generated = await GenerateAsync(invoice, EInvoiceProfile.XRechnung, cancellationToken).ConfigureAwait(false);
+        var generated = await GenerateAsync(invoice, EInvoiceProfile.XRechnungUbl, cancellationToken).ConfigureAwait(false);
         // Content.Length counts encoded UTF-8 bytes, not characters, so umlauts and Base64
         // attachments both add to the limit.
         var sizeIssues = FederalInvoicePreflightValidator.CheckEmbeddedSize(generated.Content.Length);
