@@ -6,8 +6,8 @@ Started through the stand-in launcher ./java as "java [options] -jar einvoice-wo
 It reads one JSON request line on stdin and answers with one JSON line on stdout:
 - ZUGFeRD request (an EInvoiceDocument): writes the invoice data as CII XML and embeds it into the
   source PDF with qpdf --add-attachment, at the output path the request names.
-- Payment statement request (a PaymentStatementDocument): renders the statement's values as a
-  plain text PDF (Helvetica, not PDF/A-3).
+- Payment statement request (a PaymentStatementDocument): renders the statement as a plain text
+  PDF (Helvetica, not PDF/A-3) in the text the program checks it against.
 - Validation request ({"version","action","inputPath"}): checks that the XML (or the XML embedded
   in a PDF) is well formed and carries the root and elements the scenarios file requires, and
   answers with a validation-results report.
@@ -16,11 +16,13 @@ permit, so it refuses such a request.
 """
 import json
 import os
+import re
 import secrets
 import subprocess
 import sys
 import tempfile
 import xml.etree.ElementTree as ET
+from decimal import Decimal, ROUND_HALF_UP
 from xml.sax.saxutils import escape
 
 VERSION = "1"
@@ -175,47 +177,101 @@ def zugferd(document):
 
 # ---- payment statement ------------------------------------------------------------------------
 
-def flatten(value, prefix=""):
-    if isinstance(value, dict):
-        for key, item in value.items():
-            yield from flatten(item, prefix + "." + key if prefix else key)
-    elif isinstance(value, list):
-        for index, item in enumerate(value):
-            yield from flatten(item, "%s[%d]" % (prefix, index))
-    elif value is not None:
-        yield "%s: %s" % (prefix, value)
+def statement_lines(statement):
+    """The statement's text in the order and form the program checks it against
+    (InvoicePaymentStatementText.Body in 008): German labels, dd.MM.yyyy dates, decimal commas."""
+    currency = statement.get("currency") or ""
+
+    def date(value):
+        year, month, day = value.split("-")
+        return "%s.%s.%s" % (day, month, year)
+
+    def money(value):
+        return str(value).replace(".", ",") + " " + currency
+
+    def fixed(value):
+        return str(Decimal(value).quantize(Decimal("0.01"), rounding=ROUND_HALF_UP))
+
+    def display_month(value):
+        return value[5:] + "." + value[:4] if re.fullmatch(r"\d{4}\.\d{2}", value) else value
+
+    lines = ["Rechnungsnummer: %s" % statement.get("invoiceNumber"),
+             "Rechnungsdatum: %s" % date(statement["invoiceDate"]),
+             "Erbracht/ausgestellt von: %s" % statement.get("sellerName"),
+             "An: %s" % statement.get("buyerName"),
+             "Bereits nachweisbar bezahlt",
+             "Debitbetrag netto: %s" % money(statement["netAmount"]),
+             "Debitbetrag Steuer: %s" % money(statement["taxAmount"]),
+             "Debitbetrag gesamt: %s" % money(statement["grossAmount"]),
+             "Positionen:"]
+    net = tax = Decimal(0)
+    for number, receipt in enumerate(statement.get("payments") or [], 1):
+        lines.append("Zahlung %d" % number)
+        for label, key in (("Rechnung", "invoiceNumber"), ("Rechnungsdatum", "invoiceDate"),
+                           ("Zahlungsdatum", "paymentDate"), ("Zahlungsmonat", "paymentMonth"),
+                           ("Beleg", "receiptReference")):
+            value = receipt.get(key)
+            if value is not None:
+                value = date(value) if key.endswith("Date") else value
+                value = display_month(value) + " (Monatsschl\u00fcssel)" if key == "paymentMonth" else value
+                lines.append("%s: %s" % (label, value))
+        for position, allocation in enumerate(receipt.get("allocations") or [], 1):
+            rate = allocation.get("vatRate")
+            lines.append("%d. Steuersatz %s%s" % (position, allocation.get("vatCategory"),
+                                                  "" if rate is None else ", Prozentsatz " + rate.replace(".", ",") + " %"))
+            lines.append("Debitbetrag netto: %s, Steuerwert hierzu: %s, Summe f\u00fcr diese MwSt.-Position: %s" % (
+                money(allocation["netAmount"]), money(allocation["taxAmount"]), money(allocation["grossAmount"])))
+            if allocation.get("exemptionReason") is not None:
+                lines.append("Grund f\u00fcr die Befreiung von der Mehrwertsteuer: %s" % allocation["exemptionReason"])
+            if allocation.get("exemptionReasonCode") is not None:
+                lines.append("Code f\u00fcr den Grund f\u00fcr die Befreiung von der Steuer: %s" % allocation["exemptionReasonCode"])
+            net += Decimal(allocation["netAmount"])
+            tax += Decimal(allocation["taxAmount"])
+    lines += ["Weniger vorliegender verbuchter Zahlungseingang:",
+              "Bereits gezahlt: %s" % money(statement["prepaidAmount"]),
+              "Summe netto: %s" % money(fixed(-net)),
+              "Summe MwSt.: %s" % money(fixed(-tax)),
+              "Zu von den Zahlungseing\u00e4ngen mitverrechnetender Postensumme netto: %s" % money(fixed(Decimal(statement["netAmount"]) - net)),
+              "Zu von den Zahlungseing\u00e4ngen mitverrechnetender Postensumme Mehrwertsteuer: %s" % money(fixed(Decimal(statement["taxAmount"]) - tax))]
+    if statement.get("roundingAmount") is not None:
+        lines.append("Rundungsbetrag: %s" % money(statement["roundingAmount"]))
+    lines += ["Summe (Endbetrag inkl. Mehrwertsteuer): %s" % money(statement["payableAmount"]),
+              "Kein Abzug von gew\u00e4hrten Skonti."]
+    return lines
 
 
 def text_pdf(lines):
-    """A plain PDF with one text line per entry, 48 lines a page, Helvetica."""
+    """A plain PDF with one text line per entry, 48 lines a page from y=780, Helvetica in
+    WinAnsiEncoding, so the text stays inside the 40..796 pt band the program reads."""
     pages = [lines[i:i + 48] for i in range(0, len(lines), 48)] or [[]]
-    objects = ["<</Type/Catalog/Pages 2 0 R>>", None, "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>"]
+    objects = [b"<</Type/Catalog/Pages 2 0 R>>", None,
+               b"<</Type/Font/Subtype/Type1/BaseFont/Helvetica/Encoding/WinAnsiEncoding>>"]
     kids = []
     for page in pages:
         def literal(line):
-            data = line.encode("latin-1", "replace").decode("latin-1")
-            return "(" + data.replace("\\", "\\\\").replace("(", "\\(").replace(")", "\\)") + ")"
-        stream = "BT /F1 10 Tf 50 800 Td 14 TL " + " ".join(literal(line) + " '" for line in page) + " ET"
-        objects.append("<</Length %d>>stream\n%s\nendstream" % (len(stream.encode("latin-1")), stream))
-        objects.append("<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]/Resources<</Font<</F1 3 0 R>>>>/Contents %d 0 R>>" % len(objects))
-        kids.append("%d 0 R" % len(objects))
-    objects[1] = "<</Type/Pages/Kids[%s]/Count %d>>" % (" ".join(kids), len(kids))
+            data = line.encode("cp1252", "replace")
+            return b"(" + data.replace(b"\\", b"\\\\").replace(b"(", b"\\(").replace(b")", b"\\)") + b")"
+        stream = b"BT /F1 10 Tf 50 780 Td 14 TL " + b" ".join(literal(line) + b" '" for line in page) + b" ET"
+        objects.append(b"<</Length %d>>stream\n%s\nendstream" % (len(stream), stream))
+        objects.append(b"<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]/Resources<</Font<</F1 3 0 R>>>>/Contents %d 0 R>>" % len(objects))
+        kids.append(b"%d 0 R" % len(objects))
+    objects[1] = b"<</Type/Pages/Kids[%s]/Count %d>>" % (b" ".join(kids), len(kids))
     out = bytearray(b"%PDF-1.4\n")
     offsets = []
     for number, body in enumerate(objects, 1):
         offsets.append(len(out))
-        out += ("%d 0 obj\n%s\nendobj\n" % (number, body)).encode("latin-1")
+        out += b"%d 0 obj\n%s\nendobj\n" % (number, body)
     xref = len(out)
-    out += ("xref\n0 %d\n0000000000 65535 f \n" % (len(objects) + 1)).encode()
-    out += "".join("%010d 00000 n \n" % offset for offset in offsets).encode()
-    out += ("trailer\n<</Size %d/Root 1 0 R>>\nstartxref\n%d\n%%%%EOF\n" % (len(objects) + 1, xref)).encode()
+    out += b"xref\n0 %d\n0000000000 65535 f \n" % (len(objects) + 1)
+    out += b"".join(b"%010d 00000 n \n" % offset for offset in offsets)
+    out += b"trailer\n<</Size %d/Root 1 0 R>>\nstartxref\n%d\n%%%%EOF\n" % (len(objects) + 1, xref)
     return bytes(out)
 
 
 def statement(document):
     output = document["sourceFileName"]
     with open(output, "wb") as handle:
-        handle.write(text_pdf(list(flatten(document.get("statement")))))
+        handle.write(text_pdf(statement_lines(document["statement"])))
     answer({"ok": True, "type": VERSION, "outputPath": output})
 
 
