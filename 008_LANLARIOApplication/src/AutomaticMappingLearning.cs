@@ -209,7 +209,7 @@ public sealed class AutomaticMappingLearning
         // The first part the service accepts wins; an ArgumentException means the part does not
         // fit this source.
         foreach (var part in parts)
-        try { return service.LearnRuleForPart(document, reviewed, path, source, part, 0, 0, lineIndex); }
+        try { return service.BuildRule(document, reviewed, path, source, part, 0, 0, lineIndex); }
         catch (ArgumentException) { }
         if (example is not DetectedField<string>)
             return null;
@@ -223,7 +223,7 @@ public sealed class AutomaticMappingLearning
             return null;
         if ((source.Text[..selectionStart] + source.Text[(selectionStart + expected.Length)..]).Any(char.IsDigit))
             return null;
-        try { return service.LearnRuleForPart(document, reviewed, path, source, ProfileValuePart.Selection, selectionStart, expected.Length, lineIndex); }
+        try { return service.BuildRule(document, reviewed, path, source, ProfileValuePart.Selection, selectionStart, expected.Length, lineIndex); }
         catch (ArgumentException) { return null; }
     }
 }

@@ -14,8 +14,8 @@ public sealed class InvoiceDocumentValidator
     public const string GeneralFinalNote = "Schlussrechnung ohne vereinnahmte Teilzahlungen.";
 
     /// <summary>
-    /// Several invoice types share code 380. SelfBilledCorrectedInvoice and values outside the enum
-    /// yield null, and Validate reports those as blocked before it looks at the code.
+    /// Several invoice types share code 380. Values outside the enum yield null, and Validate
+    /// reports those as blocked before it looks at the code.
     /// </summary>
     public static string? DocumentCode(InvoiceType type)
         => type switch
@@ -129,7 +129,7 @@ public sealed class InvoiceDocumentValidator
             issues.AddRange(new InvoiceSupportingDocumentsValidator().Validate(invoice));
         }
         // Blocked types are reported here so they do not also get the document-code error.
-        if (h.Type == InvoiceType.SelfBilledCorrectedInvoice || !Enum.IsDefined(h.Type))
+        if (!Enum.IsDefined(h.Type))
             Add("NRW.DOCUMENT_STILL_BLOCKED", "Dokumenttyp ist nicht bei NRW-konkreter Nachweis- und Zahlungsdokumentation freigegeben.", "Rechnungstyp");
         else if (DocumentCode(h.Type) is null)
             Add("XRECHNUNG.DOCUMENT_CODE", "Dokumenttyp ist im XRechnung-Exportprofil nicht belegt.", "Rechnungstyp");

@@ -10,6 +10,16 @@ namespace LANLARIO.Application;
 /// </summary>
 public sealed class InvoicePaymentStatementAttachment
 {
+    /// <summary>
+    /// File name of the attached statement, reserved for it among the supporting documents.
+    /// </summary>
+    public const string FileNameValue = "invoice-payment-statement.pdf";
+
+    /// <summary>
+    /// An earlier reserved file name. It is not in the project; it holds its own name.
+    /// </summary>
+    public const string LegacyFileName = nameof(LegacyFileName);
+
     public Invoice Attach(
         Invoice invoice,
         InvoicePaymentStatement source,
@@ -78,7 +88,7 @@ public sealed class InvoicePaymentStatementAttachment
             .Where(document => document.Id != documentId)
             .ToList();
         var reference = "статемента-складу-оплат";
-        var fileName = "invoice-payment-statement.pdf";
+        var fileName = FileNameValue;
         // Reference and file name must not clash with the remaining documents. References compare
         // case-sensitively, file names ignoring case, both after trimming. Suffixes start at 2.
         for (var suffix = 2; supportingDocuments.Any(document =>
@@ -95,7 +105,7 @@ public sealed class InvoicePaymentStatementAttachment
             UserValue(reference),
             UserValue("Інша підтверджувальна інформація" + source.InvoiceNumber),
             UserValue(fileName),
-            UserValue("Структурована статемента наявних оплат у струмкуючі дані"),
+            UserValue("application/pdf"),
             content));
         // The binding stores the statement fingerprint, the SHA-256 of the stored bytes and the
         // statement version.

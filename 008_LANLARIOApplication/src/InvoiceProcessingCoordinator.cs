@@ -22,7 +22,7 @@ public sealed class InvoiceProcessingCoordinator
     /// workspace back to AwaitingReview.
     /// </summary>
     public ReviewWorkspace Revalidate(ReviewWorkspace workspace, Invoice invoice)
-    { ArgumentNullException.ThrowIfNull(workspace); ArgumentNullException.ThrowIfNull(invoice); invoice = InvoiceDescriptionIntegrity.Apply(workspace.Document, invoice); var next = workspace.rs(); next.Invoice = invoice; next.BusinessIssues = _businessValidator.Validate(invoice); next.State = InvoiceJobState.AwaitingReview; return next; }
+    { ArgumentNullException.ThrowIfNull(workspace); ArgumentNullException.ThrowIfNull(invoice); invoice = InvoiceDescriptionIntegrity.Apply(workspace.Document, invoice); var next = workspace with { Invoice = invoice, BusinessIssues = _businessValidator.Validate(invoice), State = InvoiceJobState.AwaitingReview }; return next; }
 
     public async Task<ReviewWorkspace> PrepareReviewAsync(Stream pdfStream, CancellationToken cancellationToken = default)
     {

@@ -233,7 +233,7 @@ public sealed class InvoiceReceivedPaymentsValidator
                     // This is checked for every category, independently of the category-specific
                     // expected code below.
                     if (allocation.ExemptionReasonCode.HasValue
-                        && !InvoiceTaxValidator.IsKnownExemptionCode(allocation.ExemptionReasonCode.Value))
+                        && !InvoiceTaxValidator.IsKnownExemptionReasonCode(allocation.ExemptionReasonCode.Value))
                     {
                         Add(
                             "po_rw_exemption_code_unknown",

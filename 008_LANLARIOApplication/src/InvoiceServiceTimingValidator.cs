@@ -49,8 +49,6 @@ public sealed class InvoiceServiceTimingValidator
             // Corrections skip only the missing-timing check. Expiry, range and confirmation
             // checks still apply.
             case InvoiceType.Correction:
-            case InvoiceType.AdvanceCorrection:
-            case InvoiceType.SettlementCorrection:
                 break;
             default:
                 // This is reported only when nothing else is wrong with the three fields, so an

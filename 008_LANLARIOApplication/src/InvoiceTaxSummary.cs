@@ -5,29 +5,29 @@ namespace LANLARIO.Application;
 public static class InvoiceTaxSummary
 {
     /// <summary>
-    /// Category S always yields rate 0, whatever VatRate holds. Other categories use VatRate, or 0
-    /// when it is absent.
+    /// Category O (not subject to VAT) always yields rate 0, whatever VatRate holds. Other categories
+    /// use VatRate, or 0 when it is absent.
     /// </summary>
     public static decimal Rate(InvoiceLine line)
-        => line.VatCategory.HasValue && line.VatCategory.Value == TaxCategoryCode.S
+        => line.VatCategory.HasValue && line.VatCategory.Value == VatCategories.NotTaxable
             ? 0m
             : line.VatRate.HasValue ? line.VatRate.Value : 0m;
 
     /// <summary>
-    /// Lines and adjustments lacking an amount, a category, or a rate (for categories other than S)
+    /// Lines and adjustments lacking an amount, a category, or a rate (for categories other than O)
     /// are left out. Charges add and allowances subtract. Tax per group is rounded away from zero,
     /// e.g. 12.50 at 7 gives 0.875, then 0.88.
     /// </summary>
     public static IReadOnlyList<TaxBreakdown> Build(Invoice invoice) =>
         invoice.Lines.Where(l => l.NetAmount.HasValue &&
                                  l.VatCategory.HasValue &&
-                                 (l.VatRate.HasValue || l.VatCategory.Value == TaxCategoryCode.S))
+                                 (l.VatRate.HasValue || l.VatCategory.Value == VatCategories.NotTaxable))
                      .Select(l => (l.VatCategory!.Value, Rate(l), l.NetAmount!.Value))
              .Concat(invoice.Adjustments.Where(a => a.Amount.HasValue &&
                                                   a.VatCategory.HasValue &&
-                                                  (a.VatRate.HasValue || a.VatCategory.Value == TaxCategoryCode.S)).Select(a =>
+                                                  (a.VatRate.HasValue || a.VatCategory.Value == VatCategories.NotTaxable)).Select(a =>
                  (a.VatCategory!.Value,
-                  a.VatCategory.Value == TaxCategoryCode.S ? 0m : a.VatRate!.Value,
+                  a.VatCategory.Value == VatCategories.NotTaxable ? 0m : a.VatRate!.Value,
                   a.IsCharge ? a.Amount!.Value : -a.Amount!.Value)))
              .GroupBy(l => (l.Item1, l.Item2))
              .Select(group =>

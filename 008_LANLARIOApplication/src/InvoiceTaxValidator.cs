@@ -35,6 +35,23 @@ public sealed class InvoiceTaxValidator
         return VatNatureCodes.Contains(code);
     }
 
+    // Categories and exemption codes of the received-payment allocations. The values follow the
+    // rules InvoiceReceivedPaymentsValidator applies to each: VatZero takes a positive rate and
+    // its tax is recomputed, VatExempt a zero rate without exemption, VatVatDue no rate, and the
+    // others a zero rate with an exemption reason; the expected codes are those this validator
+    // expects for the same categories.
+    internal const string VatZero = VatCategories.Standard;
+    internal const string VatExempt = VatCategories.ZeroRated;
+    internal const string VatReverseCharge = VatCategories.ReverseCharge;
+    internal const string VatMarginProcedureArticle119 = VatCategories.Exempt;
+    internal const string VatMarginProcedureArticle120 = VatCategories.IntraCommunitySupply;
+    internal const string VatMarginProcedureArticle120Physician = VatCategories.ExtraCommunitySupply;
+    internal const string VatVatDue = VatCategories.NotTaxable;
+    internal const string ExemptionCodeMarginProcedure = "N4";
+    internal const string ExemptionCodeMarginProcedureArticle120 = "N3.2";
+    internal const string ExemptionCodeMarginProcedureArticle120Physician = "N3.1";
+    internal const string ExemptionCodeVatDue = "N2.2";
+
     public IReadOnlyList<ValidationIssue> Validate(Invoice invoice)
     {
         var issues = new List<ValidationIssue>();

@@ -317,14 +317,14 @@ public sealed class LocalMappingProfileService
             if (!value.StartsWith(rule.Prefix, StringComparison.Ordinal) || !value.EndsWith(rule.Suffix, StringComparison.Ordinal) || value.Length <= rule.Prefix.Length + rule.Suffix.Length) return null;
             return value[rule.Prefix.Length..(value.Length - rule.Suffix.Length)].Trim();
         }
-        var pattern = rule.Part is ProfileValuePart.SingleNumber or ProfileValuePart.FirstNumber or ProfileValuePart.LastNumber ? RegexPatterns.InvoiceNumber : rule.Part is ProfileValuePart.ConversionRate or ProfileValuePart.PostalCode ? RegexPatterns.ConversionRate : RegexPatterns.InvoiceDate;
+        var pattern = rule.Part is ProfileValuePart.SingleNumber or ProfileValuePart.FirstNumber or ProfileValuePart.LastNumber ? RegexPatterns.InvoiceNumber : rule.Part is ProfileValuePart.CityAfterPostalCode or ProfileValuePart.PostalCode ? RegexPatterns.ConversionRate : RegexPatterns.InvoiceDate;
         // Due-date prose is blanked out so that numbers inside it are not taken as the tax amount.
         if (rule.FieldPath == "totals.taxAmount" && rule.Part is ProfileValuePart.SingleNumber or ProfileValuePart.FirstNumber or ProfileValuePart.LastNumber)
             value = Regex.Replace(value, RegexPatterns.DueDateProse, " ", RegexOptions.None, RegexTimeout);
         var matches = Regex.Matches(value, pattern, RegexOptions.None, RegexTimeout);
         if (matches.Count == 0) return null;
         if (rule.Part == ProfileValuePart.SingleNumber && matches.Count != 1) return null;
-        if (rule.Part is ProfileValuePart.ConversionRate or ProfileValuePart.PostalCode)
+        if (rule.Part is ProfileValuePart.CityAfterPostalCode or ProfileValuePart.PostalCode)
             return matches.Count == 1 ? matches[0].Groups[rule.Part == ProfileValuePart.PostalCode ? 1 : 2].Value.Trim() : null;
         // LastDate and LastNumber take the final match, and every other part takes the first.
         return matches[rule.Part is ProfileValuePart.LastDate or ProfileValuePart.LastNumber ? matches.Count - 1 : 0].Value;

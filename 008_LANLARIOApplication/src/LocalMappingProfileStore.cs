@@ -38,7 +38,7 @@ public sealed class LocalMappingProfileStore(string directory)
         if (new FileInfo(FilePath).Length > MaxFileBytes) throw new InvalidDataException(qa.rh.Kp());
         await using var stream = File.OpenRead(FilePath);
         var file = await JsonSerializer.DeserializeAsync<MappingProfileFile>(
-            stream, global::A.F.K().aWr, cancellationToken);
+            stream, MappingProfileContext.Default.MappingProfileFile, cancellationToken);
         if (file is null || file.SchemaVersion != 1 ||
             file.Profiles is null || file.Profiles.Count > 100 ||
             file.Profiles.Any(profile => !IsValid(profile)) ||
@@ -126,7 +126,7 @@ public sealed class LocalMappingProfileStore(string directory)
             {
                 await JsonSerializer.SerializeAsync(stream,
                     new MappingProfileFile(1, updated),
-                    global::A.F.K().aWr, cancellationToken);
+                    MappingProfileContext.Default.MappingProfileFile, cancellationToken);
                 await stream.FlushAsync(cancellationToken);
                 // An oversized result fails here, so the load limit can never reject a file this
                 // method wrote.

@@ -22,9 +22,9 @@ public static class MappingProfileFields
         var fields = new List<MappingProfileField>();
         Add("Invoice.",
             "Number=Faktura;Invoice.number=Fakturanr;InvoiceTypeCode=TypeCode;Invoice.invoiceTypeCode=Fakturatyp;InvoiceDate=Datum;Invoice.issueDate=Fakturadatum;DueDate=Förfallodatum;Invoice.dueDate=Förfallodatum;InvoicePeriod=Period;Invoice.invoicePeriod=Levereransperiod;Currency=Valuta;Invoice.currency=Valuta", ref fields);
-        foreach (var path in new[] { nameof(LANLARIO.Domain.Invoice.Supplier), nameof(LANLARIO.Domain.Invoice.Customer) })
+        foreach (var path in new[] { nameof(LANLARIO.Domain.Invoice.Seller), nameof(LANLARIO.Domain.Invoice.Buyer) })
         {
-            var label = path == nameof(LANLARIO.Domain.Invoice.Supplier) ? "Säljare" : "Köpare";
+            var label = path == nameof(LANLARIO.Domain.Invoice.Seller) ? "Säljare" : "Köpare";
             var prefix = path + ".";
             var partyMap =
                 $"EndpointId={label}-ID;{label}-ID=Organisationsnummer;{label}-VAT=Momsnr;Name={label};Party.name={label};LegalName=Rättsligt namn;Party.legalName=Rättsligt namn;Phone=Telefon;Party.phone={label} telefon;Email=E-post;Party.email={label} e-post;Address1=Gatuadress;Address.line1=Gatuadress;Address2=Adressrad 2;Address.line2=Adressrad 2;PostalCode=Postnr;Address.postalCode=Postnummer;City=Ort;Address.city=Ort;CountryCode=Landkod;Address.countryCode={label} landkod";
@@ -71,8 +71,8 @@ public static class MappingProfileFields
     public static string Display(object? field) => field switch
     {
         DetectedField<string> f when f.HasValue => f.Value!,
-        DetectedField<DateOnly> f when f.HasValue => f.Value!.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-        DetectedField<decimal> f when f.HasValue => f.Value!.Value.ToString(CultureInfo.GetCultureInfo("sv-SE")),
+        DetectedField<DateOnly> f when f.HasValue => f.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+        DetectedField<decimal> f when f.HasValue => f.Value.ToString(CultureInfo.GetCultureInfo("sv-SE")),
         _ => string.Empty
     };
 
@@ -115,7 +115,7 @@ public static class MappingProfileFields
         var field = Get(invoice, path, line);
         // Amounts compare in a fixed two-decimal invariant form, so 1234.5 gives "1234.50"
         // whatever the display culture.
-        if (field is DetectedField<decimal> { HasValue: true } number) return number.Value!.Value.ToString("0.00", CultureInfo.InvariantCulture);
+        if (field is DetectedField<decimal> { HasValue: true } number) return number.Value.ToString("0.00", CultureInfo.InvariantCulture);
         var display = Display(field);
         if (display.Length == 0) return display;
         // Sends the displayed text back through Set so the result gets the same normalization as a

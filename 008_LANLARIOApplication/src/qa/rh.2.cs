@@ -1,0 +1,18 @@
+namespace qa {
+    internal partial class rh {
+/// <summary>
+/// The table's data block is not in the project. This is its placeholder: one filler byte repeated
+/// to the end of the last slot, Kq at 30761 + 72 = 30833, so each getter returns filler text of its
+/// slot's length.
+/// </summary>
+internal static byte[] sd = System.Linq.Enumerable.Repeat ( ( byte ) '_', 30833 ).ToArray ( );
+/// <summary>
+/// One slot per index, 0 through 1073; a null slot has not been read from sd yet.
+/// </summary>
+internal static string[] sh = new string [1074];
+/// <summary>
+/// Cuts one entry out of sd (offset and length count bytes) and keeps it in slot index.
+/// </summary>
+private static string si ( int index, int offset, int length ) { string text = System.Text.Encoding.UTF8.GetString ( sd, offset, length ); sh [index] = text; return text; }
+    }
+}
