@@ -31,7 +31,9 @@ public sealed class AutomaticMappingLearning
             .Where(x => x != sourceSample.Value.Source)
             .Select(x => (Source: x, Match: Regex.Match(x.Text, @"\d{9,15}", RegexOptions.IgnoreCase, RegexTimeout)))
             .Where(x => x.Match.Success)
-            .Select(x => ((ProfileSource Source, string Value)?)(x.Source, x.Match.Value))
+            // The span holding the number is the anchor text; the bare number could never be one,
+            // since Create requires at least three letters in each anchor.
+            .Select(x => ((ProfileSource Source, string Value)?)(x.Source, x.Source.Text))
             .FirstOrDefault()
             ?? FindListedValue(
                 candidateSources.Where(x => x != sourceSample.Value.Source).ToArray(),
@@ -45,7 +47,7 @@ public sealed class AutomaticMappingLearning
         foreach (var field in MappingProfileFields.All.Where(x => x.Path != "ES1010i"))
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var repeatingLine = field.Path.StartsWith("Lines[].", StringComparison.Ordinal);
+            var repeatingLine = field.Path.StartsWith("Line.", StringComparison.Ordinal);
             var candidates = new List<MappingProfileRule>();
             var comparableCount = repeatingLine ? reviewed.Lines.Count : 1;
             var comparableFound = false;
@@ -57,7 +59,7 @@ public sealed class AutomaticMappingLearning
                 comparableFound = true;
                 var ownerSources = candidateSources;
                 // This field is learned only from the source holding the supplier name.
-                if (field.Path == "ES1011")
+                if (field.Path == "Seller.Name")
                     ownerSources = [sourceSample.Value.Source];
                 if (repeatingLine)
                 {
@@ -197,8 +199,8 @@ public sealed class AutomaticMappingLearning
         {
             DetectedField<DateOnly> => new[] { ProfileValuePart.Whole, ProfileValuePart.FirstDate, ProfileValuePart.LastDate },
             DetectedField<decimal> => new[] { ProfileValuePart.Whole, ProfileValuePart.FirstNumber, ProfileValuePart.LastNumber },
-            _ when path.EndsWith("ES1004", StringComparison.Ordinal) => new[] { ProfileValuePart.Whole, ProfileValuePart.PostalCode },
-            _ when path.EndsWith("ES1100", StringComparison.Ordinal) => new[] { ProfileValuePart.Whole, ProfileValuePart.CityAfterPostalCode },
+            _ when path.EndsWith(".postalCode", StringComparison.Ordinal) => new[] { ProfileValuePart.Whole, ProfileValuePart.PostalCode },
+            _ when path.EndsWith(".city", StringComparison.Ordinal) => new[] { ProfileValuePart.Whole, ProfileValuePart.CityAfterPostalCode },
             _ => new[] { ProfileValuePart.Whole }
         };
         // When the source holds exactly one number, e.g. "Summe 12,50", that number is tried

@@ -5,7 +5,12 @@ namespace LANLARIO.Application;
 public enum EInvoiceProfile
 {
     ZugferdEn16931,
-    XRechnungUbl
+    XRechnungUbl,
+
+    // Other spellings the parts use for the same profiles.
+    XRechnung = XRechnungUbl,
+    XRechnung30 = XRechnungUbl,
+    XInvoiceCii = ZugferdEn16931
 }
 
 public interface IInvoiceBusinessValidator

@@ -57,10 +57,10 @@ public sealed class InvoiceProcessingCoordinator
                 profile = adapter.Apply(document, invoice, profiles);
                 invoice = profile.Invoice;
             }
-            catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
+            catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or System.Text.Json.JsonException or InvalidDataException)
             {
-                // Only I/O, access and JSON failures fall back to the unmapped invoice marked
-                // PROFILE_UNAVAILABLE. Other exceptions propagate.
+                // Only I/O, access, JSON and invalid profile file failures fall back to the
+                // unmapped invoice marked PROFILE_UNAVAILABLE. Other exceptions propagate.
                 profile = new(invoice, null, Array.Empty<string>(), Array.Empty<string>(), "PROFILE_UNAVAILABLE");
             }
         }

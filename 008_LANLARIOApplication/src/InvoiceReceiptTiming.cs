@@ -26,7 +26,9 @@ public static class InvoiceReceiptTiming
     {
         var issues = new List<ValidationIssue>();
         var month = payment.PaymentMonth;
-        if (month.Status is FieldStatus.EvidenceNotFound or FieldStatus.Ambiguous) AddMonth("RCV_MONTH_REQUIRED", "입금월을 확인해주세요.");
+        // A month that was never detected is simply absent (the date may stand alone); only one
+        // under review asks for a check.
+        if (month.Status is FieldStatus.Ambiguous) AddMonth("RCV_MONTH_REQUIRED", "입금월을 확인해주세요.");
         // The month must be well-formed, confirmed by the user and high-confidence.
         if (month.HasValue && (!IsMonth(month.Value!) || !month.UserConfirmed || month.Status != FieldStatus.ExtractedWithHighConfidence)) AddMonth("RCV_MONTH_INVALID", "입금월은 YYYY.MM 형식이며 검토에서 확인되어야 합니다.");
         if (month.HasValue && payment.PaymentDate.HasValue) AddMonth("RCV_MONTH_DATE_CONFLICT", "입금일과 입금월이 함께 지정돼 있습니다. 확실하지 않으면 입금월을 비워주세요.");

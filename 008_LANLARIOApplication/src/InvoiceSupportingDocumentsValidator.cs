@@ -20,8 +20,9 @@ public sealed class InvoiceSupportingDocumentsValidator
         var ids = new HashSet<string>(StringComparer.Ordinal);
         // References are compared after trimming, so "A" and "A " count as duplicates.
         var references = new HashSet<string>(StringComparer.Ordinal);
-        // The payment statement attachment's file names are added first, so no supporting document
-        // can reuse them. Comparison ignores case.
+        // The payment statement attachment's file names are added first, so no other supporting
+        // document can reuse them; the bound statement document itself carries one. Comparison
+        // ignores case.
         var fileNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             InvoicePaymentStatementAttachment.FileNameValue,
@@ -69,7 +70,8 @@ public sealed class InvoiceSupportingDocumentsValidator
                     path + "/FileName");
             }
             if (document.FileName.HasValue
-                && !fileNames.Add(document.FileName.Value.Trim()))
+                && !fileNames.Add(document.FileName.Value.Trim())
+                && document.Id != invoice.PaymentStatement?.DocumentId)
             {
                 Add(
                     "EN 16931 supporting-document delivery",

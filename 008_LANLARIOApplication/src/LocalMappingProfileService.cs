@@ -191,7 +191,7 @@ public sealed class LocalMappingProfileService
     {
         // Header rules count once, and line rules count once per invoice line. For example, 3
         // header rules, 2 line rules and 4 lines give 11 applications.
-        var result = Apply(document, invoice, [profile]); var expectedCount = profile.Rules.Count(rule => !rule.FieldPath.StartsWith("lines.", StringComparison.Ordinal)) + profile.Rules.Count(rule => rule.FieldPath.StartsWith("lines.", StringComparison.Ordinal)) * invoice.Lines.Count;
+        var result = Apply(document, invoice, [profile]); var expectedCount = profile.Rules.Count(rule => !rule.FieldPath.StartsWith("Line.", StringComparison.Ordinal)) + profile.Rules.Count(rule => rule.FieldPath.StartsWith("Line.", StringComparison.Ordinal)) * invoice.Lines.Count;
         if (result.ProfileId != profile.Id || result.SuspendedFields.Count > 0 || result.AppliedFields.Count != expectedCount) throw new ArgumentException("The profile must apply to the complete displayed invoice.");
         // Confirmation needs a different document, and that invoice must have a number and date
         // whose identity differs from the training invoice.
@@ -199,7 +199,7 @@ public sealed class LocalMappingProfileService
         foreach (var field in result.AppliedFields.Distinct())
         {
             // Non-line fields are compared at index 0 only.
-            var maxIndex = field.StartsWith("lines.", StringComparison.Ordinal) ? invoice.Lines.Count : 1;
+            var maxIndex = field.StartsWith("Line.", StringComparison.Ordinal) ? invoice.Lines.Count : 1;
             for (var index = 0; index < maxIndex; index++)
                 if (MappingProfileFields.Comparable(invoice, field, index) != MappingProfileFields.Comparable(result.Invoice, field, index)) throw new ArgumentException("Profile value conflicts with the displayed invoice.");
         }
@@ -236,14 +236,14 @@ public sealed class LocalMappingProfileService
         var result = invoice;
         foreach (var rule in selected.Profile.Rules)
         {
-            cancellationToken.ThrowIfCancellationRequested(); var lineField = rule.FieldPath.StartsWith("lines.", StringComparison.Ordinal);
+            cancellationToken.ThrowIfCancellationRequested(); var lineField = rule.FieldPath.StartsWith("Line.", StringComparison.Ordinal);
             var lineCount = lineField ? invoice.Lines.Count : 1;
             // A line rule on an invoice without lines is recorded once as skipped.
             if (lineCount == 0) { skipped.Add(rule.FieldPath); continue; }
             for (var line = 0; line < lineCount; line++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                if (changesInvoiceSafetyField || protectsSafetyFields && (rule.FieldPath.StartsWith("supplier.", StringComparison.Ordinal) || rule.FieldPath.StartsWith("customer.", StringComparison.Ordinal) || lineField)) { skipped.Add(rule.FieldPath); continue; }
+                if (changesInvoiceSafetyField || protectsSafetyFields && (rule.FieldPath.StartsWith("Seller.", StringComparison.Ordinal) || rule.FieldPath.StartsWith("Buyer.", StringComparison.Ordinal) || lineField)) { skipped.Add(rule.FieldPath); continue; }
                 var record = selected.Profile.Anchors[rule.AnchorIndex]; var found = selected.Anchors[rule.AnchorIndex];
                 // The rule box moves by the same offset as its anchor. For example, a rule top of
                 // 0.50 with the anchor recorded at 0.10 and found at 0.12 is searched at 0.52.
@@ -303,7 +303,7 @@ public sealed class LocalMappingProfileService
                 catch (ArgumentException) { skipped.Add(rule.FieldPath); }
             }
         }
-        if (applied.Any(path => path.StartsWith("lines.", StringComparison.Ordinal))) result = result with { Taxes = InvoiceTaxSummary.Build(result) };
+        if (applied.Any(path => path.StartsWith("Line.", StringComparison.Ordinal))) result = result with { Taxes = InvoiceTaxSummary.Build(result) };
         // Paths repeat once per line, so the counts are per occurrence.
         return new(result, selected.Profile.Id, applied, skipped, $"Profile '{selected.Profile.Name}' ({(selected.Profile.Verified ? "verified" : "unverified")}) applied {applied.Count}; skipped {skipped.Count}.") { ConflictingFields = conflicts };
     }

@@ -44,10 +44,9 @@ public static class MappingProfileFields
         // property along the way.
         if (!All.Any(field => field.Path == path)) return null;
         var item = path.StartsWith("Line.", StringComparison.Ordinal) ? (object?)invoice.Lines.ElementAtOrDefault(line) ?? invoice : invoice;
-        var components = path.StartsWith("Line.", StringComparison.Ordinal) ? path[8..].Split('.') : path.Split('.');
-        foreach (var component in components)
+        foreach (var component in Components(path))
         {
-            var next = item?.GetType().GetProperty(component)?.GetValue(item);
+            var next = item?.GetType().GetProperty(component, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)?.GetValue(item);
             if (next is null) return null;
             item = next;
         }
@@ -104,11 +103,19 @@ public static class MappingProfileFields
             var lines = invoice.Lines.ToArray();
             if (line < 0 || line >= lines.Length) throw new ArgumentException("Raden kan inte ändras.");
             // Lines are copied into a new array so the original invoice keeps its own line list.
-            lines[line] = (InvoiceLine)Set(lines[line], path[8..].Split('.'), replacement);
+            lines[line] = (InvoiceLine)Set(lines[line], Components(path), replacement);
             return invoice with { Lines = lines };
         }
-        return (Invoice)Set(invoice, path.Split('.'), replacement);
+        return (Invoice)Set(invoice, Components(path), replacement);
     }
+
+    /// <summary>
+    /// Property names below the object a path starts from: "Line." paths start at the invoice line
+    /// and "Invoice." paths at the invoice itself, so the prefix is dropped. Names match in any
+    /// letter case, so "Seller.Address.postalCode" reaches Seller.Address.PostalCode.
+    /// </summary>
+    private static string[] Components(string path) =>
+        (path.StartsWith("Line.", StringComparison.Ordinal) ? path[5..] : path.StartsWith("Invoice.", StringComparison.Ordinal) ? path[8..] : path).Split('.');
 
     public static string Comparable(Invoice invoice, string path, int line = 0)
     {
@@ -144,7 +151,7 @@ public static class MappingProfileFields
         };
         // Callers reach this only after Get resolved the same path, so every component names a
         // public property.
-        var property = node.GetType().GetProperty(components[0], BindingFlags.Instance | BindingFlags.Public)!;
+        var property = node.GetType().GetProperty(components[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)!;
         property.SetValue(node, components.Length == 1 ? replacement : Set(property.GetValue(node)!, components[1..], replacement));
         return node;
     }
