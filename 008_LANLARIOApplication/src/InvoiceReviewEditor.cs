@@ -145,10 +145,10 @@ public sealed class InvoiceReviewEditor
     }
     public Invoice RecalculateLineTotals(Invoice invoice)
     {
-        // Lines whose VAT category is exactly "AE" may lack a rate; the line setters upper-case
-        // categories so this comparison matches. With no lines, or any line missing what the
+        // Lines not subject to VAT (category O) may lack a rate, as in InvoiceTaxSummary; the line
+        // setters upper-case categories so this comparison matches. With no lines, or any line missing what the
         // summary needs, the tax breakdown is cleared and the line net total becomes missing.
-        if(invoice.Lines.Count<=0||!invoice.Lines.All(x=>x.NetAmount.HasValue&&x.VatCategory.HasValue&&(x.VatRate.HasValue||x.VatCategory.Value=="AE")))
+        if(invoice.Lines.Count<=0||!invoice.Lines.All(x=>x.NetAmount.HasValue&&x.VatCategory.HasValue&&(x.VatRate.HasValue||x.VatCategory.Value==VatCategories.NotTaxable)))
             return invoice with{Taxes=Array.Empty<TaxBreakdown>(),Totals=invoice.Totals with{LineNetAmount=Detected.Missing<decimal>("Line net amount")}};
         var taxes=InvoiceTaxSummary.Build(invoice);
         // The null-forgiving access holds because the guard above proved every NetAmount has a

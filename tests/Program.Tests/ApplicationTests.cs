@@ -75,13 +75,13 @@ public class ApplicationTests
         Assert.True(invoice.Lines[0].Description.UserConfirmed);
         Assert.Same(invoice, editor.MoveLine(invoice, 2, -1));
 
-        invoice = editor.SetLineNetAmount(editor.SetLineVatCategory(editor.SetLineVatRate(invoice, 2, 7m), 2, "s"), 2, 200m);
+        invoice = editor.SetLineNetAmount(editor.SetLineVatCategory(invoice, 2, "o"), 2, 200m);
         invoice = editor.RemoveLine(invoice, 1);
 
         var line = Assert.Single(invoice.Lines);
         Assert.Equal(2, line.LineNumber);
         Assert.Equal(200m, invoice.Totals.LineNetAmount.Value);
-        Assert.Equal(14m, Assert.Single(invoice.Taxes).TaxAmount);
+        Assert.Equal(("O", 0m), (Assert.Single(invoice.Taxes).Category, invoice.Taxes[0].TaxAmount));
         Assert.Throws<ArgumentOutOfRangeException>(() => editor.SetLineQuantity(invoice, 1, 1m));
     }
 
