@@ -11,3 +11,19 @@ internal sealed record WorkerResponse(
     IReadOnlyList<PageOcrResult>? Pages,
     string? RequestId,
     string? ErrorMessage);
+
+/// <summary>
+/// One page as the worker read it. Boxes are normalised to the page size with a top-left origin.
+/// </summary>
+internal sealed record PageOcrResult(
+    int PageNumber,
+    string? Text,
+    IReadOnlyList<PageOcrElement> Elements);
+
+internal sealed record PageOcrElement(
+    string Text,
+    double X,
+    double Y,
+    double Width,
+    double Height,
+    double Confidence);
