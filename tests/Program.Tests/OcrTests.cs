@@ -20,8 +20,9 @@ public class OcrTests
         var baseline = await new PdfPigAnalyzer().AnalyzeAsync(new MemoryStream(pdf));
         Assert.Equal(DocumentInputType.ImagePdf, baseline.InputType);
 
-        var models = Directory.CreateTempSubdirectory().FullName;
-        var client = new PaddleOcrWorkerClient(Python, StandInScript(), models, models);
+        var script = StandInScript();
+        var models = Path.GetDirectoryName(script)!;
+        var client = new PaddleOcrWorkerClient(Python, script, models, models);
         var page = Assert.Single((await client.RecognizeAsync(pdf, baseline)).Pages);
 
         Assert.True(page.OcrUsed);
