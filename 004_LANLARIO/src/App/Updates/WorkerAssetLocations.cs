@@ -8,6 +8,11 @@ internal static class WorkerAssetLocations
 {
     internal static string DecoderExe => AppContext.GetData("LANLARIO.DecoderExe") as string ?? "decoder";
     internal const string BinaryImage = "source.pdf";
+    // The python workers the composition root starts (runtimeconfig settings; stubs/ on this machine).
+    internal static string Python => AppContext.GetData("LANLARIO.Python") as string ?? "python3";
+    internal static string OcrWorker => AppContext.GetData("LANLARIO.OcrWorker") as string ?? "ocr_worker.py";
+    internal static string OcrModels => AppContext.GetData("LANLARIO.OcrModels") as string ?? "models";
+    internal static string MappingWorker => AppContext.GetData("LANLARIO.MappingWorker") as string ?? "mapping_worker.py";
     internal const string DecodedOutput = "page.png";
 }
 
