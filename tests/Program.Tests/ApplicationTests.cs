@@ -7,7 +7,7 @@ using LANLARIO.Validation;
 namespace Program.Tests;
 
 /// <summary>A reviewed invoice that passes every business rule, and pieces to change it with.</summary>
-internal static class Sample
+internal static class ApplicationSamples
 {
     public static DetectedField<T> V<T>(T value) => Detected.Missing<T>().WithUserValue(value);
 
@@ -51,7 +51,7 @@ public class ApplicationTests
     {
         var directory = TempDirectory();
         await File.WriteAllTextAsync(Path.Combine(directory, qa.rh.id()), """{"SchemaVersion":2,"Profiles":[]}""");
-        var coordinator = new InvoiceProcessingCoordinator(new PdfPigAnalyzer(), new FixedExtractor(Sample.Invoice()), new InvoiceBusinessValidator(), profiles: new LocalMappingProfileStore(directory));
+        var coordinator = new InvoiceProcessingCoordinator(new PdfPigAnalyzer(), new FixedExtractor(ApplicationSamples.Invoice()), new InvoiceBusinessValidator(), profiles: new LocalMappingProfileStore(directory));
 
         var workspace = await coordinator.PrepareReviewAsync(new MemoryStream(PdfFixtures.TextPdf(["Rechnung RE-1"])));
 
@@ -66,7 +66,7 @@ public class ApplicationTests
     public void EditorAddsMovesAndRemovesLines()
     {
         var editor = new InvoiceReviewEditor();
-        var invoice = editor.AddEmptyLine(Sample.Invoice());
+        var invoice = editor.AddEmptyLine(ApplicationSamples.Invoice());
         invoice = editor.SetLineDescription(invoice, 2, "  Reise ");
         invoice = editor.MoveLine(invoice, 2, -1);
 
@@ -101,7 +101,7 @@ public class ApplicationTests
     [Fact]
     public async Task LearnedProfileFillsTheNextInvoiceOfTheSameLayout()
     {
-        var reviewed = Sample.Invoice();
+        var reviewed = ApplicationSamples.Invoice();
         reviewed = reviewed with { Lines = [reviewed.Lines[0] with { Description = new DetectedField<string>("Beratung", 1, FieldStatus.Confirmed, DetectionMethod.UserInput, evidence: [Evidence("Beratung", 0.5)], userConfirmed: true) }] };
 
         var learned = new AutomaticMappingLearning().Learn(Analysis("a", 0), reviewed);
@@ -110,10 +110,10 @@ public class ApplicationTests
         var directory = TempDirectory();
         await new LocalMappingProfileStore(directory).SaveAsync(learned.Profile);
 
-        var next = Sample.Invoice();
+        var next = ApplicationSamples.Invoice();
         next = next with
         {
-            Header = next.Header with { InvoiceNumber = Sample.V("RE-2") },
+            Header = next.Header with { InvoiceNumber = ApplicationSamples.V("RE-2") },
             Seller = next.Seller with { Name = Detected.Missing<string>() },
             Buyer = next.Buyer with { Name = Detected.Missing<string>() },
             Lines = [next.Lines[0] with { Description = Detected.PdfText("Workshop", 0.95, "Workshop", Evidence("Workshop", 0.52)), Quantity = Detected.Missing<decimal>() }],
@@ -132,7 +132,7 @@ public class ApplicationTests
     [Fact]
     public async Task ProfileStoreSavesLoadsAndDeletes()
     {
-        var reviewed = Sample.Invoice();
+        var reviewed = ApplicationSamples.Invoice();
         var profile = new AutomaticMappingLearning().Learn(Analysis("a", 0), reviewed).Profile;
         var store = new LocalMappingProfileStore(TempDirectory());
 
@@ -169,14 +169,14 @@ public class ApplicationTests
 
     private static Invoice PaidInvoice()
     {
-        var invoice = Sample.Invoice();
-        var line = invoice.Lines[0] with { VatRate = Detected.Missing<decimal>(), VatCategory = Sample.V("O"), NetAmount = Sample.V(100m), UnitPrice = Sample.V(10m) };
+        var invoice = ApplicationSamples.Invoice();
+        var line = invoice.Lines[0] with { VatRate = Detected.Missing<decimal>(), VatCategory = ApplicationSamples.V("O"), NetAmount = ApplicationSamples.V(100m), UnitPrice = ApplicationSamples.V(10m) };
         return invoice with
         {
-            Header = invoice.Header with { Type = InvoiceType.ReceivedPaymentStatement, DetectedType = Sample.V(InvoiceType.ReceivedPaymentStatement) },
+            Header = invoice.Header with { Type = InvoiceType.ReceivedPaymentStatement, DetectedType = ApplicationSamples.V(InvoiceType.ReceivedPaymentStatement) },
             Lines = [line],
-            Totals = new MonetaryTotals(Sample.V(100m), Detected.Missing<decimal>(), Detected.Missing<decimal>(), Sample.V(100m), Sample.V(0m), Sample.V(100m), Sample.V(100m), Sample.V(0m)),
-            ReceivedPayments = [Sample.Payment()],
+            Totals = new MonetaryTotals(ApplicationSamples.V(100m), Detected.Missing<decimal>(), Detected.Missing<decimal>(), ApplicationSamples.V(100m), ApplicationSamples.V(0m), ApplicationSamples.V(100m), ApplicationSamples.V(100m), ApplicationSamples.V(0m)),
+            ReceivedPayments = [ApplicationSamples.Payment()],
         };
     }
 
@@ -215,7 +215,7 @@ public class ApplicationTests
         var document = Assert.Single(attached.SupportingDocuments);
         Assert.Equal(("application/pdf", InvoicePaymentStatementAttachment.FileNameValue), (document.MimeType.Value, document.FileName.Value));
         Assert.Empty(new InvoicePaymentStatementAttachment().ValidateBinding(attached));
-        var changed = attached with { Totals = attached.Totals with { PrepaidAmount = Sample.V(90m) } };
+        var changed = attached with { Totals = attached.Totals with { PrepaidAmount = ApplicationSamples.V(90m) } };
         Assert.Single(new InvoicePaymentStatementAttachment().ValidateBinding(changed));
         Assert.Throws<ArgumentException>(() => new InvoicePaymentStatementAttachment().Attach(invoice, statement, StatementPdf(["anderer Text"])));
     }

@@ -11,7 +11,7 @@ public class ValidationTests
     [Fact]
     public void CompleteInvoiceHasNoIssues()
     {
-        Assert.Empty(Validate(Sample.Invoice()));
+        Assert.Empty(Validate(ApplicationSamples.Invoice()));
     }
 
     public static TheoryData<string, string> Breaks => new()
@@ -32,18 +32,18 @@ public class ValidationTests
     [MemberData(nameof(Breaks))]
     public void EachValidatorGroupReportsItsRule(string rule, string code)
     {
-        var invoice = Sample.Invoice();
+        var invoice = ApplicationSamples.Invoice();
         invoice = rule switch
         {
-            "amounts" => invoice with { Totals = invoice.Totals with { TaxInclusiveAmount = Sample.V(1200m) } },
-            "tax" => invoice with { Seller = invoice.Seller with { VatId = Sample.V("DE12345") } },
-            "payment" => invoice with { Payment = invoice.Payment with { Iban = Sample.V("DE00370400440532013000") } },
-            "delivery" => invoice with { Header = invoice.Header with { DeliveryStreet = Sample.V<string?>("Lieferweg 2") } },
+            "amounts" => invoice with { Totals = invoice.Totals with { TaxInclusiveAmount = ApplicationSamples.V(1200m) } },
+            "tax" => invoice with { Seller = invoice.Seller with { VatId = ApplicationSamples.V("DE12345") } },
+            "payment" => invoice with { Payment = invoice.Payment with { Iban = ApplicationSamples.V("DE00370400440532013000") } },
+            "delivery" => invoice with { Header = invoice.Header with { DeliveryStreet = ApplicationSamples.V<string?>("Lieferweg 2") } },
             "timing" => invoice with { Header = invoice.Header with { DeliveryDate = Detected.Missing<DateOnly>() } },
             "address" => invoice with { Buyer = invoice.Buyer with { Address = invoice.Buyer.Address with { City = Detected.Missing<string>() } } },
-            "documents" => invoice with { SupportingDocuments = [new("D1", Sample.V("R1"), Sample.V("Vertrag"), Sample.V("vertrag.pdf"), Sample.V("text/plain"), PdfFixtures.TextPdf(["Vertrag"]))] },
-            "type" => invoice with { Header = invoice.Header with { Type = InvoiceType.Credit, DetectedType = Sample.V(InvoiceType.Credit) } },
-            "received" => invoice with { ReceivedPayments = [Sample.Payment() with { Received = new DetectedField<bool>(true, 0.95, FieldStatus.Detected, DetectionMethod.PdfText) }] },
+            "documents" => invoice with { SupportingDocuments = [new("D1", ApplicationSamples.V("R1"), ApplicationSamples.V("Vertrag"), ApplicationSamples.V("vertrag.pdf"), ApplicationSamples.V("text/plain"), PdfFixtures.TextPdf(["Vertrag"]))] },
+            "type" => invoice with { Header = invoice.Header with { Type = InvoiceType.Credit, DetectedType = ApplicationSamples.V(InvoiceType.Credit) } },
+            "received" => invoice with { ReceivedPayments = [ApplicationSamples.Payment() with { Received = new DetectedField<bool>(true, 0.95, FieldStatus.Detected, DetectionMethod.PdfText) }] },
             _ => invoice with { Header = invoice.Header with { InvoiceNumber = Detected.Missing<string>() } },
         };
 
@@ -53,8 +53,8 @@ public class ValidationTests
     [Fact]
     public void AmountIssuesPointAtReviewPaths()
     {
-        var invoice = Sample.Invoice();
-        var line = invoice.Lines[0] with { NetAmount = Sample.V(999m) };
+        var invoice = ApplicationSamples.Invoice();
+        var line = invoice.Lines[0] with { NetAmount = ApplicationSamples.V(999m) };
 
         var issues = new InvoiceAmountsValidator().Validate(invoice with { Lines = [line] });
 
@@ -65,8 +65,8 @@ public class ValidationTests
     [Fact]
     public void NotSubjectLinesNeedNoRateAndCarryNoTax()
     {
-        var invoice = Sample.Invoice();
-        var exempt = invoice.Lines[0] with { LineNumber = 2, VatRate = Detected.Missing<decimal>(), VatCategory = Sample.V("O") };
+        var invoice = ApplicationSamples.Invoice();
+        var exempt = invoice.Lines[0] with { LineNumber = 2, VatRate = Detected.Missing<decimal>(), VatCategory = ApplicationSamples.V("O") };
 
         var taxes = InvoiceTaxSummary.Build(invoice with { Lines = [invoice.Lines[0], exempt] });
 
@@ -76,25 +76,25 @@ public class ValidationTests
     [Fact]
     public void PaymentWithoutMonthNeedsNoMonthButAFutureMonthIsReported()
     {
-        var payment = Sample.Payment();
+        var payment = ApplicationSamples.Payment();
 
         Assert.Empty(InvoiceReceiptTiming.Validate(payment, new DateOnly(2026, 12, 1), "p"));
-        var monthly = payment with { PaymentDate = Detected.Missing<DateOnly>(), PaymentMonth = Sample.V("2027.01") };
+        var monthly = payment with { PaymentDate = Detected.Missing<DateOnly>(), PaymentMonth = ApplicationSamples.V("2027.01") };
         Assert.Equal(["RCV_MONTH_BEFORE_INVOICE"], InvoiceReceiptTiming.Validate(monthly, new DateOnly(2026, 12, 1), "p").Select(issue => issue.Code));
     }
 
     [Fact]
     public void AllocationCategoriesFollowTheirRateAndExemptionRules()
     {
-        var payment = Sample.Payment();
+        var payment = ApplicationSamples.Payment();
         var allocation = payment.Allocations[0];
-        var invoice = Sample.Invoice() with { Header = Sample.Invoice().Header with { Type = InvoiceType.ReceivedPaymentStatement } };
+        var invoice = ApplicationSamples.Invoice() with { Header = ApplicationSamples.Invoice().Header with { Type = InvoiceType.ReceivedPaymentStatement } };
         IEnumerable<string> Codes(ReceivedPaymentAllocation changed) =>
             new InvoiceReceivedPaymentsValidator().Validate(invoice with { ReceivedPayments = [payment with { Allocations = [changed] }] }).Select(issue => issue.Code);
 
-        Assert.Contains("po_rw_vat_category_rate_mismatch", Codes(allocation with { VatRate = Sample.V(19m) }));
-        Assert.Contains("po_rw_exemption_code_mismatch", Codes(allocation with { ExemptionReasonCode = Sample.V("N4") }));
-        var standard = allocation with { VatCategory = Sample.V("S"), VatRate = Sample.V(19m), TaxAmount = Sample.V(19m), GrossAmount = Sample.V(119m) };
+        Assert.Contains("po_rw_vat_category_rate_mismatch", Codes(allocation with { VatRate = ApplicationSamples.V(19m) }));
+        Assert.Contains("po_rw_exemption_code_mismatch", Codes(allocation with { ExemptionReasonCode = ApplicationSamples.V("N4") }));
+        var standard = allocation with { VatCategory = ApplicationSamples.V("S"), VatRate = ApplicationSamples.V(19m), TaxAmount = ApplicationSamples.V(19m), GrossAmount = ApplicationSamples.V(119m) };
         Assert.Contains("po_rw_exemption_not_allowed", Codes(standard));
         Assert.DoesNotContain("po_rw_vat_category_mismatch", Codes(standard));
     }
