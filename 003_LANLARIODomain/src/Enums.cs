@@ -157,5 +157,12 @@ public enum InvoiceType
     SelfBilledInvoice = SelfBilled,
     PartialConstructionInvoice = Partial,
     CreditNote = Credit,
-    Unknown = Unclear
+    Unknown = Unclear,
+    // 005's type labels: reverse charge and immediate invoices are standard invoices, reverse-charge
+    // credits are credit notes, and Other is the undecided type.
+    ReverseCharge = Standard,
+    Immediate = Standard,
+    ReverseChargeCredit = Credit,
+    CreditReverseCharge = Credit,
+    Other = Unclear
 }

@@ -493,4 +493,37 @@ internal partial class StringTable
     /// length here moves every later offset and the end of this range.
     /// </summary>
     public static string StringSlot747() { return StringCache[747] ?? Decode(747, 28328, 12); }
+
+    /// <summary>
+    /// The data block is not in the project. A placeholder of filler bytes reaches the end of slot
+    /// 747 (28340), so every getter returns filler text of its slot's length.
+    /// </summary>
+    static StringTable()
+    {
+        StringBytes = new byte[28340];
+        Array.Fill(StringBytes, (byte)'_');
+        StringCache = new string[748];
+    }
+
+    public static string LookupString748() => nameof(LookupString748);
+    public static string LookupString749() => nameof(LookupString749);
+    public static string LookupString750() => nameof(LookupString750);
+    public static string LookupString751() => nameof(LookupString751);
+    public static string LookupString752() => nameof(LookupString752);
+    public static string LookupString753() => nameof(LookupString753);
+    public static string LookupString754() => nameof(LookupString754);
+    public static string LookupString755() => nameof(LookupString755);
+    public static string LookupString756() => nameof(LookupString756);
+    public static string LookupString757() => nameof(LookupString757);
+    public static string LookupString758() => nameof(LookupString758);
+    public static string LookupString759() => nameof(LookupString759);
+    public static string LookupString760() => nameof(LookupString760);
+    public static string LookupString761() => nameof(LookupString761);
+    public static string LookupString762() => nameof(LookupString762);
+    public static string LookupString763() => nameof(LookupString763);
+    public static string LookupString764() => nameof(LookupString764);
+    public static string LookupString765() => nameof(LookupString765);
+    public static string LookupString766() => nameof(LookupString766);
+    public static string LookupString767() => nameof(LookupString767);
+    public static string LookupString768() => nameof(LookupString768);
 }

@@ -44,7 +44,7 @@ public sealed partial class InvoiceLineParser
                 var unitText = match.Groups["unit"].Value.Trim();
                 var unitCode = UnitCodeNormalizer.Normalize(unitText);
                 // An unrecognised unit keeps the row, carrying the raw text as an invalid field.
-                var unit = unitCode is null ? Detected.Invalid(unitText, DetectionMethod.TableLayout, businessTermId: "SEM02-unitCode") : Field(document, unitCode, unitText, "SEM02-unitCode");
+                var unit = unitCode is null ? Detected.Invalid<string>(unitText, DetectionMethod.TableLayout, businessTermId: "SEM02-unitCode") : Field(document, unitCode, unitText, "SEM02-unitCode");
                 var rate = match.Groups["vat"].Value.Trim();
                 var vatCategory = Semantic(vat, rate, 0.99);
                 lines.Add(new InvoiceLine(

@@ -382,9 +382,9 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         /// </summary>
         internal bool MatchesBlockGroup((PositionedText, CandidateRow, bool) other) =>
             other.Item3 && other.Item2.Name == Block.Item2.Name &&
-            other.Item2.GetText() == Block.Item2.GetText() &&
-            other.Item2.GetPattern() == Block.Item2.GetPattern() &&
-            other.Item2.GetSource() == Block.Item2.GetSource();
+            other.Item2.Text == Block.Item2.Text &&
+            other.Item2.Pattern == Block.Item2.Pattern &&
+            other.Item2.Source == Block.Item2.Source;
     }
 
     private sealed class SameRowChecker
@@ -396,7 +396,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         /// the name is not compared.
         /// </summary>
         internal bool IsSameRowValue(CandidateRow row) =>
-            row.GetText() == Rows[0].GetText() && row.GetPattern() == Rows[0].GetPattern() && row.GetSource() == Rows[0].GetSource();
+            row.Text == Rows[0].Text && row.Pattern == Rows[0].Pattern && row.Source == Rows[0].Source;
     }
 
     private sealed class CounterpartFinder

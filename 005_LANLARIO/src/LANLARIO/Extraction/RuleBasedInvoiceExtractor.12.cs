@@ -700,20 +700,14 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         }
     }
 
-    private sealed partial class FieldPairEnumerator : IEnumerable<(string, string)>, IEnumerable, IEnumerator<(string, string)>, IEnumerator, IDisposable
+    /// <summary>
+    /// Yields each label and value the pair pattern finds in the text, in text order.
+    /// </summary>
+    private static IEnumerable<(string, string)> EnumerateLabelValuePairs(string input)
     {
-        private int State;
-        private (string, string) CurrentPair;
-        private int ThreadId;
-        private string Input;
-        public string Label;
-        private IEnumerator Matches2;
-
-        [DebuggerHidden]
-        public FieldPairEnumerator(int state)
+        foreach (Match match in Regex.Matches(input, StringTable.StringSlot698()))
         {
-            State = state;
-            ThreadId = Environment.CurrentManagedThreadId;
+            yield return (match.Groups[1].Value.Trim(), match.Groups[2].Value.Trim());
         }
     }
 }

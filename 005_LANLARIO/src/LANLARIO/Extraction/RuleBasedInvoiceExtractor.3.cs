@@ -163,7 +163,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     {
         IReadOnlyList<PositionedText> lines = LineExtractor.GroupPageLines(analysis, true);
         // It falls back to raw page lines when grouping yields nothing.
-        if (lines.Count == 0) lines = analysis.Pages.SelectMany(page => page.Lines).ToArray();
+        if (lines.Count == 0) lines = analysis.Pages.SelectMany(page => page.Text.Split('\n').Select(new SyntheticLineFactory { Page = page }.CreateLine)).ToArray();
         var details = ApplyContactDetails(analysis, party, lines);
         // Details from ApplyContactDetails take precedence over the pattern search below.
         if (details != null) return details;

@@ -25,7 +25,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         var filtered = state.Analysis with { Pages = state.Analysis.Pages.Select(DelegateCache.Instance.PageWithFilteredElements).ToArray() }; state.Words = LineExtractor.GroupPageLines(filtered, true); state.Candidates = new List<(string, int, decimal, string)>(); state.AmountCandidates = new List<(string, decimal, string, PositionedText, double)>(); foreach (var word in state.Words)
         {
             var finder = new FieldLocationFinder(); finder.Resolver = state; finder.Anchor = word;
-            var label = Regex.Replace(finder.Anchor.Text().Trim(), StringTable.GetText181(), StringTable.GetText156(), RegexOptions.IgnoreCase);
+            var label = Regex.Replace(finder.Anchor.Text.Trim(), StringTable.GetText181(), StringTable.GetText156(), RegexOptions.IgnoreCase);
             var kind = (string?)null;  var priority = 1; if (Regex.IsMatch
             (
                 label,
@@ -60,14 +60,14 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
             // Accepted only when exactly one same-row word holds a parsable amount and a word in
             // the next row below contains that amount.
-            if (kind is null && Regex.IsMatch(label, StringTable.GetText191(), RegexOptions.IgnoreCase)) { var amountMatch = new AmountMatch(); var sameRow = state.Words.Where(finder.IsSameRowAnchor).ToArray(); if (sameRow.Length == 1 && TryParseAmount(Regex.Match(sameRow[0].Text(), StringTable.GetText192()).Groups[StringTable.GetText46()].Value, out amountMatch.Amount) && state.Words.Where(finder.IsNextRowBelow).Any(amountMatch.ContainsAmount)) { kind = StringTable.GetText183(); } }
+            if (kind is null && Regex.IsMatch(label, StringTable.GetText191(), RegexOptions.IgnoreCase)) { var amountMatch = new AmountMatch(); var sameRow = state.Words.Where(finder.IsSameRowAnchor).ToArray(); if (sameRow.Length == 1 && TryParseAmount(Regex.Match(sameRow[0].Text, StringTable.GetText192()).Groups[StringTable.GetText46()].Value, out amountMatch.Amount) && state.Words.Where(finder.IsNextRowBelow).Any(amountMatch.ContainsAmount)) { kind = StringTable.GetText183(); } }
 
             // This raises a total to the highest priority, 4, above the 3 set by the earlier total
             // rule.
             if (kind == StringTable.GetText187() && Regex.IsMatch(label, StringTable.GetText193(), RegexOptions.IgnoreCase)) { priority = 4; }
             if (kind is not null)
             {
-                var right = finder.Anchor.Right(); var match = Regex.Match(Regex.Replace(label, StringTable.GetText194(), StringTable.GetText156()), StringTable.GetText192(), RegexOptions.IgnoreCase);
+                var right = finder.Anchor.Right; var match = Regex.Match(Regex.Replace(label, StringTable.GetText194(), StringTable.GetText156()), StringTable.GetText192(), RegexOptions.IgnoreCase);
                 // For tax lines that pass this label test, have no '=' and have fewer than two
                 // matches of the count pattern, the inline amount is discarded so the value is
                 // taken from the row instead.
@@ -84,8 +84,8 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                     // The row fallback is used only when exactly one word qualifies. With none or
                     // several, the word is skipped rather than guessed.
                     var fallback = state.Words.Where(finder.IsAnchorRowNormalized).OrderBy(DelegateCache.Instance.CandidateWidth).ToArray(); if (fallback.Length != 1) { continue; }
-                    right = fallback[0].Right();
-                    match = Regex.Match(Regex.Replace(fallback[0].Text().Trim(), StringTable.GetText194(), StringTable.GetText156()), StringTable.GetText192(), RegexOptions.IgnoreCase);
+                    right = fallback[0].Right;
+                    match = Regex.Match(Regex.Replace(fallback[0].Text.Trim(), StringTable.GetText194(), StringTable.GetText156()), StringTable.GetText192(), RegexOptions.IgnoreCase);
                 }
 
                 var amountText = match.Groups[StringTable.GetText46()].Value;
@@ -102,7 +102,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         }
         // This second pass ignores labels and adds priority-1 tax candidates from any word
         // matching the VAT pattern.
-        foreach (var word in state.Words) { var vatMatch = Regex.Match(word.Text(), StringTable.GetText201(), RegexOptions.IgnoreCase); if (vatMatch.Success && TryParseAmount(vatMatch.Groups[StringTable.GetText202()].Value, out var vatAmount)) { state.Candidates.Add((StringTable.GetText185(), 1, vatAmount, vatMatch.Groups[StringTable.GetText202()].Value)); } }
+        foreach (var word in state.Words) { var vatMatch = Regex.Match(word.Text, StringTable.GetText201(), RegexOptions.IgnoreCase); if (vatMatch.Success && TryParseAmount(vatMatch.Groups[StringTable.GetText202()].Value, out var vatAmount)) { state.Candidates.Add((StringTable.GetText185(), 1, vatAmount, vatMatch.Groups[StringTable.GetText202()].Value)); } }
         // The fields found earlier are handed to ResolveField together with the collected
         // candidates.
         return (state.ResolveField(StringTable.GetText183(), StringTable.GetText119(), netAmount), state.ResolveField(StringTable.GetText185(), StringTable.GetText121(), taxAmount), state.ResolveField(StringTable.GetText187(), StringTable.GetText123(), totalAmount));
@@ -142,7 +142,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         var suppliedSeller = DetectParty(document, weak, SellerLinePattern(), SellerStreetPattern(), SellerPostalCityPattern(), VatIdPattern(), TaxNumberPattern(), StringTable.GetText204(), true); var acquiredBuyer = DetectParty(document, weak, BuyerLinePattern(), BuyerStreetPattern(), BuyerPostalCityPattern(), null, null, StringTable.GetText205(), false); suppliedSeller = ApplyTaxNumberFallback(document, suppliedSeller); suppliedSeller = ResolveVatParty(document, suppliedSeller, acquiredBuyer); suppliedSeller = EnrichPartyContact(document, suppliedSeller); var suppliedPayee = EnrichPaymentInfo(document, ExtractPaymentInformation(document, string.Join(StringTable.GetText134(), LineExtractor.GroupPageLines(document, true).Select(DelegateCache.Instance.CandidateTextK)) + StringTable.GetText134() + weak), strong + StringTable.GetText134() + weak); suppliedPayee = ResolvePaymentInformation(document, suppliedPayee, suppliedSeller, acquiredBuyer); suppliedPayee = ResolveBic(document, suppliedPayee, suppliedSeller, acquiredBuyer); var supplyPeriod = ExtractDates(document, strong.Length > 0 ? strong : weak); var references = ExtractInvoiceReferences(document, weak); var extractedLines = ReconcileLineItems(document, new InvoiceLineParser().Parse(document), strong, weak, net, tax, total); if (extractedLines.Count == 0) { extractedLines = ExtractInvoiceLines(document); } extractedLines = InferMissingVatRates(document, extractedLines); var taxBreakdown = GroupTaxBreakdowns(extractedLines);
         // Net and total each fill two slots, and the remaining amounts are always reported
         // missing.
-        var header = new InvoiceHeader(documentId, issueDate, supplyPeriod.Item1, supplyPeriod.Item2, supplyPeriod.Item3, currency); var totals = new MonetaryTotals(net, Detected.Missing<decimal>(), Detected.Missing<decimal>(), net, tax, total, Detected.Missing<decimal>(StringTable.GetText178()), total);
+        var header = new InvoiceHeader(documentId, issueDate, supplyPeriod.Item1, supplyPeriod.Item2, supplyPeriod.Item3, currency, InvoiceType.Standard); var totals = new MonetaryTotals(net, Detected.Missing<decimal>(), Detected.Missing<decimal>(), net, tax, total, Detected.Missing<decimal>(StringTable.GetText178()), total);
         return Task.FromResult(ApplyInvoiceTotals(document, InvoicePipeline.Enrich(document, new Invoice(header, suppliedSeller, acquiredBuyer, suppliedPayee, references, extractedLines, taxBreakdown, totals))));
     }
 
@@ -270,10 +270,10 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             sum += amount; sources.Add(amountText); var candidate = FindEvidence(document, amountText);
             if (candidate is not null)
             {
-                evidence.Add(candidate.GetEvidence());
-                if (candidate.GetSource() == TextElementSource.Selectable)
+                evidence.Add(candidate.Evidence);
+                if (candidate.Source == TextElementSource.Selectable)
                 {
-                    selectable = true; confidence = Math.Min(confidence, candidate.GetScore());
+                    selectable = true; confidence = Math.Min(confidence, candidate.Score);
                 }
             }
         }
@@ -315,9 +315,9 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         // Only selectable evidence caps the score. Example: 0.96 with a selectable element scoring
         // 0.85 gives 0.85, which is below 0.9 and so Ambiguous. With OCR or no evidence the score
         // stays at 0.96.
-        var candidate = FindEvidence(document, sourceText); var score = candidate is not null && candidate.GetSource() == TextElementSource.Selectable ? Math.Min(confidence, candidate.GetScore()) : confidence;
-        var method = candidate is not null && candidate.GetSource() == TextElementSource.Selectable ? DetectionMethod.SelectableTextParser : DetectionMethod.ProfileHeuristic;
-        return new(value, score, score >= 0.9 ? FieldStatus.Detected : FieldStatus.Ambiguous, method, sourceText, candidate is null ? [] : [candidate.GetEvidence()], false, businessTermId);
+        var candidate = FindEvidence(document, sourceText); var score = candidate is not null && candidate.Source == TextElementSource.Selectable ? Math.Min(confidence, candidate.Score) : confidence;
+        var method = candidate is not null && candidate.Source == TextElementSource.Selectable ? DetectionMethod.SelectableTextParser : DetectionMethod.ProfileHeuristic;
+        return new(value, score, score >= 0.9 ? FieldStatus.Detected : FieldStatus.Ambiguous, method, sourceText, candidate is null ? [] : [candidate.Evidence], false, businessTermId);
     }
     private static EvidenceCandidate? FindEvidence
     (
@@ -394,11 +394,11 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             }
         }
 
-        var street = row is null ? DetectStringField(document, text, streetPattern, null) : Detected.Missing<string>(); if (!street.HasValue) { if (!string.IsNullOrWhiteSpace(row?.GetText())) { street = CreateDetectedField(document, row.GetText(), row.GetText(), 0.86d, null); } }
-        var postalCode = postalCity.Success ? CreateDetectedField(document, postalCity.Groups[StringTable.GetText21()].Value.Trim(), postalCity.Groups[StringTable.GetText21()].Value.Trim(), 0.93d, null) : !string.IsNullOrWhiteSpace(row?.GetPattern()) ? CreateDetectedField(document, row.GetPattern(), row.GetPattern(), 0.86d, null) : Detected.Missing<string>();
-        var city = postalCity.Success ? CreateDetectedField(document, postalCity.Groups[StringTable.GetText19()].Value.Trim(), postalCity.Groups[StringTable.GetText19()].Value.Trim(), 0.93d, null) : !string.IsNullOrWhiteSpace(row?.GetSource()) ? CreateDetectedField(document, row.GetSource(), row.GetSource(), 0.86d, null) : Detected.Missing<string>();
+        var street = row is null ? DetectStringField(document, text, streetPattern, null) : Detected.Missing<string>(); if (!street.HasValue) { if (!string.IsNullOrWhiteSpace(row?.Text)) { street = CreateDetectedField(document, row.Text, row.Text, 0.86d, null); } }
+        var postalCode = postalCity.Success ? CreateDetectedField(document, postalCity.Groups[StringTable.GetText21()].Value.Trim(), postalCity.Groups[StringTable.GetText21()].Value.Trim(), 0.93d, null) : !string.IsNullOrWhiteSpace(row?.Pattern) ? CreateDetectedField(document, row.Pattern, row.Pattern, 0.86d, null) : Detected.Missing<string>();
+        var city = postalCity.Success ? CreateDetectedField(document, postalCity.Groups[StringTable.GetText19()].Value.Trim(), postalCity.Groups[StringTable.GetText19()].Value.Trim(), 0.93d, null) : !string.IsNullOrWhiteSpace(row?.Source) ? CreateDetectedField(document, row.Source, row.Source, 0.86d, null) : Detected.Missing<string>();
         // A name with no letters, or one that looks like a VAT ID, is dropped.
-        var country = !string.IsNullOrWhiteSpace(row?.GetLabel()) ? CreateDetectedField(document, row.GetLabel(), row.GetLabel(), 0.86d, null) : Detected.Missing<string>(); if (name.HasValue) { if (!name.Value.Any(char.IsLetter) || LooksLikeVatId(name.Value)) { name = Detected.Missing<string>(nameBusinessTermId); } }
+        var country = !string.IsNullOrWhiteSpace(row?.Label) ? CreateDetectedField(document, row.Label, row.Label, 0.86d, null) : Detected.Missing<string>(); if (name.HasValue) { if (!name.Value.Any(char.IsLetter) || LooksLikeVatId(name.Value)) { name = Detected.Missing<string>(nameBusinessTermId); } }
 
         // IDs are searched in grouped lines before plain text. DetectStringField keeps the first
         // non-generic match.

@@ -202,7 +202,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             return context.FirstParty with { VatId = Detected.Missing<string>(StringTable.GetText232()) };
         }
 
-        var resolved = pairs.Select(context.IsFirstRowLabel).ToArray();
+        var resolved = pairs.Select(context.ToResolvedRow).ToArray();
         context.LabeledRows = resolved
             .Where(DelegateCache.Instance.BuildLabelParts)
             .DistinctBy(DelegateCache.Instance.CandidateTextFirst)

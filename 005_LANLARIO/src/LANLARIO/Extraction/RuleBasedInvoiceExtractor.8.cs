@@ -107,17 +107,17 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         if (!payment.DueDate.UserConfirmed && payment.DueDate.Status != FieldStatus.Verified)
         {
             // The OCR pass only runs when some page has image artifacts.
-            if (analysis.Pages.Any(x => x.ImageArtifacts.Count > 0))
+            if (analysis.Pages.Any(x => x.OcrUsed))
             {
                 var words = LineExtractor.GroupPageLines(analysis, true);
                 var ocrDueDates = new List<(DetectedField<DateOnly> Field, PositionedText Label, PositionedText Value)>();
                 foreach (var label in words.Where(x => Regex.IsMatch(x.Text, @"(?i)^due$")))
                 {
-                    // The label's page is grouped again with its OCR text in place of its text and
-                    // with no image artifacts.
+                    // The label's page is grouped again with only the elements in the band below the
+                    // label.
                     var ocrWords = LineExtractor.GroupPageLines(analysis with
                     {
-                        Pages = analysis.Pages.Where(x => x.Number == label.PageNumber).Select(x => x with { ImageArtifacts = [], Text = x.OcrText ?? x.Text }).ToArray()
+                        Pages = analysis.Pages.Where(x => x.PageNumber == label.PageNumber).Select(new DueDateCandidate { Row = label }.WithElementsInRowBand).ToArray()
                     }, false);
                     // Every date-shaped word on that page is collected, and a value is taken only
                     // when there is exactly one.
@@ -148,7 +148,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                     {
                         // The evidence covers both the label word and the value word of every
                         // find.
-                        var evidence = ocrDueDates.SelectMany(x => new[] { x.Label, x.Value }).SelectMany(x => FindEvidence(analysis, x.Text)).Distinct().ToArray();
+                        var evidence = ocrDueDates.SelectMany(x => new[] { x.Label, x.Value }).SelectMany(new DueDateEvidenceCollector { Analysis = analysis }.FindPageEvidence).Distinct().ToArray();
                         payment = payment with { DueDate = new DetectedField<DateOnly>(
                             ocrDueDates[0].Field.Value,
                             0.84,
@@ -237,7 +237,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         if (distinctTerms.Length == 1)
         {
             var term = distinctTerms[0];
-            var evidence = term.Words.SelectMany(x => FindEvidence(analysis, x.Text)).Distinct().ToArray();
+            var evidence = term.Words.SelectMany(new DueDateEvidenceCollector { Analysis = analysis }.FindPageEvidence).Distinct().ToArray();
             payment = payment with { PaymentTerms = new DetectedField<string>(term.Value, 0.84, FieldStatus.Supported, DetectionMethod.GeometricInference, string.Join(StringTable.GetText134(), term.Words.Select(x => x.Text)), evidence, false, StringTable.GetText239()) };
         }
         else if (distinctTerms.Length > 1)

@@ -119,4 +119,16 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     private sealed record EvidenceCandidate(EvidenceReference Evidence, TextElementSource Source, double Score);
 
     private sealed record CandidateRow(string Name, string Text, string Pattern, string Source, string Label);
+
+    private struct AmountFieldContext
+    {
+        public DocumentAnalysis Document;
+        public IReadOnlyList<PositionedText> Items;
+    }
+
+    private struct ExtractionContext
+    {
+        public DocumentAnalysis Analysis;
+        public IReadOnlyList<PositionedText> Lines;
+    }
 }

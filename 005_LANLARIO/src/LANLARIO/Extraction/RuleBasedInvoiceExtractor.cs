@@ -43,7 +43,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             var row = elements
                 .Where(element => element.Bounds.Top <= rowTop + 0.005)
                 .OrderBy(element => element.Bounds.Left).ToArray();
-            var rowText = new PositionedText(anchor.PageNumber, row[0].Bounds.Left, rowTop, row.Max(element => element.Bounds.Right),
+            var rowText = new PositionedText(anchor.PageNumber, row[0].Bounds.Left, rowTop, row.Max(element => element.Bounds.Left + element.Bounds.Width),
                 string.Join(StringTable.GetText115(), row.Select(element => element.Text)));
             var match = Regex.Match(rowText.Text, StringTable.GetText116());
             if (match.Success)
