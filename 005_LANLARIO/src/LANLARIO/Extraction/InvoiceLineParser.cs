@@ -20,7 +20,7 @@ public sealed partial class InvoiceLineParser
     /// <summary>
     /// Used by TryDecimal whenever a dot is not the last separator in the number.
     /// </summary>
-    private static readonly CultureInfo Invariant = CultureInfo.GetCultureInfo("en-GB");
+    private static readonly CultureInfo Invariant = CultureInfo.GetCultureInfo("de-DE");
 
     public IReadOnlyList<InvoiceLine> Parse(DocumentAnalysis document)
     {

@@ -13,8 +13,8 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     {
         internal static readonly DelegateCache Instance = new();
 
-        internal static Func<Match, (string, PositionedText)>? CandidateSelector;
-        internal static Func<TextElement, bool>? ElementIsLabel;
+        internal Func<Match, (string, PositionedText)>? CandidateSelector;
+        internal Func<TextElement, bool>? ElementIsLabel;
 
         internal static Func<(PositionedText, Match), bool>? MatchSucceeded;
         internal static Func<(PositionedText, Match), (PositionedText, string)>? CandidateWithMatchedGroup;

@@ -377,7 +377,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     /// moved to the end, each letter A–Z becomes the two digits 10–35, and the number is valid when
     /// it leaves remainder 1 modulo 97. Only uppercase letters are read as letters.
     /// </summary>
-    private static bool IsValidIbanChecksum(string value)
+    internal static bool IsValidIbanChecksum(string value)
     {
         var length = value.Length;
         if (length < 15 || length > 34)
