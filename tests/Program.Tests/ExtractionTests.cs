@@ -77,6 +77,8 @@ public class ExtractionTests
     {
         var document = Document("ACME GmbH", "0");
         var preview = await new RuleBasedInvoiceExtractor().ExtractAsync(document);
+        // With the placeholder table the line count key is also the seller name key, so the count
+        // is grounded too (on the "0" line).
         var countKey = StringTable.StringSlot516();
         var buyerKey = StringTable.GetText125() + StringTable.StringSlot736();
         MappingResponse Response(MappingSource buyerSource) => new(true, StringTable.StringSlot503(),

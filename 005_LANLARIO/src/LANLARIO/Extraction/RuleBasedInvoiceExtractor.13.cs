@@ -101,7 +101,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
         internal bool DateSourceText((PositionedText, DetectedField<DateOnly>) item) => item.Item2.Status == FieldStatus.Invalid;
 
-        internal string MatchGroupValue(Match match) => match.Groups[StringTable.GetText17()].Value;
+        internal string MatchGroupValue(Match match) => match.Groups[StringTable.GetText46()].Value;
 
         // Contact details and VAT rates.
         internal bool CandidateIsRatePattern(PositionedText line) =>
@@ -189,7 +189,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         internal bool BuildLabelParts((PositionedText, Match) candidate) => candidate.Item2.Success;
 
         internal (PositionedText, string) CandidateTextFirst((PositionedText, Match) candidate) =>
-            (candidate.Item1, candidate.Item2.Groups[StringTable.GetText17()].Value.Trim());
+            (candidate.Item1, candidate.Item2.Groups[StringTable.GetText46()].Value.Trim());
 
         internal (PositionedText, string, bool, decimal) BuildLabelParts((PositionedText, string) candidate)
         {
