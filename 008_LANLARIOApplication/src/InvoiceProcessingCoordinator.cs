@@ -22,7 +22,7 @@ public sealed class InvoiceProcessingCoordinator
     /// workspace back to AwaitingReview.
     /// </summary>
     public ReviewWorkspace Revalidate(ReviewWorkspace workspace, Invoice invoice)
-    { ArgumentNullException.ThrowIfNull(workspace); ArgumentNullException.ThrowIfNull(invoice); invoice = InvoiceDescriptionIntegrity.Apply(workspace.Document, invoice); var next = workspace.rs(); next.Invoice = invoice; next.BusinessIssues = _businessValidator.Validate(invoice); next.State = InvoiceJobState.AwaitingReview; return next; }
+    { ArgumentNullException.ThrowIfNull(workspace); ArgumentNullException.ThrowIfNull(invoice); invoice = InvoiceDescriptionIntegrity.Apply(workspace.Document, invoice); var next = workspace with { Invoice = invoice, BusinessIssues = _businessValidator.Validate(invoice), State = InvoiceJobState.AwaitingReview }; return next; }
 
     public async Task<ReviewWorkspace> PrepareReviewAsync(Stream pdfStream, CancellationToken cancellationToken = default)
     {
@@ -57,10 +57,10 @@ public sealed class InvoiceProcessingCoordinator
                 profile = adapter.Apply(document, invoice, profiles);
                 invoice = profile.Invoice;
             }
-            catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
+            catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or System.Text.Json.JsonException or InvalidDataException)
             {
-                // Only I/O, access and JSON failures fall back to the unmapped invoice marked
-                // PROFILE_UNAVAILABLE. Other exceptions propagate.
+                // Only I/O, access, JSON and invalid profile file failures fall back to the
+                // unmapped invoice marked PROFILE_UNAVAILABLE. Other exceptions propagate.
                 profile = new(invoice, null, Array.Empty<string>(), Array.Empty<string>(), "PROFILE_UNAVAILABLE");
             }
         }
