@@ -34,20 +34,26 @@ public partial class App : Avalonia.Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            var profiles = new LocalMappingProfileStore(Path.Combine(AppDataDirectory, "profiles"));
-            var coordinator = new InvoiceProcessingCoordinator(
-                new PdfPigAnalyzer(),
-                new SourceGroundedInvoiceExtractor(new LocalMappingWorkerClient(WorkerAssetLocations.Python, WorkerAssetLocations.MappingWorker), new RuleBasedInvoiceExtractor()),
-                new InvoiceBusinessValidator(),
-                new PaddleOcrWorkerClient(WorkerAssetLocations.Python, WorkerAssetLocations.OcrWorker, WorkerAssetLocations.OcrModels, WorkerAssetLocations.OcrModels),
-                profiles);
-            var window = new MainWindow(coordinator, CreateCommercialAccess(), new Uri("https://shop.example/pages/premium.html#account"), profiles);
+            var window = CreateMainWindow();
             desktop.MainWindow = window;
             StartupTimingReporter.MarkReportStart();
             window.Opened += (_, _) => StartupTimingReporter.PostReport();
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>Builds the coordinator with its analyzer, extractor, validator, OCR engine and profile store, and the window.</summary>
+    internal static MainWindow CreateMainWindow()
+    {
+        var profiles = new LocalMappingProfileStore(Path.Combine(AppDataDirectory, "profiles"));
+        var coordinator = new InvoiceProcessingCoordinator(
+            new PdfPigAnalyzer(),
+            new SourceGroundedInvoiceExtractor(new LocalMappingWorkerClient(WorkerAssetLocations.Python, WorkerAssetLocations.MappingWorker), new RuleBasedInvoiceExtractor()),
+            new InvoiceBusinessValidator(),
+            new PaddleOcrWorkerClient(WorkerAssetLocations.Python, WorkerAssetLocations.OcrWorker, WorkerAssetLocations.OcrModels, WorkerAssetLocations.OcrModels),
+            profiles);
+        return new MainWindow(coordinator, CreateCommercialAccess(), new Uri("https://shop.example/pages/premium.html#account"), profiles);
     }
 
     private static string AppDataDirectory =>
