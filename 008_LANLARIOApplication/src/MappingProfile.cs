@@ -22,9 +22,9 @@ public static class MappingProfileFields
         var fields = new List<MappingProfileField>();
         Add("Invoice.",
             "Number=Faktura;Invoice.number=Fakturanr;InvoiceTypeCode=TypeCode;Invoice.invoiceTypeCode=Fakturatyp;InvoiceDate=Datum;Invoice.issueDate=Fakturadatum;DueDate=Förfallodatum;Invoice.dueDate=Förfallodatum;InvoicePeriod=Period;Invoice.invoicePeriod=Levereransperiod;Currency=Valuta;Invoice.currency=Valuta", ref fields);
-        foreach (var path in new[] { nameof(LANLARIO.Domain.Invoice.Supplier), nameof(LANLARIO.Domain.Invoice.Customer) })
+        foreach (var path in new[] { nameof(LANLARIO.Domain.Invoice.Seller), nameof(LANLARIO.Domain.Invoice.Buyer) })
         {
-            var label = path == nameof(LANLARIO.Domain.Invoice.Supplier) ? "Säljare" : "Köpare";
+            var label = path == nameof(LANLARIO.Domain.Invoice.Seller) ? "Säljare" : "Köpare";
             var prefix = path + ".";
             var partyMap =
                 $"EndpointId={label}-ID;{label}-ID=Organisationsnummer;{label}-VAT=Momsnr;Name={label};Party.name={label};LegalName=Rättsligt namn;Party.legalName=Rättsligt namn;Phone=Telefon;Party.phone={label} telefon;Email=E-post;Party.email={label} e-post;Address1=Gatuadress;Address.line1=Gatuadress;Address2=Adressrad 2;Address.line2=Adressrad 2;PostalCode=Postnr;Address.postalCode=Postnummer;City=Ort;Address.city=Ort;CountryCode=Landkod;Address.countryCode={label} landkod";
@@ -44,10 +44,9 @@ public static class MappingProfileFields
         // property along the way.
         if (!All.Any(field => field.Path == path)) return null;
         var item = path.StartsWith("Line.", StringComparison.Ordinal) ? (object?)invoice.Lines.ElementAtOrDefault(line) ?? invoice : invoice;
-        var components = path.StartsWith("Line.", StringComparison.Ordinal) ? path[8..].Split('.') : path.Split('.');
-        foreach (var component in components)
+        foreach (var component in Components(path))
         {
-            var next = item?.GetType().GetProperty(component)?.GetValue(item);
+            var next = item?.GetType().GetProperty(component, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)?.GetValue(item);
             if (next is null) return null;
             item = next;
         }
@@ -71,8 +70,8 @@ public static class MappingProfileFields
     public static string Display(object? field) => field switch
     {
         DetectedField<string> f when f.HasValue => f.Value!,
-        DetectedField<DateOnly> f when f.HasValue => f.Value!.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-        DetectedField<decimal> f when f.HasValue => f.Value!.Value.ToString(CultureInfo.GetCultureInfo("sv-SE")),
+        DetectedField<DateOnly> f when f.HasValue => f.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+        DetectedField<decimal> f when f.HasValue => f.Value.ToString(CultureInfo.GetCultureInfo("sv-SE")),
         _ => string.Empty
     };
 
@@ -104,18 +103,26 @@ public static class MappingProfileFields
             var lines = invoice.Lines.ToArray();
             if (line < 0 || line >= lines.Length) throw new ArgumentException("Raden kan inte ändras.");
             // Lines are copied into a new array so the original invoice keeps its own line list.
-            lines[line] = (InvoiceLine)Set(lines[line], path[8..].Split('.'), replacement);
+            lines[line] = (InvoiceLine)Set(lines[line], Components(path), replacement);
             return invoice with { Lines = lines };
         }
-        return (Invoice)Set(invoice, path.Split('.'), replacement);
+        return (Invoice)Set(invoice, Components(path), replacement);
     }
+
+    /// <summary>
+    /// Property names below the object a path starts from: "Line." paths start at the invoice line
+    /// and "Invoice." paths at the invoice itself, so the prefix is dropped. Names match in any
+    /// letter case, so "Seller.Address.postalCode" reaches Seller.Address.PostalCode.
+    /// </summary>
+    private static string[] Components(string path) =>
+        (path.StartsWith("Line.", StringComparison.Ordinal) ? path[5..] : path.StartsWith("Invoice.", StringComparison.Ordinal) ? path[8..] : path).Split('.');
 
     public static string Comparable(Invoice invoice, string path, int line = 0)
     {
         var field = Get(invoice, path, line);
         // Amounts compare in a fixed two-decimal invariant form, so 1234.5 gives "1234.50"
         // whatever the display culture.
-        if (field is DetectedField<decimal> { HasValue: true } number) return number.Value!.Value.ToString("0.00", CultureInfo.InvariantCulture);
+        if (field is DetectedField<decimal> { HasValue: true } number) return number.Value.ToString("0.00", CultureInfo.InvariantCulture);
         var display = Display(field);
         if (display.Length == 0) return display;
         // Sends the displayed text back through Set so the result gets the same normalization as a
@@ -144,7 +151,7 @@ public static class MappingProfileFields
         };
         // Callers reach this only after Get resolved the same path, so every component names a
         // public property.
-        var property = node.GetType().GetProperty(components[0], BindingFlags.Instance | BindingFlags.Public)!;
+        var property = node.GetType().GetProperty(components[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)!;
         property.SetValue(node, components.Length == 1 ? replacement : Set(property.GetValue(node)!, components[1..], replacement));
         return node;
     }

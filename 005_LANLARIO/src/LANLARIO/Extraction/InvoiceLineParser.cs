@@ -20,7 +20,7 @@ public sealed partial class InvoiceLineParser
     /// <summary>
     /// Used by TryDecimal whenever a dot is not the last separator in the number.
     /// </summary>
-    private static readonly CultureInfo Invariant = CultureInfo.GetCultureInfo("en-GB");
+    private static readonly CultureInfo Invariant = CultureInfo.GetCultureInfo("de-DE");
 
     public IReadOnlyList<InvoiceLine> Parse(DocumentAnalysis document)
     {
@@ -44,7 +44,7 @@ public sealed partial class InvoiceLineParser
                 var unitText = match.Groups["unit"].Value.Trim();
                 var unitCode = UnitCodeNormalizer.Normalize(unitText);
                 // An unrecognised unit keeps the row, carrying the raw text as an invalid field.
-                var unit = unitCode is null ? Detected.Invalid(unitText, DetectionMethod.TableLayout, businessTermId: "SEM02-unitCode") : Field(document, unitCode, unitText, "SEM02-unitCode");
+                var unit = unitCode is null ? Detected.Invalid<string>(unitText, DetectionMethod.TableLayout, businessTermId: "SEM02-unitCode") : Field(document, unitCode, unitText, "SEM02-unitCode");
                 var rate = match.Groups["vat"].Value.Trim();
                 var vatCategory = Semantic(vat, rate, 0.99);
                 lines.Add(new InvoiceLine(
