@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Security.Cryptography;
 using App.Updates;
+using Velopack.Locators;
 
 namespace Program.Tests;
 
@@ -41,6 +42,18 @@ public sealed class UpdatesTests : IAsyncLifetime
         var asset = Assert.Single(parsed.Assets);
         Assert.Equal("1.0.1", asset.Version.ToString());
         Assert.Equal(new FileInfo(Path.Combine(feed, asset.FileName)).Length, asset.Size);
+    }
+
+    [Fact]
+    public async Task UpdateServiceCheckReportsOfferedVersion()
+    {
+        using var updater = new AppUpdater(new UpdateConfig("linux", baseUri, File.ReadAllText(Path.Combine(feed, "update-public.pem"))), null,
+            new TestVelopackLocator(PdfBrand.AppInstanceId, "1.0.0", Directory.CreateTempSubdirectory().FullName, null));
+
+        var result = await updater.CheckAsync();
+
+        Assert.Equal("1.0.1", result!.a());
+        Assert.Equal(new FileInfo(Path.Combine(feed, "LANLARIO-1.0.1-full.nupkg")).Length, result.b());
     }
 
     [Fact]
@@ -86,6 +99,24 @@ public sealed class UpdatesTests : IAsyncLifetime
 
 public sealed class ConsoleRequestTests
 {
+    [Fact]
+    public void TrayOnlyStartReturnsAfterTheSealCheck()
+    {
+        try
+        {
+            // A build from source has no seal catalogue: the plain check passes, the strict one
+            // (tray-start flag) fails with exit code 2; neither opens a window.
+            App.Updates.Program.Main([AppPublicApiLiterals.TrayOnlyArgument]);
+            Assert.Equal(0, Environment.ExitCode);
+            App.Updates.Program.Main([AppPublicApiLiterals.TrayStartArgument, AppPublicApiLiterals.TrayOnlyArgument]);
+            Assert.Equal(2, Environment.ExitCode);
+        }
+        finally
+        {
+            Environment.ExitCode = 0;
+        }
+    }
+
     [Fact]
     public void UninstallRequestRemovesUserDataAndKeepsWorkers()
     {

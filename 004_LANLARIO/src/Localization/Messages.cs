@@ -46,7 +46,8 @@ internal partial class Messages
     public static string cc() => nameof(cc);
     public static string cd() => nameof(cd);
     public static string cE() => nameof(cE);
-    public static string cf() => nameof(cf);
+    // Dates it writes are read back by TryParseDate, so it is the review date format.
+    public static string cf() => ReviewDateFormat();
     public static string CH() => nameof(CH);
     public static string Charge => ChargeValue();
     public static string ChargeBasis() => nameof(ChargeBasis);
