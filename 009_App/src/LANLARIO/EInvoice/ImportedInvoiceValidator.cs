@@ -8,7 +8,7 @@ namespace LANLARIO.EInvoice;
 
 public sealed class ImportedInvoiceValidator(string javaExecutable, string workerJar)
 {
-    public async Task<TechnicalValidationResult> ValidateAsync(EInvoiceOriginal original, CancellationToken cancellationToken = default)
+    public Task<TechnicalValidationResult> ValidateAsync(EInvoiceOriginal original, CancellationToken cancellationToken = default)
     {
         // Plain XML is read first and the result discarded; only what Read throws or does matters
         // here.
@@ -17,14 +17,26 @@ public sealed class ImportedInvoiceValidator(string javaExecutable, string worke
             _ = new EInvoiceReader().Read(original.CopyBytes());
         }
 
+        // Only .zugferd is written as PDF; every other extension goes over as XML.
+        // Caps the worker at two minutes even if the caller never cancels.
+        return RunWorkerAsync(javaExecutable, [workerJar], "ValidateZUGFeRDTechnical",
+            Path.GetExtension(original.FileName).Equals(".zugferd", StringComparison.OrdinalIgnoreCase) ? "validation.pdf" : "validation.xml",
+            original.CopyBytes(), TimeSpan.FromMinutes(2), cancellationToken);
+    }
+
+    /// <summary>
+    /// Runs the validator worker (java -jar with the given arguments) on the content written to a
+    /// fresh folder under fileName, with one request line for action, and reads its report.
+    /// </summary>
+    internal static async Task<TechnicalValidationResult> RunWorkerAsync(string javaExecutable, string[] jarArguments, string action, string fileName, byte[] content, TimeSpan timeout, CancellationToken cancellationToken)
+    {
         // A fresh GUID folder per call keeps concurrent validations apart.
         var root = Path.Combine(Path.GetTempPath(), "lanlario-einvoice", "validation", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(root);
-        // Only .zugferd is written as PDF; every other extension goes over as XML.
-        var path = Path.Combine(root, Path.GetExtension(original.FileName).Equals(".zugferd", StringComparison.OrdinalIgnoreCase) ? "validation.pdf" : "validation.xml");
+        var path = Path.Combine(root, fileName);
         try
         {
-            await File.WriteAllBytesAsync(path, original.CopyBytes(), cancellationToken).ConfigureAwait(false);
+            await File.WriteAllBytesAsync(path, content, cancellationToken).ConfigureAwait(false);
             var info = new ProcessStartInfo(javaExecutable)
             {
                 UseShellExecute = false,
@@ -35,11 +47,10 @@ public sealed class ImportedInvoiceValidator(string javaExecutable, string worke
                 StandardInputEncoding = new UTF8Encoding(false)
             };
             info.ArgumentList.Add("-jar");
-            info.ArgumentList.Add(workerJar);
+            foreach (var argument in jarArguments) info.ArgumentList.Add(argument);
             using var process = new Process { StartInfo = info };
             using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-            // Caps the worker at two minutes even if the caller never cancels.
-            linked.CancelAfter(TimeSpan.FromMinutes(2));
+            linked.CancelAfter(timeout);
             if (!process.Start())
             {
                 throw new IOException("The validation process could not be started.");
@@ -50,7 +61,7 @@ public sealed class ImportedInvoiceValidator(string javaExecutable, string worke
                 // cannot stall the worker.
                 var stdout = process.StandardOutput.ReadToEndAsync(linked.Token);
                 var stderr = process.StandardError.ReadToEndAsync(linked.Token);
-                await process.StandardInput.WriteLineAsync(JsonSerializer.Serialize(new ValidatorRequest("1", "ValidateZUGFeRDTechnical", path), ProtocolJsonContext.Default.ValidatorRequest).AsMemory(), linked.Token).ConfigureAwait(false);
+                await process.StandardInput.WriteLineAsync(JsonSerializer.Serialize(new ValidatorRequest("1", action, path), ProtocolJsonContext.Default.ValidatorRequest).AsMemory(), linked.Token).ConfigureAwait(false);
                 process.StandardInput.Close();
                 await process.WaitForExitAsync(linked.Token).ConfigureAwait(false);
                 _ = await stderr.ConfigureAwait(false);
