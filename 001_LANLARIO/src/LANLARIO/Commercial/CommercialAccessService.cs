@@ -82,10 +82,9 @@ public sealed class CommercialAccessService
         if (license is not null) return new EntitlementService(license).Check(feature);
         // A successful online refresh replaces the cached session before the entitlement check.
         if (_licenseManager is not null) { _session = await _licenseManager.LoadAndRefreshAsync(cancellationToken, false).ConfigureAwait(false); if (_session is not null) return new EntitlementService(_session.License).Check(feature); }
-        // A synthetic free license in the Trial state decides whether the feature is available
-        // without a license at all. The trial counter is consulted only for features the free
-        // edition allows.
-        var license2 = new LocalLicense("", ProductEdition.Free, LicenseType.Free, LicenseState.Trial, DateTimeOffset.MinValue, null, null, null, new HashSet<ProductFeature>(), BillingInterval.Unspecified);
+        // A synthetic free license decides whether the feature is available without a license at
+        // all. The trial counter is consulted only for features the free edition allows.
+        var license2 = new LocalLicense("", ProductEdition.Free, LicenseType.Free, LicenseState.NotActivated, DateTimeOffset.MinValue, null, null, null, new HashSet<ProductFeature>(), BillingInterval.Unspecified);
         var feature2 = new EntitlementService(license2).Check(feature);
         if (!feature2.Allowed) return feature2;
         var trial = await _trialService.GetStatusAsync(cancellationToken).ConfigureAwait(false);
