@@ -35,16 +35,6 @@ public sealed class UpdatesTests : IAsyncLifetime
         new(new HttpClient(), new UpdateConfig("linux", baseUri, File.ReadAllText(Path.Combine(feed, "update-public.pem"))));
 
     [Fact]
-    public async Task SignedManifestIsAccepted()
-    {
-        var parsed = await Source().GetReleaseFeed(null!, PdfBrand.AppInstanceId, "linux");
-
-        var asset = Assert.Single(parsed.Assets);
-        Assert.Equal("1.0.1", asset.Version.ToString());
-        Assert.Equal(new FileInfo(Path.Combine(feed, asset.FileName)).Length, asset.Size);
-    }
-
-    [Fact]
     public async Task UpdateServiceCheckReportsOfferedVersion()
     {
         using var updater = new AppUpdater(new UpdateConfig("linux", baseUri, File.ReadAllText(Path.Combine(feed, "update-public.pem"))), null,

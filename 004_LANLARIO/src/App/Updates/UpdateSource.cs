@@ -39,7 +39,7 @@ internal sealed class UpdateSource : IUpdateSource
         _index = new Dictionary<string, VelopackAsset>(StringComparer.Ordinal);
     }
 
-    public async Task<VelopackAssetFeed> GetReleaseFeed(IVelopackLogger logger, string? appId, string channel,
+    public async Task<VelopackAssetFeed> GetReleaseFeed(IVelopackLogger logger, string appId, string channel,
         Guid? stagingId = null, VelopackAsset? latestLocalRelease = null)
     {
         // Cross-upgrade consistency:
