@@ -11,7 +11,6 @@ public enum FieldStatus
 
     // Other spellings the parts use for the same states.
     NotFound = Missing,
-    EvidenceNotFound = Missing,
     MissingRequired = Missing,
     Absent = Missing,
     NeedsManualInput = Missing,

@@ -53,8 +53,9 @@ internal static class EInvoiceValidator
     /// </summary>
     public const string MissingExpected = "Reason";
 
-    // Number format of the BT-109 message.
-    public const string CultureId = "de-DE";
+    // Number format of the BT-109 message. The culture is not in the project; the invariant
+    // culture ("") keeps the format fixed without naming one.
+    public const string CultureId = "";
     public const string Standard2 = "N2";
 
     // Document totals.

@@ -5,12 +5,7 @@ namespace LANLARIO.Application;
 public enum EInvoiceProfile
 {
     ZugferdEn16931,
-    XRechnungUbl,
-
-    // Other spellings the parts use for the same profiles.
-    XRechnung = XRechnungUbl,
-    XRechnung30 = XRechnungUbl,
-    XInvoiceCii = ZugferdEn16931
+    XRechnungUbl
 }
 
 public interface IInvoiceBusinessValidator
