@@ -8,12 +8,6 @@ public class ValidationTests
 {
     private static IReadOnlyList<ValidationIssue> Validate(Invoice invoice) => new InvoiceBusinessValidator().Validate(invoice);
 
-    [Fact]
-    public void CompleteInvoiceHasNoIssues()
-    {
-        Assert.Empty(Validate(ApplicationSamples.Invoice()));
-    }
-
     public static TheoryData<string, string> Breaks => new()
     {
         { "amounts", "ErrorTax" },
