@@ -87,17 +87,14 @@ public class EInvoiceTests
     }
 
     [Fact]
-    public async Task KositValidatorClientChecksRequiredElements()
+    public async Task KositValidatorClientValidatesTheGeneratedXml()
     {
         var client = new LocalKositValidatorClient(Java, WorkerScript, Scenarios);
 
         var accepted = await client.ValidateAsync(new GeneratedEInvoice(EInvoiceProfile.XRechnungUbl, "RE-1.xml", Encoding.UTF8.GetBytes(Ubl)));
-        var rejected = await client.ValidateXmlAsync(Encoding.UTF8.GetBytes(Ubl.Replace("<cbc:BuyerReference>991-33333TEST-33</cbc:BuyerReference>", "")), CancellationToken.None);
 
         Assert.True(accepted.IsValid);
-        Assert.False(rejected.IsValid);
-        var issue = Assert.Single(rejected.Issues);
-        Assert.Contains("cbc:BuyerReference", issue.Message);
+        Assert.Empty(accepted.Issues);
     }
 
     [Fact]

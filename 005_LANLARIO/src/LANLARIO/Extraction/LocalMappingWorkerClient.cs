@@ -11,18 +11,11 @@ namespace LANLARIO.Extraction;
 /// Runs the mapping worker process: one request line (the document's numbered text lines) on
 /// stdin, one JSON answer line on stdout.
 /// </summary>
-public sealed class LocalMappingWorkerClient(
-    string pythonExecutable,
-    string workerScript,
-    TimeSpan? timeout = null) : IInvoiceMappingWorker
+public sealed class LocalMappingWorkerClient(string pythonExecutable, string workerScript) : IInvoiceMappingWorker
 {
-    private static readonly TimeSpan DefaultTimeout = TimeSpan.FromMinutes(2);
+    private static readonly TimeSpan Timeout = TimeSpan.FromMinutes(2);
     private readonly string _pythonExecutable = Validated(pythonExecutable, nameof(pythonExecutable));
     private readonly string _workerScript = Path.GetFullPath(Validated(workerScript, nameof(workerScript)));
-    /// <summary>
-    /// A null timeout means two minutes, and zero or negative values are rejected.
-    /// </summary>
-    private readonly TimeSpan _timeout = Positive(timeout ?? DefaultTimeout, nameof(timeout));
 
     public async Task<MappingResponse> MapAsync(DocumentAnalysis document, CancellationToken cancellationToken = default)
     {
@@ -34,7 +27,7 @@ public sealed class LocalMappingWorkerClient(
         using var process = new SafeWorkerProcess { StartInfo = StartInfo() };
         if (!process.Start()) throw new InvalidOperationException("Mapping worker did not start.");
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-        cts.CancelAfter(_timeout);
+        cts.CancelAfter(Timeout);
         try
         {
             var errorTask = process.ReadBoundedAsync(process.StandardError, 256 * 1024, cts.Token);
@@ -91,7 +84,4 @@ public sealed class LocalMappingWorkerClient(
 
     private static string Validated(string value, string parameter) =>
         string.IsNullOrWhiteSpace(value) ? throw new ArgumentException("Mapping worker setting is empty.", parameter) : value.Trim();
-
-    private static TimeSpan Positive(TimeSpan value, string parameter) =>
-        value > TimeSpan.Zero ? value : throw new ArgumentOutOfRangeException(parameter);
 }

@@ -701,13 +701,13 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     }
 
     /// <summary>
-    /// Yields each label and value the pair pattern finds in the text, in text order.
+    /// Yields each VAT ID VatIdPattern finds in the text with the text it matched, in text order.
     /// </summary>
     private static IEnumerable<(string, string)> EnumerateLabelValuePairs(string input)
     {
-        foreach (Match match in Regex.Matches(input, StringTable.StringSlot698()))
+        foreach (Match match in VatIdPattern().Matches(input))
         {
-            yield return (match.Groups[1].Value.Trim(), match.Groups[2].Value.Trim());
+            yield return (match.Groups["value"].Value, match.Value.Trim());
         }
     }
 }

@@ -54,8 +54,11 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
         internal bool PageHasAnyElement(DocumentPage page) => page.Elements.Count > 0;
 
+        /// <summary>
+        /// Cells holding the slash date pattern the caller then reads them with.
+        /// </summary>
         internal bool IsLowConfidenceSingle(PositionedText cell) =>
-            Regex.IsMatch(cell.Text, StringTable.StringSlot701(), RegexOptions.IgnoreCase);
+            Regex.IsMatch(cell.Text, StringTable.GetText136(), RegexOptions.IgnoreCase);
 
         internal string CandidateTextCopy(PositionedText cell) => cell.Text;
 
@@ -92,8 +95,11 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
         internal bool DateFieldIsConfirmedThird(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
 
+        /// <summary>
+        /// The issue-date pattern the caller sets just before.
+        /// </summary>
         internal bool CandidateMatchesDatePattern(PositionedText cell) =>
-            Regex.IsMatch(cell.Text, StringTable.StringSlot702(), RegexOptions.IgnoreCase);
+            Regex.IsMatch(cell.Text, StringTable.GetText143(), RegexOptions.IgnoreCase);
 
         internal bool BuildLabelParts((PositionedText, DetectedField<DateOnly>) item) => item.Item2.HasValue;
 
@@ -104,8 +110,12 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         internal string MatchGroupValue(Match match) => match.Groups[StringTable.GetText46()].Value;
 
         // Contact details and VAT rates.
+        /// <summary>
+        /// A contact field line: the pattern of ContactFieldPattern, which the caller reads the block's
+        /// lines with.
+        /// </summary>
         internal bool CandidateIsRatePattern(PositionedText line) =>
-            Regex.IsMatch(line.Text, StringTable.StringSlot703(), RegexOptions.IgnoreCase);
+            Regex.IsMatch(line.Text, StringTable.GetText309(), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         internal double CandidateDistance(PositionedText line) => line.Top;
 
@@ -147,7 +157,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         internal string EvidenceTextCopy(EvidenceReference evidence) => evidence.Text;
 
         internal decimal? MatchAmountNullable((PositionedText, Match) candidate) =>
-            TryParseAmount(candidate.Item2.Groups[StringTable.GetText172()].Value, out var amount) ? amount : null;
+            TryParseAmount(candidate.Item2.Groups[StringTable.GetText46()].Value, out var amount) ? amount : null;
 
         // Header, parties and tax breakdowns.
         /// <summary>
