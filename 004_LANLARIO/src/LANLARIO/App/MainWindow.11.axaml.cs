@@ -9,7 +9,7 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Avalonia.Controls.Window
 {
-    private static partial class ContentBuilder
+    private partial class ContentBuilder
     {
         public static object BuildContent2(IServiceProvider serviceProvider)
         {

@@ -10,7 +10,7 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Window
 {
-    private static partial class ContentBuilder
+    private partial class ContentBuilder
     {
         /// <summary>
         /// Builds one payment card. Every binding has no source, so it resolves against the

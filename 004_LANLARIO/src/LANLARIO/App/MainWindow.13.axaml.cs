@@ -9,7 +9,7 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Window
 {
-    private static partial class ContentBuilder
+    private partial class ContentBuilder
     {
         /// <summary>
         /// Builds a new edit panel for one payment allocation on every call. No binding names a

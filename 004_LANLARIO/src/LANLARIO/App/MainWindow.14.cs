@@ -210,8 +210,7 @@ public sealed partial class MainWindow : Window
             public object? GetService(Type serviceType) => serviceType == typeof(MainWindow) ? RootObject : null;
         }
 
-        private static Context CreateContext(IServiceProvider serviceProvider)
-            => serviceProvider as Context ?? new Context((MainWindow)serviceProvider.GetService(typeof(MainWindow))!);
+        private static Context CreateContext(IServiceProvider serviceProvider) => (Context)serviceProvider;
 
         internal static FuncDataTemplate<T> Template<T>(MainWindow window, Func<IServiceProvider, object> build)
             => new((_, _) => (Control)build(new Context(window)));

@@ -119,7 +119,7 @@ public sealed partial class MainWindow : Window
                 Margin = new Thickness(0, 0, 5, 3),
                 Padding = new Thickness(7, 2)
             };
-            locate.Click += new IssueGroupHandler { issueGroup = group, owner = this }.NavigateToIssue;
+            locate.Click += (_, _) => NavigateToIssue(group.First());
             ReviewWrapPanel.Children.Add(locate);
         }
 

@@ -122,7 +122,7 @@ public sealed partial class MainWindow : Window
         foreach (var session in openDocuments)
         {
             // Sessions without a reader window are skipped.
-            session.ReaderWindow?.Close();
+            session.GetReaderWindow()?.Close();
         }
     }
 

@@ -11,7 +11,7 @@ using Localization;
 
 public sealed partial class MainWindow : Window
 {
-    private static partial class ContentBuilder
+    private partial class ContentBuilder
     {
         /// <summary>
         /// Builds one line card. Every path-only binding resolves against the card's DataContext,
