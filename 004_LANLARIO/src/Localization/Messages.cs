@@ -94,7 +94,8 @@ internal partial class Messages
     public static string DebitBuyerOrderReferenceLabel() => nameof(DebitBuyerOrderReferenceLabel);
     public static string DefaultDateFormat() => nameof(DefaultDateFormat);
     public static string DefaultStatusText => nameof(DefaultStatusText);
-    public static string DefaultTab() => nameof(DefaultTab);
+    // SelectTab compares it with the tab Tags, so it is the first tab's tag.
+    public static string DefaultTab() => ReviewTab();
     public static string DefaultText() => nameof(DefaultText);
     public static string DeliveryDate() => nameof(DeliveryDate);
     public static string DeliveryNote() => nameof(DeliveryNote);

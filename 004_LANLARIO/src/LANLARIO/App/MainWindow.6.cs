@@ -194,7 +194,7 @@ public sealed partial class MainWindow : Window
                         omitCoreTaxGroups)
                     : generator.GenerateAsync(
                         ReviewWorkspace.Invoice,
-                        EInvoiceProfile.XRechnung30));
+                        EInvoiceProfile.XRechnungUbl));
                 var validation = await new LocalKositValidatorClient(
                     paths.GetSettingsFile(),
                     paths.GetRulesFile(),
