@@ -47,6 +47,27 @@ public class EInvoiceTests
     }
 
     [Fact]
+    public async Task ZugferdRequestIsBuiltAndTheWorkerEmbedsTheXml()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var source = Path.Combine(dir, "invoice.pdf");
+        File.WriteAllBytes(source, PdfFixtures.TextPdf(["Rechnung RE-1"]));
+
+        var invoice = CompleteInvoice();
+        // Reviewed: the type confirmed, no note, contract or previous invoice.
+        var reviewed = invoice with
+        {
+            Header = invoice.Header with { DetectedType = Value(InvoiceType.Standard), Note = DetectedField<string?>.WithoutValue(FieldStatus.Unknown) },
+            References = invoice.References with { Contract = DetectedField<string?>.WithoutValue(FieldStatus.Unknown), PreviousInvoice = DetectedField<string?>.WithoutValue(FieldStatus.Unknown) }
+        };
+
+        var built = await new LocalZugferdWorkerClient(Java, WorkerScript).GenerateAsync(reviewed, source, Path.Combine(dir, "out.pdf"));
+
+        Assert.Equal(EInvoiceProfile.ZugferdEn16931, built.Profile);
+        Assert.Single(LANLARIO.Pdf.PdfInvoiceAttachments.Read(File.ReadAllBytes(built.FullPath)));
+    }
+
+    [Fact]
     public async Task WorkerErrorAndTimeoutFailAsTheClientSays()
     {
         var output = Path.Combine(Directory.CreateTempSubdirectory().FullName, "statement.pdf");

@@ -5,12 +5,13 @@ namespace Localization;
 /// <summary>
 /// The window's hidden strings. Their table is not in the repository: each accessor returns its own
 /// name, except pairs that must hold one value (one calls the other) and names that state a
-/// technical value. The two-letter accessors of qa.rh's table are reached through Messages.Rh.cs.
+/// technical value; a value the code parses (brush, URI, format, grid rows) is a neutral placeholder
+/// of its kind. The two-letter accessors of qa.rh's table are reached through Messages.Rh.cs.
 /// </summary>
 internal partial class Messages
 {
     public static string Account() => nameof(Account);
-    public static string AccountButtonBackgroundColor() => nameof(AccountButtonBackgroundColor);
+    public static string AccountButtonBackgroundColor() => "Gray";
     public static string ActivationHint() => nameof(ActivationHint);
     public static string ActiveClass() => nameof(ActiveClass);
     public static string AdditionalDetailsTab() => nameof(AdditionalDetailsTab);
@@ -24,7 +25,7 @@ internal partial class Messages
     public static string Amount() => nameof(Amount);
     public static string AmountFormat() => "0.00";
     public static string an() => nameof(an);
-    public static string AppIconUri() => nameof(AppIconUri);
+    public static string AppIconUri() => "avares://Program/Assets/app-icon.png";
     public static string AttentionClass() => nameof(AttentionClass);
     public static string AutoApprove() => nameof(AutoApprove);
     public static string az() => nameof(az);
@@ -114,8 +115,8 @@ internal partial class Messages
     public static string DotDateFormat() => "dd.MM.yyyy";
     public static string dP() => DropIdleBrush();
     public static string Dr() => Dx();
-    public static string DropAllowedBrush() => nameof(DropAllowedBrush);
-    public static string DropIdleBrush() => nameof(DropIdleBrush);
+    public static string DropAllowedBrush() => "Gray";
+    public static string DropIdleBrush() => "Gray";
     public static string dS() => nameof(dS);
     public static string Du() => nameof(Du);
     public static string DV() => nameof(DV);
@@ -233,7 +234,7 @@ internal partial class Messages
     public static string Gp() => nameof(Gp);
     public static string GQ() => nameof(GQ);
     public static string Gr() => nameof(Gr);
-    public static string GridRowDefinitions() => "Auto,*,Auto";
+    public static string GridRowDefinitions() => "*,*,*";
     public static string GrossAmount() => nameof(GrossAmount);
     public static string GrossAmountKey() => nameof(GrossAmountKey);
     public static string GrossLabel() => nameof(GrossLabel);
@@ -248,13 +249,13 @@ internal partial class Messages
     public static string GX() => nameof(GX);
     public static string Gy() => nameof(Gy);
     public static string Gz() => nameof(Gz);
-    public static string HelpPageUrl() => nameof(HelpPageUrl);
+    public static string HelpPageUrl() => "about:blank";
     public static string HighlightClass() => nameof(HighlightClass);
     public static string IdKey() => nameof(IdKey);
-    public static string ImageColor() => nameof(ImageColor);
+    public static string ImageColor() => "Gray";
     public static string ImportValidationExtensionText() => nameof(ImportValidationExtensionText);
     public static string ImportValidationSyntaxText() => nameof(ImportValidationSyntaxText);
-    public static string InfoBrush() => nameof(InfoBrush);
+    public static string InfoBrush() => "Gray";
     public static string InitialStatus() => DefaultTab();
     public static string InputFolderName => nameof(InputFolderName);
     public static string InvalidNumberSuffix() => nameof(InvalidNumberSuffix);
@@ -634,7 +635,7 @@ internal partial class Messages
     public static string TaxAmountKey() => nameof(TaxAmountKey);
     public static string TaxLabel() => nameof(TaxLabel);
     public static string TaxRegimeCodes() => nameof(TaxRegimeCodes);
-    public static string TextColor() => nameof(TextColor);
+    public static string TextColor() => "Black";
     public static string TotalGrossAmount() => nameof(TotalGrossAmount);
     public static string TotalTaxAmount() => nameof(TotalTaxAmount);
     public static string TransactionTypes() => nameof(TransactionTypes);
@@ -661,7 +662,7 @@ internal partial class Messages
     public static string UpgradeMessage() => nameof(UpgradeMessage);
     public static string UpgradeTitle() => nameof(UpgradeTitle);
     public static string UserFolderName => nameof(UserFolderName);
-    public static string V() => nameof(V);
+    public static string V() => "D";
     public static string ValidationFailedText() => nameof(ValidationFailedText);
     public static string ValidationPassedText() => nameof(ValidationPassedText);
     public static string ValidationSetupIncomplete() => nameof(ValidationSetupIncomplete);
@@ -677,7 +678,7 @@ internal partial class Messages
     public static string VersionDialogTitle() => nameof(VersionDialogTitle);
     public static string VersionUnknown() => nameof(VersionUnknown);
     public static string ViewReset() => nameof(ViewReset);
-    public static string WarningBrush() => nameof(WarningBrush);
+    public static string WarningBrush() => "Gray";
     public static string WindowTitlePrefix() => nameof(WindowTitlePrefix);
     public static string WindowTitleSuffix() => nameof(WindowTitleSuffix);
     public static string WorkspaceCleared() => nameof(WorkspaceCleared);

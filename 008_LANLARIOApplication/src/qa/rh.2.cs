@@ -11,6 +11,11 @@ internal static byte[] sd = System.Linq.Enumerable.Repeat ( ( byte ) '_', 30833 
 /// </summary>
 internal static string[] sh = new string [1074];
 /// <summary>
+/// Neutral placeholders where the program parses a slot: the display culture (773) is the
+/// invariant culture and the help URI (802) is blank.
+/// </summary>
+static rh ( ) { sh [773] = ""; sh [802] = "about:blank"; }
+/// <summary>
 /// Cuts one entry out of sd (offset and length count bytes) and keeps it in slot index.
 /// </summary>
 private static string si ( int index, int offset, int length ) { string text = System.Text.Encoding.UTF8.GetString ( sd, offset, length ); sh [index] = text; return text; }

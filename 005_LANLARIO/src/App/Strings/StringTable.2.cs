@@ -503,6 +503,8 @@ internal partial class StringTable
         StringBytes = new byte[28340];
         Array.Fill(StringBytes, (byte)'_');
         StringCache = new string[748];
+        // Neutral placeholder: the amount parser's culture (310) is the invariant culture.
+        StringCache[310] = "";
     }
 
     public static string LookupString748() => nameof(LookupString748);

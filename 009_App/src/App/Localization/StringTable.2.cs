@@ -332,9 +332,10 @@ namespace App.Localization {
         public static string GetString319() { return nameof(GetString319); }
         public static string GetString320() { return nameof(GetString320); }
         public static string GetString321() { return nameof(GetString321); }
-        public static string GetString322() { return nameof(GetString322); }
+        // Neutral placeholders: a date format (322) and a culture (324, the invariant culture).
+        public static string GetString322() { return "d"; }
         public static string GetString323() { return nameof(GetString323); }
-        public static string GetString324() { return nameof(GetString324); }
+        public static string GetString324() { return ""; }
         public static string GetString326() { return nameof(GetString326); }
 
         // The CachedStringN accessors never share a number with a GetStringN: the same kind of
