@@ -1,0 +1,87 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.Input.Raw;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using LANLARIO.App;
+
+namespace Program.Tests;
+
+/// <summary>Drives the main window that the start builds, under Avalonia.Headless, as a user would.</summary>
+internal static class WindowDriver
+{
+    /// <summary>The window as App builds it, shown.</summary>
+    public static MainWindow Open()
+    {
+        var window = LANLARIO.App.App.CreateMainWindow();
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return window;
+    }
+
+    /// <summary>The index-th button below a named control (buttons without a name of their own).</summary>
+    public static Button ButtonIn(this Window window, string container, int index) =>
+        window.FindControl<Control>(container)!.GetLogicalDescendants().OfType<Button>().ElementAt(index);
+
+    public static void Click(this Button button)
+    {
+        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    public static void Click(this MenuItem item)
+    {
+        item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>Types text into a box: focus, select all, type.</summary>
+    public static void Type(this Window window, TextBox box, string text)
+    {
+        box.Focus();
+        box.SelectAll();
+        if (text.Length == 0) window.KeyPress(Key.Back, RawInputModifiers.None, PhysicalKey.Backspace, null);
+        else window.KeyTextInput(text);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>Drops files from disk onto the window's drop zone.</summary>
+    public static async Task DropAsync(this MainWindow window, params string[] paths)
+    {
+        var transfer = new DataTransfer();
+        foreach (var path in paths)
+            transfer.Add(DataTransferItem.CreateFile((await window.StorageProvider.TryGetFileFromPathAsync(new Uri(path)))!));
+        var zone = window.ButtonIn(nameof(window.IssuesBorder), 0);
+        var point = zone.TranslatePoint(new Point(zone.Bounds.Width / 2, zone.Bounds.Height / 2), window)!.Value;
+        window.DragDrop(point, RawDragEventType.DragEnter, transfer, DragDropEffects.Copy, RawInputModifiers.None);
+        window.DragDrop(point, RawDragEventType.Drop, transfer, DragDropEffects.Copy, RawInputModifiers.None);
+    }
+
+    /// <summary>Runs the dispatcher until the condition holds (work on other threads finishes meanwhile).</summary>
+    public static async Task UntilAsync(Func<bool> condition, int seconds = 60)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("The window did not get there in time.");
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+    }
+
+    /// <summary>A new folder with the given files written into it; returns their paths.</summary>
+    public static string[] Files(params (string Name, byte[] Content)[] files)
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        return files.Select(file =>
+        {
+            var path = Path.Combine(dir, file.Name);
+            File.WriteAllBytes(path, file.Content);
+            return path;
+        }).ToArray();
+    }
+}
