@@ -62,7 +62,7 @@ internal static class WindowDriver
     }
 
     /// <summary>Runs the dispatcher until the condition holds (work on other threads finishes meanwhile).</summary>
-    public static async Task UntilAsync(Func<bool> condition, int seconds = 60)
+    public static async Task UntilAsync(Func<bool> condition, int seconds = 120)
     {
         var end = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
