@@ -72,8 +72,9 @@ public sealed class InvoiceReviewEditor
         // of keeping the detected one.
         var refs=values.Select((v,i)=>{var o=i<originals.Count?originals[i]:new(Detected.Missing<string>(),Detected.Missing<DateOnly>());return new PrecedingInvoiceReference(Set(o.Number,v.Number),v.IssueDate is {} d?o.IssueDate.WithUserValue(d):Detected.Missing<DateOnly>());}).ToArray();
         // PreviousInvoice is always cleared, so the list set here is the only place preceding
-        // invoices are kept.
-        return invoice with{References=invoice.References with{PrecedingInvoices=refs,PreviousInvoice=Detected.Missing<string>()}};}
+        // invoices are kept. Cleared, not missing: the document validator requires a field that is
+        // missing, and the list's own checks cover preceding invoices.
+        return invoice with{References=invoice.References with{PrecedingInvoices=refs,PreviousInvoice=DetectedField<string?>.WithoutValue(FieldStatus.Unknown)}};}
     /// <summary>
     /// Spaces are removed from the creditor id and debtor IBAN before upper-casing, so "de89 3704"
     /// is stored as "DE893704".
