@@ -15,12 +15,12 @@ internal sealed class LicenceServerStandIn : IAsyncDisposable
 
     public Uri BaseAddress { get; }
 
-    public static async Task<LicenceServerStandIn> StartAsync()
+    public static async Task<LicenceServerStandIn> StartAsync(int port = 0)
     {
         var directory = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(directory.FullName, "stubs", "licence-server", "licence_server.py")))
             directory = directory.Parent ?? throw new FileNotFoundException("licence_server.py");
-        var process = Process.Start(new ProcessStartInfo("python3", [Path.Combine(directory.FullName, "stubs", "licence-server", "licence_server.py"), "0"])
+        var process = Process.Start(new ProcessStartInfo("python3", [Path.Combine(directory.FullName, "stubs", "licence-server", "licence_server.py"), port.ToString()])
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
