@@ -5,6 +5,8 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
 using LANLARIO.App;
+using LANLARIO.Application;
+using LANLARIO.Contracts;
 using Localization;
 using System.Diagnostics;
 using Velopack;
@@ -154,5 +156,59 @@ public class WindowJobs3Tests
             server.Kill();
             Directory.Delete(feed, true);
         }
+    }
+    [AvaloniaFact]
+    public async Task ProfilesAreReloadedRenamedDisabledAndDeletedInTheStoreAppGives()
+    {
+        // A profile learned below the window, saved with a name of its own in the folder App gives.
+        var page = new DocumentPage(1, 595, 842, string.Empty,
+            [new("ACME Consulting GmbH", new(0.1, 0.05, 0.3, 0.02), 1, TextElementSource.PdfText), new("USt-IdNr. DE123456789", new(0.1, 0.08, 0.3, 0.02), 1, TextElementSource.PdfText)], true, false);
+        var name = "jobs3-" + Guid.NewGuid().ToString("N");
+        var profile = new AutomaticMappingLearning().Learn(new(new string('a', 64), 1, DocumentInputType.DigitalPdf, [page]), ApplicationSamples.Invoice()).Profile with { Name = name };
+        var store = new LocalMappingProfileStore(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PdfBrand.AppInstanceId, "profiles"));
+        await store.SaveAsync(profile);
+        async Task<LocalMappingProfile?> Stored() => (await store.LoadAsync()).SingleOrDefault(stored => stored.Id == profile.Id);
+        try
+        {
+            var window = WindowDriver.Open();
+            WindowDriver.Click(Menu(window, 1));
+            await WindowDriver.UntilAsync(() => window.DenaryComboBox.ItemCount > 0 && window.DenaryTextBlockThird.Text != Messages.ProfilesLoading());
+            Assert.EndsWith(Messages.ProfilesLoadedSuffix(), window.DenaryTextBlockThird.Text);
+            window.DenaryComboBox.SelectedItem = window.DenaryComboBox.Items.Cast<LocalMappingProfile>().Single(item => item.Id == profile.Id);
+            Assert.Equal([name, Messages.ProfileEnabledText()], [window.DenaryTextBoxSecond.Text, window.DenaryButtonNinth.Content]);
+
+            // Rename, disable, then delete: each goes to the store.
+            window.Type(window.DenaryTextBoxSecond, name + "-2");
+            WindowDriver.Click(window.ButtonIn(nameof(window.DenaryStackPanelFifth), 0));
+            await WindowDriver.UntilAsync(() => window.DenaryStackPanelFourth.IsEnabled);
+            Assert.Equal(Messages.lb(), window.DenaryTextBlockThird.Text);
+            Assert.Equal(name + "-2", (await Stored())!.Name);
+
+            WindowDriver.Click(window.DenaryButtonNinth);
+            await WindowDriver.UntilAsync(() => window.DenaryStackPanelFourth.IsEnabled);
+            Assert.False((await Stored())!.Enabled);
+            Assert.Equal(Messages.ProfileDisabledText(), window.DenaryButtonNinth.Content);
+
+            WindowDriver.Click(window.ButtonIn(nameof(window.DenaryStackPanelFifth), 2));
+            WindowDriver.Click(window.ButtonIn(nameof(window.DenaryStackPanelSixth), 0));
+            await WindowDriver.UntilAsync(() => window.DenaryStackPanelFourth.IsEnabled);
+            Assert.Equal(Messages.lC(), window.DenaryTextBlockThird.Text);
+            Assert.Null(await Stored());
+        }
+        finally
+        {
+            await store.DeleteAsync(profile.Id);
+        }
+    }
+    [AvaloniaFact]
+    public async Task LearningFromAnUnreviewedInvoiceAsksToFixTheFormFirst()
+    {
+        var window = WindowDriver.Open();
+        await window.DropAsync(WindowDriver.Files(("invoice.pdf", PdfFixtures.TextPdf(["ACME Consulting GmbH", "USt-IdNr. DE123456789"]))));
+        await WindowDriver.UntilAsync(() => window.CopyButton.IsEnabled && !window.FooterBorder.IsVisible);
+
+        WindowDriver.Click(window.CopyButton);
+        Assert.Equal(Messages.FixValidationFirst(), window.AdjustmentStatusText.Text);
+        Assert.False(window.DetailsBorder.IsVisible);
     }
 }
