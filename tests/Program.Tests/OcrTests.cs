@@ -106,7 +106,7 @@ public class OcrTests
     }
 
     /// <summary>Renders the first page with pdftoppm and wraps the image in a PDF with no text layer.</summary>
-    private static byte[] ScannedPdf(byte[] textPdf)
+    internal static byte[] ScannedPdf(byte[] textPdf)
     {
         var dir = Directory.CreateTempSubdirectory();
         try

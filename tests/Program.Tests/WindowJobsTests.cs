@@ -1,31 +1,36 @@
 using App.Updates;
-using Avalonia.Headless.XUnit;
-using M = Localization.Messages;
 using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using LANLARIO.App;
+using M = Localization.Messages;
 
 namespace Program.Tests;
 
-/// <summary>Window jobs, part 1: open files, analyse, switch documents, preview, review.</summary>
+/// <summary>Window jobs, part 1: open files, analyse, switch documents, preview, review fields, lines and row lists.</summary>
 public class WindowJobsTests
 {
     [AvaloniaFact]
-    public async Task DroppedPdfIsAnalysedAndANonPdfFileIsRefused()
+    public async Task DroppedPdfsAreAnalysedWithOcrOfAScannedPageAndANonPdfFileIsRefused()
     {
         var window = WindowDriver.Open();
-        var files = WindowDriver.Files(("invoice.pdf", PdfFixtures.TextPdf(["Rechnung RE-1", "Summe 119,00 EUR"])), ("notes.txt", "x"u8.ToArray()));
+        var scan = OcrTests.ScannedPdf(PdfFixtures.TextPdf(["Rechnung Nummer 4711", "Gesamtbetrag 119,00 EUR"]));
+        var files = WindowDriver.Files(("invoice.pdf", PdfFixtures.TextPdf(["Rechnung RE-1", "Summe 119,00 EUR"])), ("notes.txt", "x"u8.ToArray()), ("scan.pdf", scan));
 
         await window.DropAsync(files);
-        await WindowDriver.UntilAsync(() => window.ProfileComboBox.ItemCount == 2 && !window.FooterBorder.IsVisible);
+        await WindowDriver.UntilAsync(() => window.ProfileComboBox.ItemCount == 3 && !window.FooterBorder.IsVisible, 180);
 
         var sessions = window.ProfileComboBox.Items.Cast<ReviewSession>().ToArray();
-        Assert.Equal(["invoice.pdf", "notes.txt"], sessions.Select(session => session.Name));
+        Assert.Equal(["invoice.pdf", "notes.txt", "scan.pdf"], sessions.Select(session => session.Name));
         Assert.NotNull(sessions[0].GetWorkspace());
         Assert.Null(sessions[0].GetStatusMessage());
         Assert.Null(sessions[1].GetWorkspace());
-        Assert.Equal(Localization.Messages.Ms(), sessions[1].GetStatusMessage());
+        Assert.Equal(M.Ms(), sessions[1].GetStatusMessage());
+        var page = Assert.Single(sessions[2].GetWorkspace()!.Document.Pages);
+        Assert.True(page.OcrUsed);
+        Assert.Contains("Gesamtbetrag 119,00 EUR", page.Text);
     }
 
     /// <summary>Drops PDFs made from the given texts and waits until they are analysed.</summary>
@@ -66,13 +71,14 @@ public class WindowJobsTests
 
         window.Type(window.NoteTextBox, "Lieferung an Tor 3");
         window.ProfileComboBox.SelectedItem = sessions[1];
-        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Dispatcher.UIThread.RunJobs();
         Assert.NotEqual("Lieferung an Tor 3", window.NoteTextBox.Text);
         window.ProfileComboBox.SelectedItem = sessions[0];
-        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Dispatcher.UIThread.RunJobs();
 
         Assert.Equal("Lieferung an Tor 3", window.NoteTextBox.Text);
         Assert.Equal(M.ProfileChangesPending(), sessions[0].StatusText);
+        Assert.Equal(M.ProfileUpToDate(), sessions[1].StatusText);
     }
 
     /// <summary>The index-th plain button (no check box) in the card of the given row of a list.</summary>
@@ -109,6 +115,7 @@ public class WindowJobsTests
     public async Task DocumentListIsFilledCancelledRemovedAndClearedWithItsDiagnostics()
     {
         var window = WindowDriver.Open();
+        // The open-files picker returns no file under Avalonia.Headless: the click imports nothing.
         WindowDriver.Click(window.ButtonIn(nameof(window.IssuesBorder), 0));
         await window.DropAsync(WindowDriver.Files(Enumerable.Range(0, 51).Select(i => ($"{i}.pdf", new byte[1])).ToArray()));
         Assert.Equal(0, window.ProfileComboBox.ItemCount);
@@ -157,7 +164,7 @@ public class WindowJobsTests
 
         window.Type(window.SellerTaxIdentifierBox, "DE123");
         window.BuyerNameBox.Focus();
-        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Dispatcher.UIThread.RunJobs();
         Assert.Equal(LANLARIO.Application.VatIdSyntax.Error("DE123"), window.ReviewTextBlock.Text);
         Assert.Contains(M.ErrorClass(), window.SellerTaxIdentifierBox.Classes);
         var clear = Assert.IsType<Button>(window.SellerTaxIdentifierBox.InnerRightContent);
@@ -203,6 +210,7 @@ public class WindowJobsTests
         WindowDriver.Click(CardButton(window.SuggestionsItemsControl, 0, 2));
         Assert.Equal(0, window.SuggestionsItemsControl.ItemCount);
 
+        // The supporting-document picker returns no file under Avalonia.Headless: nothing is attached.
         var status = window.ReferenceLabel.Text;
         WindowDriver.Click(buttons[2]);
         Assert.Equal(0, window.MappingItemsControl.ItemCount);
