@@ -112,6 +112,24 @@ public class WindowJobsTests
     }
 
     [AvaloniaFact]
+    public async Task ValidationTotalsTheTypedLineAmountsAndTheirTax()
+    {
+        var (window, sessions) = await OpenWithAsync(PdfFixtures.TextPdf(["Rechnung RE-8"]));
+        WindowDriver.Click(window.InvoiceLinesPanel.Children.OfType<Button>().Single());
+        TextBox Box(object tag) => window.InvoiceLinesList.ContainerFromIndex(0)!.GetVisualDescendants().OfType<TextBox>().Single(box => Equals(box.Tag, tag));
+        window.Type(Box(M.ep()), "100");
+        window.Type(Box(M.bq()), "19");
+
+        WindowDriver.Click(((Panel)window.ConfirmBorder.Parent!).Children.OfType<Button>().First());
+
+        // Clearing the view keeps the review in the session.
+        WindowDriver.Click(window.ButtonIn(nameof(window.ActionStackPanel), 1));
+        var invoice = sessions[0].GetWorkspace()!.Invoice;
+        Assert.Equal(100m, invoice.Totals.LineNetAmount.Value);
+        Assert.Equal((100m, 19m), (invoice.Taxes.Single().TaxableAmount, invoice.Taxes.Single().TaxAmount));
+    }
+
+    [AvaloniaFact]
     public async Task DocumentListIsFilledCancelledRemovedAndClearedWithItsDiagnostics()
     {
         var window = WindowDriver.Open();

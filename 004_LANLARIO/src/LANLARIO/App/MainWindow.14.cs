@@ -143,6 +143,8 @@ public sealed partial class MainWindow : Window
                 updater.ParseDecimalOrReport(row.Discount, Messages.cd(), Messages.Dv()), row.DiscountReason,
                 updater.ParseDecimalOrReport(row.Charge, Messages.cE(), Messages.Dw()), row.ChargeReason);
         }
+        // The line net total and the tax breakdown have no field of their own: they follow the lines.
+        invoice = reviewEditor.RecalculateLineTotals(invoice);
         invoice = reviewEditor.SetAdjustments(invoice, adjustmentRows.Select(factory.CreateAdjustmentEdit).ToArray());
         invoice = reviewEditor.SetPrecedingInvoices(invoice, precedingInvoiceRows
             .Select((row, index) => (row.Number, Date(row.IssueDate, $"{Messages.ReferencedInvoice()}{index + 1}{Messages.Date()}"))).ToArray());
