@@ -160,17 +160,25 @@ public class WindowJobs3Tests
     [AvaloniaFact]
     public async Task ProfilesAreReloadedRenamedDisabledAndDeletedInTheStoreAppGives()
     {
-        // A profile learned below the window, saved with a name of its own in the folder App gives.
-        var page = new DocumentPage(1, 595, 842, string.Empty,
-            [new("ACME Consulting GmbH", new(0.1, 0.05, 0.3, 0.02), 1, TextElementSource.PdfText), new("USt-IdNr. DE123456789", new(0.1, 0.08, 0.3, 0.02), 1, TextElementSource.PdfText)], true, false);
+        // A profile learned below the window from the analysis the window made of PDF A, saved with a name of its own in the folder App gives.
+        var window = WindowDriver.Open();
+        string[] Layout(string buyer) => ["ACME Consulting GmbH", "USt-IdNr. DE123456789", buyer];
+        await window.DropAsync(WindowDriver.Files(("a.pdf", PdfFixtures.TextPdf(Layout("Muster AG")))));
+        await WindowDriver.UntilAsync(() => window.CopyButton.IsEnabled && !window.FooterBorder.IsVisible);
         var name = "jobs3-" + Guid.NewGuid().ToString("N");
-        var profile = new AutomaticMappingLearning().Learn(new(new string('a', 64), 1, DocumentInputType.DigitalPdf, [page]), ApplicationSamples.Invoice()).Profile with { Name = name };
+        var profile = new AutomaticMappingLearning().Learn(((ReviewSession)window.ProfileComboBox.SelectedItem!).Workspace!.Document, ApplicationSamples.Invoice()).Profile with { Name = name };
         var store = new LocalMappingProfileStore(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PdfBrand.AppInstanceId, "profiles"));
         await store.SaveAsync(profile);
         async Task<LocalMappingProfile?> Stored() => (await store.LoadAsync()).SingleOrDefault(stored => stored.Id == profile.Id);
         try
         {
-            var window = WindowDriver.Open();
+            // PDF B of the same layout, dropped on the window, is filled by the profile from its own words.
+            await window.DropAsync(WindowDriver.Files(("b.pdf", PdfFixtures.TextPdf(Layout("Beispiel KG")))));
+            await WindowDriver.UntilAsync(() => window.ProfileComboBox.SelectedIndex == 1 && !window.FooterBorder.IsVisible);
+            var applied = ((ReviewSession)window.ProfileComboBox.SelectedItem!).Workspace!.MappingProfile!;
+            Assert.Equal(profile.Id, applied.ProfileId);
+            Assert.Equal(["Seller.Name", "Buyer.Name", "ACME Consulting GmbH", "Beispiel KG"], [.. applied.AppliedFields, window.SellerNameBox.Text, window.BuyerNameBox.Text]);
+
             WindowDriver.Click(Menu(window, 1));
             await WindowDriver.UntilAsync(() => window.DenaryComboBox.ItemCount > 0 && window.DenaryTextBlockThird.Text != Messages.ProfilesLoading());
             Assert.EndsWith(Messages.ProfilesLoadedSuffix(), window.DenaryTextBlockThird.Text);
