@@ -87,6 +87,8 @@ public sealed class UpdatesTests : IAsyncLifetime
     }
 }
 
+// Program.Main sets the update switch that the window's update test reads: the two never run at once.
+[Collection("Program.Main")]
 public sealed class ConsoleRequestTests
 {
     [Fact]

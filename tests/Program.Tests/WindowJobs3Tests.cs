@@ -15,6 +15,7 @@ using Velopack.Locators;
 namespace Program.Tests;
 
 /// <summary>Window jobs, part 3: profiles, licence and trial, updates, links, about, tour and close.</summary>
+[Collection("Program.Main")]
 public class WindowJobs3Tests
 {
     private static MenuItem Menu(MainWindow window, int index) => window.MainMenu.Items.Cast<MenuItem>().ElementAt(index);
