@@ -44,8 +44,7 @@ internal static class WindowDriver
     {
         box.Focus();
         box.SelectAll();
-        if (text.Length == 0) window.KeyPress(Key.Back, RawInputModifiers.None, PhysicalKey.Backspace, null);
-        else window.KeyTextInput(text);
+        window.KeyTextInput(text);
         Dispatcher.UIThread.RunJobs();
     }
 
