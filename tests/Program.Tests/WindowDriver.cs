@@ -7,6 +7,7 @@ using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using LANLARIO.App;
 
 namespace Program.Tests;
@@ -46,6 +47,26 @@ internal static class WindowDriver
         box.SelectAll();
         window.KeyTextInput(text);
         Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>
+    /// Types what validation needs of a dropped invoice whose words are the seller, its VAT id and buyer
+    /// "Muster AG" (the VAT id retyped as another valid one: an extracted value retyped unchanged is not
+    /// applied), adds one line and picks the first invoice type.
+    /// </summary>
+    public static void TypeReview(this MainWindow window)
+    {
+        foreach (var (box, text) in new[] { (window.SellerNameBox, "ACME Consulting GmbH"), (window.SellerStreetBox, "Weg 2"), (window.SellerPostalCodeBox, "80331"),
+                     (window.SellerCityBox, "München"), (window.SellerCountryBox, "DE"), (window.SellerTaxIdentifierBox, "DE136695976"), (window.BuyerNameBox, "Muster AG"),
+                     (window.BuyerStreetBox, "Hauptstr. 1"), (window.BuyerPostalCodeBox, "10115"), (window.BuyerCityBox, "Berlin"), (window.BuyerCountryBox, "DE"),
+                     (window.InvoiceNumberBox, "RE-1"), (window.IssueDateBox, "01.12.2026"), (window.NetAmountTextBox, "Wartung"), (window.FilterTextBox, "V-1"), (window.NoteTextBox, "01.12.2026"),
+                     (window.TotalNetAmountTextBox, "100"), (window.TotalTaxAmountTextBox, "19"), (window.TotalGrossAmountTextBox, "119"), (window.PayableAmountTextBox, "119") })
+            window.Type(box, text);
+        window.DocumentTypeBox.SelectedIndex = 0;
+        Click(window.InvoiceLinesPanel.Children.OfType<Button>().Single());
+        var cells = window.InvoiceLinesList.ContainerFromIndex(0)!.GetVisualDescendants().OfType<TextBox>().ToArray();
+        foreach (var (tag, text) in new[] { (Localization.Messages.eo(), "1"), (Localization.Messages.eP(), "100"), (Localization.Messages.ep(), "100"), (Localization.Messages.bq(), "19") })
+            window.Type(cells.Single(box => Equals(box.Tag, tag)), text);
     }
 
     /// <summary>Drops files from disk onto the window's drop zone.</summary>

@@ -86,6 +86,37 @@ public class WindowJobs2Tests
     }
 
     [AvaloniaFact]
+    public async Task AReviewedInvoiceWithAPickedTypeValidatesIsComparedAndEachExportEndsAtTheLicenceCheck()
+    {
+        var window = WindowDriver.Open();
+        await window.DropAsync(WindowDriver.Files(("invoice.pdf", PdfFixtures.TextPdf(["ACME Consulting GmbH", "USt-IdNr. DE123456789", "Muster AG"]))));
+        await WindowDriver.UntilAsync(() => window.CopyButton.IsEnabled && !window.FooterBorder.IsVisible);
+        window.TypeReview();
+        WindowDriver.Click(Actions(window)[0]);
+        Assert.Equal(UiT.BlockingIssuesNone, window.ReferenceLabel.Text);
+
+        window.ConfirmCheckBox.IsChecked = true;
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Assert.True(window.ConfirmCheckBox.IsChecked);
+        Assert.False(window.ConfirmTextBlock.IsVisible);
+
+        // Each export passes the comparison and validation and is refused by the licence check, before any file.
+        var staging = Path.Combine(Path.GetTempPath(), Messages.C(), Messages.ML());
+        int Staged() => Directory.Exists(staging) ? Directory.GetFileSystemEntries(staging).Length : 0;
+        var staged = Staged();
+        foreach (var export in Actions(window)[1..])
+        {
+            WindowDriver.Click(export);
+            await WindowDriver.UntilAsync(() => window.SecondaryBorder.IsVisible);
+            Assert.Equal([Messages.EntitlementInvalid(), Messages.LicenseDialogTitle(), Messages.EntitlementInvalid() + Messages.LicenseNotActivated()],
+                [window.ReferenceLabel.Text, window.SecondaryTextBlock.Text, window.DenaryTextBlockSecond.Text]);
+            WindowDriver.Click(window.SecondaryBorder.GetLogicalDescendants().OfType<Button>().Last());
+            Assert.True(window.MainGrid.IsEnabled && window.ConfirmCheckBox.IsChecked == true);
+        }
+        Assert.Equal(staged, Staged());
+    }
+
+    [AvaloniaFact]
     public async Task ReaderWindowOpensForXmlAndPdfWithXmlValidatesAndSavesTheOriginal()
     {
         // A real UBL root is refused with the reader's message; a document written with the names the

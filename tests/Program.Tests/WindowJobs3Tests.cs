@@ -161,15 +161,21 @@ public class WindowJobs3Tests
     [AvaloniaFact]
     public async Task ProfilesAreReloadedRenamedDisabledAndDeletedInTheStoreAppGives()
     {
-        // A profile learned below the window from the analysis the window made of PDF A, saved with a name of its own in the folder App gives.
+        // A profile learned from the window: PDF A reviewed, then named in the details panel of the learn button.
         var window = WindowDriver.Open();
         string[] Layout(string buyer) => ["ACME Consulting GmbH", "USt-IdNr. DE123456789", buyer];
         await window.DropAsync(WindowDriver.Files(("a.pdf", PdfFixtures.TextPdf(Layout("Muster AG")))));
         await WindowDriver.UntilAsync(() => window.CopyButton.IsEnabled && !window.FooterBorder.IsVisible);
+        window.TypeReview();
+        WindowDriver.Click(window.CopyButton);
+        Assert.True(window.DetailsBorder.IsVisible);
         var name = "jobs3-" + Guid.NewGuid().ToString("N");
-        var profile = new AutomaticMappingLearning().Learn(((ReviewSession)window.ProfileComboBox.SelectedItem!).Workspace!.Document, ApplicationSamples.Invoice()).Profile with { Name = name };
+        window.Type(window.DetailsTextBox, name);
+        WindowDriver.Click(window.ButtonIn(nameof(window.DetailsBorder), 0));
+        await WindowDriver.UntilAsync(() => window.MainGrid.IsEnabled);
+        Assert.StartsWith(Messages.LearnSavedTitlePrefix() + name + Messages.LearnSavedTitleSuffix(), window.AdjustmentStatusText.Text);
         var store = new LocalMappingProfileStore(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PdfBrand.AppInstanceId, "profiles"));
-        await store.SaveAsync(profile);
+        var profile = (await store.LoadAsync()).Single(stored => stored.Name == name);
         async Task<LocalMappingProfile?> Stored() => (await store.LoadAsync()).SingleOrDefault(stored => stored.Id == profile.Id);
         try
         {

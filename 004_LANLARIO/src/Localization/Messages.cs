@@ -24,7 +24,8 @@ internal partial class Messages
     public static string AllowanceTotal() => nameof(AllowanceTotal);
     public static string Amount() => nameof(Amount);
     public static string AmountFormat() => "0.00";
-    public static string an() => nameof(an);
+    // The invoice type box's first code: InvoiceType's first number (qa.rh holds the others).
+    public static string an() => "0";
     public static string AppIconUri() => "avares://Program/Assets/app-icon.png";
     public static string AttentionClass() => nameof(AttentionClass);
     public static string AutoApprove() => nameof(AutoApprove);

@@ -12,9 +12,10 @@ internal static byte[] sd = System.Linq.Enumerable.Repeat ( ( byte ) '_', 30833 
 internal static string[] sh = new string [1074];
 /// <summary>
 /// Neutral placeholders where the program parses a slot: the display culture (773) is the
-/// invariant culture and the help URI (802) is blank.
+/// invariant culture, the help URI (802) is blank, and the invoice type box's codes (774 to 796,
+/// every second slot, after Messages.an's "0") hold InvoiceType's numbers 1 to 12 in order.
 /// </summary>
-static rh ( ) { sh [773] = ""; sh [802] = "about:blank"; }
+static rh ( ) { sh [773] = ""; sh [802] = "about:blank"; for ( int number = 1; number <= 12; number++ ) sh [772 + 2 * number] = number.ToString ( ); }
 /// <summary>
 /// Cuts one entry out of sd (offset and length count bytes) and keeps it in slot index.
 /// </summary>
