@@ -50,9 +50,9 @@ internal static class WindowDriver
     }
 
     /// <summary>
-    /// Types what validation needs of a dropped invoice whose words are the seller, its VAT id and buyer
-    /// "Muster AG" (the VAT id retyped as another valid one: an extracted value retyped unchanged is not
-    /// applied), adds one line and picks the first invoice type.
+    /// Types what validation needs of a dropped invoice (the seller's VAT id another valid one than the
+    /// DE123456789 the tests' PDFs show: an extracted value retyped unchanged is not applied), adds one
+    /// line and picks the first invoice type.
     /// </summary>
     public static void TypeReview(this MainWindow window)
     {

@@ -88,9 +88,7 @@ public class WindowJobs2Tests
     [AvaloniaFact]
     public async Task AReviewedInvoiceWithAPickedTypeValidatesIsComparedAndEachExportEndsAtTheLicenceCheck()
     {
-        var window = WindowDriver.Open();
-        await window.DropAsync(WindowDriver.Files(("invoice.pdf", PdfFixtures.TextPdf(["ACME Consulting GmbH", "USt-IdNr. DE123456789", "Muster AG"]))));
-        await WindowDriver.UntilAsync(() => window.CopyButton.IsEnabled && !window.FooterBorder.IsVisible);
+        var window = await AnalysedPdfAsync();
         window.TypeReview();
         WindowDriver.Click(Actions(window)[0]);
         Assert.Equal(UiT.BlockingIssuesNone, window.ReferenceLabel.Text);
