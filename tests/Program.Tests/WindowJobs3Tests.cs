@@ -6,7 +6,6 @@ using Avalonia.Input;
 using Avalonia.LogicalTree;
 using LANLARIO.App;
 using LANLARIO.Application;
-using LANLARIO.Contracts;
 using Localization;
 using System.Diagnostics;
 using Velopack;
