@@ -67,6 +67,21 @@ public sealed record DetectedField<T>
         }
     }
 
+    private bool PrintMembers(System.Text.StringBuilder builder)
+    {
+        builder.Append("HasValue = ").Append(HasValue);
+        if (HasValue)
+            builder.Append(", Value = ").Append((object?)Value);
+        builder.Append(", Confidence = ").Append(Confidence);
+        builder.Append(", Status = ").Append(Status);
+        builder.Append(", DetectionMethod = ").Append(DetectionMethod);
+        builder.Append(", OriginalText = ").Append(OriginalText);
+        builder.Append(", Evidence = ").Append(Evidence);
+        builder.Append(", UserConfirmed = ").Append(UserConfirmed);
+        builder.Append(", BusinessTermId = ").Append(BusinessTermId);
+        return true;
+    }
+
     public double Confidence { get; }
     public FieldStatus Status { get; }
     public DetectionMethod DetectionMethod { get; }
