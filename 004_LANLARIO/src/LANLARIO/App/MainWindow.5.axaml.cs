@@ -47,7 +47,7 @@ public sealed partial class MainWindow : Window
             var changed = originalFields is not null
                 && field is not null
                 && originalFields.TryGetValue(field, out var originalValue)
-                && originalValue == GetControlText(control)
+                && originalValue != GetControlText(control)
                 && !control.Classes.Contains(ValidationError);
             control.Classes.Set(Modified, changed);
             if (changed)
