@@ -160,7 +160,7 @@ public sealed partial class MainWindow : Window
 
     private bool IsActiveProfile(LocalMappingProfile profile)
     {
-        return profile.Id == ReviewWorkspace.MappingProfile?.ProfileId;
+        return profile.Id == ReviewWorkspace?.MappingProfile?.ProfileId;
     }
 
     private bool IsSelectedProfile(LocalMappingProfile profile)
