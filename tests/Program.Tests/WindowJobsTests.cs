@@ -127,6 +127,17 @@ public class WindowJobsTests
         var invoice = sessions[0].GetWorkspace()!.Invoice;
         Assert.Equal(100m, invoice.Totals.LineNetAmount.Value);
         Assert.Equal((100m, 19m), (invoice.Taxes.Single().TaxableAmount, invoice.Taxes.Single().TaxAmount));
+
+        // A rate typed before the reduced category is picked stays.
+        window.ProfileComboBox.SelectedItem = sessions[0];
+        Dispatcher.UIThread.RunJobs();
+        window.Type(Box(M.bq()), "7");
+        var category = window.InvoiceLinesList.ContainerFromIndex(0)!.GetVisualDescendants().OfType<ComboBox>().Single(box => Equals(box.Tag, M.bT()));
+        category.SelectedItem = category.Items.Cast<ReviewChoice>().Single(choice => choice.Code == ReviewValueCodes.VatReduced);
+        WindowDriver.Click(((Panel)window.ConfirmBorder.Parent!).Children.OfType<Button>().First());
+        WindowDriver.Click(window.ButtonIn(nameof(window.ActionStackPanel), 1));
+        var reduced = sessions[0].GetWorkspace()!.Invoice.Taxes.Single();
+        Assert.Equal((ReviewValueCodes.VatReduced, 7m), (reduced.Category, reduced.TaxAmount));
     }
 
     [AvaloniaFact]

@@ -147,7 +147,7 @@ public sealed class InvoiceLineReviewRow : INotifyPropertyChanged
             // Assigned before VatRate changes, so VatRate handlers already see the new category;
             // the VatRate event fires before the VatCategory event.
             vatCategory = value;
-            if (value == ReviewValueCodes.VatReduced || value == ReviewValueCodes.VatZero)
+            if (value == ReviewValueCodes.VatZero)
             {
                 VatRate = ReviewValueCodes.VatRateZero;
             }
