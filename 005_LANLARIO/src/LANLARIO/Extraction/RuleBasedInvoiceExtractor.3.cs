@@ -47,7 +47,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         {
             var match = PostalCityPattern().Match(anchor.Text);
             if (!match.Success) continue;
-            var above = lines.Where(line => line.Text.Contains(':')).OrderByDescending(line => line.Top).ToArray();
+            var above = lines.Where(line => line.PageNumber == anchor.PageNumber && line.Top < anchor.Top).OrderByDescending(line => line.Top).ToArray();
             var reference = above.FirstOrDefault(line => line.Text.Length > 0 && line.Text.All(char.IsDigit));
             if (reference == null) continue;
             var block = new List<PositionedText>();
