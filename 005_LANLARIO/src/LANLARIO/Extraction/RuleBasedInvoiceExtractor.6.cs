@@ -225,9 +225,10 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
     /// <summary>
     /// Two letters, two check digits, then 11 to 30 characters, each of which may be preceded by
-    /// one space or tab. This accepts grouped IBANs, and the spaces stay in the value.
+    /// one space or tab unless a BIC or SWIFT label starts after that space. This accepts grouped
+    /// IBANs, and the spaces stay in the value.
     /// </summary>
-    [GeneratedRegex(@"(?:IBAN)\s*[:\-]?\s*(?<value>[A-Z]{2}\d{2}(?:[ \t]?[A-Z0-9]){11,30})", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    [GeneratedRegex(@"(?:IBAN)\s*[:\-]?\s*(?<value>[A-Z]{2}\d{2}(?:(?:[ \t](?!(?:BIC|SWIFT)\b))?[A-Z0-9]){11,30})", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
     private static partial Regex IbanPattern();
 
     [GeneratedRegex(@"(?:BIC|SWIFT)\s*[:\-]?\s*(?<value>[A-Z0-9]{8}(?:[A-Z0-9]{3})?)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
