@@ -443,7 +443,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 currentDelivery = Detected.Invalid<DateOnly>(searchableText, DetectionMethod.RegexAndRuleBased, StringTable.GetText259());
             }
             else if (!currentDelivery.HasValue &&
-                     currentDelivery.Status != FieldStatus.Missing &&
+                     currentDelivery.Status == FieldStatus.Missing &&
                      !Regex.IsMatch(searchableText, StringTable.GetText261(), RegexOptions.IgnoreCase))
             {
                 // This call only supplies evidence for the matched phrase. The final field
