@@ -133,10 +133,10 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 {
                     // Finds are compared by status and ISO date text, so "O" gives the form
                     // 2024-03-01 for a DateOnly.
-                    var distinct = ocrDueDates.Select(x => (x.Field.Status, Normalized: x.Field.Value.ToString("O", CultureInfo.InvariantCulture))).Distinct().ToArray();
+                    var distinct = ocrDueDates.Select(x => (x.Field.Status, Normalized: x.Field.HasValue ? x.Field.Value.ToString("O", CultureInfo.InvariantCulture) : null)).Distinct().ToArray();
                     // OCR finds that disagree with each other or with the existing due date clear
                     // the field to Missing rather than pick one.
-                    if (distinct.Length != 1 || (payment.DueDate.HasValue && ocrDueDates.Any(x => x.Field.Value != payment.DueDate.Value)))
+                    if (distinct.Length != 1 || (payment.DueDate.HasValue && ocrDueDates.Any(x => x.Field.HasValue && x.Field.Value != payment.DueDate.Value)))
                     {
                         payment = payment with { DueDate = Detected.Missing<DateOnly>(StringTable.GetText238()) };
                     }
@@ -144,7 +144,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                     {
                         payment = payment with { DueDate = ocrDueDates[0].Field };
                     }
-                    else
+                    else if (ocrDueDates[0].Field.HasValue)
                     {
                         // The evidence covers both the label word and the value word of every
                         // find.
@@ -234,13 +234,13 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         // Exactly one distinct value is accepted. Several distinct values clear the terms as
         // conflicting.
         var distinctTerms = candidateLines.DistinctBy(x => x.Value).ToArray();
-        if (distinctTerms.Length == 1)
+        if (!payment.PaymentTerms.UserConfirmed && distinctTerms.Length == 1)
         {
             var term = distinctTerms[0];
             var evidence = term.Words.SelectMany(new DueDateEvidenceCollector { Analysis = analysis }.FindPageEvidence).Distinct().ToArray();
             payment = payment with { PaymentTerms = new DetectedField<string>(term.Value, 0.84, FieldStatus.Supported, DetectionMethod.GeometricInference, string.Join(StringTable.GetText134(), term.Words.Select(x => x.Text)), evidence, false, StringTable.GetText239()) };
         }
-        else if (distinctTerms.Length > 1)
+        else if (!payment.PaymentTerms.UserConfirmed && distinctTerms.Length > 1)
         {
             payment = payment with { PaymentTerms = Detected.Missing<string>(StringTable.GetText239()) };
         }
