@@ -90,12 +90,14 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                     && other.Top < line.Top
                     && line.Top - other.Top < 0.03
                     && Regex.IsMatch(other.Text, StringTable.GetText124(), RegexOptions.IgnoreCase));
-            // This applies only when an IBAN is known. Any same-page line starting less than 0.08
-            // below qualifies.
+            // This applies only when an IBAN is known. A same-page line holding that IBAN and
+            // starting less than 0.08 below qualifies.
             var nearIban = payment.Iban.HasValue
                 && lines.Any(other => other.PageNumber == line.PageNumber
                     && other.Top > line.Top
-                    && other.Top - line.Top < 0.08);
+                    && other.Top - line.Top < 0.08
+                    && string.Concat(other.Text.Where(c => !char.IsWhiteSpace(c))).Contains(
+                        string.Concat(payment.Iban.Value.Where(c => !char.IsWhiteSpace(c))), StringComparison.OrdinalIgnoreCase));
             var skip = !hasLabel && !nearIban;
             if (!skip)
             {
