@@ -85,7 +85,7 @@ public static partial class InvoiceDescriptionIntegrity
                 .OrderBy(value => value, StringComparer.Ordinal).ToArray();
             if (numbers.Length > 0)
             {
-                notes.Add(new ExtractionReviewNote(NoteCode, $"Line {index + 1} may contain an unlisted shared number or date; values={string.Join(null, numbers)}",
+                notes.Add(new ExtractionReviewNote(NoteCode, $"Line {index + 1} may contain an unlisted shared number or date; values={string.Join(", ", numbers)}",
                     [$"page=-;line={index};kind=shared-info"]));
             }
         }
