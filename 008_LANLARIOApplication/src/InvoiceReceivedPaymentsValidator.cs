@@ -29,7 +29,8 @@ public sealed class InvoiceReceivedPaymentsValidator
         // payments were detected.
         foreach (var (adjustment, index) in invoice.Adjustments.Select((a, i) => (a, i)))
         {
-            if (adjustment.ReceivedPaymentId is not null)
+            if (adjustment.ReceivedPaymentId is not null
+                && !invoice.ReceivedPayments.Any(p => p.Id == adjustment.ReceivedPaymentId))
             {
                 Add(
                     "po_settlement_payment_not_detected",
@@ -206,7 +207,6 @@ public sealed class InvoiceReceivedPaymentsValidator
                     switch (mandatoryCategory)
                     {
                         case InvoiceTaxValidator.VatZero:
-                        case InvoiceTaxValidator.VatExempt:
                             if (allocation.ExemptionReason.HasValue || allocation.ExemptionReasonCode.HasValue)
                             {
                                 Add(
@@ -216,6 +216,7 @@ public sealed class InvoiceReceivedPaymentsValidator
                             }
 
                             break;
+                        case InvoiceTaxValidator.VatExempt:
                         default:
                             if (knownVatCategories.Contains(mandatoryCategory)
                                 && !allocation.ExemptionReason.HasValue

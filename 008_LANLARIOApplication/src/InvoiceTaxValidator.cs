@@ -37,9 +37,8 @@ public sealed class InvoiceTaxValidator
 
     // Categories and exemption codes of the received-payment allocations. The values follow the
     // rules InvoiceReceivedPaymentsValidator applies to each: VatZero takes a positive rate and
-    // its tax is recomputed, VatExempt a zero rate without exemption, VatVatDue no rate, and the
-    // others a zero rate with an exemption reason; the expected codes are those this validator
-    // expects for the same categories.
+    // its tax is recomputed, VatVatDue no rate, and the others a zero rate with an exemption
+    // reason; the expected codes are those this validator expects for the same categories.
     internal const string VatZero = VatCategories.Standard;
     internal const string VatExempt = VatCategories.ZeroRated;
     internal const string VatReverseCharge = VatCategories.ReverseCharge;

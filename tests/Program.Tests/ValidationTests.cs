@@ -91,5 +91,11 @@ public class ValidationTests
         var standard = allocation with { VatCategory = ApplicationSamples.V("S"), VatRate = ApplicationSamples.V(19m), TaxAmount = ApplicationSamples.V(19m), GrossAmount = ApplicationSamples.V(119m) };
         Assert.Contains("po_rw_exemption_not_allowed", Codes(standard));
         Assert.DoesNotContain("po_rw_vat_category_mismatch", Codes(standard));
+        var exempt = allocation with { VatCategory = ApplicationSamples.V(InvoiceTaxValidator.VatExempt), VatRate = ApplicationSamples.V(0m) };
+        Assert.DoesNotContain("po_rw_exemption_not_allowed", Codes(exempt));
+        Assert.Contains("po_rw_exemption_reason_required", Codes(exempt with { ExemptionReason = Detected.Missing<string>(), ExemptionReasonCode = Detected.Missing<string>() }));
+
+        var settlement = new InvoiceAdjustment(true, ApplicationSamples.V(100m), ApplicationSamples.V("Anzahlung"), null, null, null, null, null) { ReceivedPaymentId = payment.Id };
+        Assert.DoesNotContain(new InvoiceReceivedPaymentsValidator().Validate(invoice with { ReceivedPayments = [payment], Adjustments = [settlement] }), issue => issue.Code == "po_settlement_payment_not_detected");
     }
 }
