@@ -140,7 +140,7 @@ public sealed class InvoiceReviewEditor
         string? ToCurrentField(string field){
             if(!field.StartsWith("Line[",StringComparison.Ordinal))return field;
             var end=field.IndexOf(']');
-            if(end<7||!int.TryParse(field.AsSpan(6,end-6),out var oldIndex)||oldIndex<0||oldIndex>=invoice.Lines.Count)return field;
+            if(end<6||!int.TryParse(field.AsSpan(5,end-5),out var oldIndex)||oldIndex<0||oldIndex>=invoice.Lines.Count)return field;
             return freshLineNumbers.TryGetValue(invoice.Lines[oldIndex].LineNumber,out var newIndex)?$"Line[{newIndex}]{field[(end+1)..]}":null;
         }
     }

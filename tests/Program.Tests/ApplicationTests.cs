@@ -66,11 +66,12 @@ public class ApplicationTests
     public void EditorAddsMovesAndRemovesLines()
     {
         var editor = new InvoiceReviewEditor();
-        var invoice = editor.AddEmptyLine(ApplicationSamples.Invoice());
+        var invoice = editor.AddEmptyLine(ApplicationSamples.Invoice() with { ExtractionNotes = [new("n", "m", ["Line[0].Description"])] });
         invoice = editor.SetLineDescription(invoice, 2, "  Reise ");
         invoice = editor.MoveLine(invoice, 2, -1);
 
         Assert.Equal([2, 1], invoice.Lines.Select(line => line.LineNumber));
+        Assert.Equal(["Line[1].Description"], invoice.ExtractionNotes.Single().Fields);
         Assert.Equal("Reise", invoice.Lines[0].Description.Value);
         Assert.True(invoice.Lines[0].Description.UserConfirmed);
         Assert.Same(invoice, editor.MoveLine(invoice, 2, -1));
