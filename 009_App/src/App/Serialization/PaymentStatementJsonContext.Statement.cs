@@ -382,7 +382,7 @@ internal sealed partial class PaymentStatementJsonContext : JsonSerializerContex
         writer.WriteString(EncodedName015, value.VatCategory);
         // VatRate may be null. WriteString then emits a JSON null, so the key is present rather
         // than skipped.
-        writer.WriteString(DiscountPropertyName, value.VatRate);
+        writer.WriteString(StringTable.CachedString545(), value.VatRate);
         writer.WriteString(EncodedName007, value.NetAmount);
         writer.WriteString(EncodedName008, value.TaxAmount);
         writer.WriteString(EncodedName009, value.GrossAmount);
