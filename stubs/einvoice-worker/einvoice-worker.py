@@ -179,7 +179,7 @@ def zugferd(document):
 
 def statement_lines(statement):
     """The statement's text in the order and form the program checks it against
-    (InvoicePaymentStatementText.Body in 008): German labels, dd.MM.yyyy dates, decimal commas."""
+    (LANLARIO.Application.InvoicePaymentStatementText.Body): German labels, dd.MM.yyyy dates, decimal commas."""
     currency = statement.get("currency") or ""
 
     def date(value):

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the PaddleOCR worker that PaddleOcrWorkerClient (007) starts.
+"""Stand-in for the PaddleOCR worker that PaddleOcrWorkerClient (LANLARIO.Ocr) starts.
 
 Not PaddleOCR: this script does the recognition with Debian's poppler-utils (pdftoppm) and
 tesseract-ocr (German and English data). It speaks the client's protocol: started as

@@ -157,8 +157,8 @@ public enum InvoiceType
     PartialConstructionInvoice = Partial,
     CreditNote = Credit,
     Unknown = Unclear,
-    // 005's type labels: reverse charge and immediate invoices are standard invoices, reverse-charge
-    // credits are credit notes, and Other is the undecided type.
+    // The extractors' type labels: reverse charge and immediate invoices are standard invoices,
+    // reverse-charge credits are credit notes, and Other is the undecided type.
     ReverseCharge = Standard,
     Immediate = Standard,
     ReverseChargeCredit = Credit,
