@@ -148,7 +148,7 @@ public class WindowJobsTests
         WindowDriver.Click(window.ButtonIn(nameof(window.IssuesBorder), 0));
         await window.DropAsync(WindowDriver.Files(Enumerable.Range(0, 51).Select(i => ($"{i}.pdf", new byte[1])).ToArray()));
         Assert.Equal(0, window.ProfileComboBox.ItemCount);
-        Assert.Equal($"{M.MQ()}{MainWindow.MaxPreviewPages}{M.Mq()}", window.InvoiceNumberLabel.Text);
+        Assert.Equal($"{M.MQ()}{MainWindow.MaxOpenDocuments}{M.Mq()}", window.InvoiceNumberLabel.Text);
 
         var pdf = PdfFixtures.TextPdf(["Rechnung RE-9"]);
         await window.DropAsync(WindowDriver.Files(("a.pdf", pdf), ("empty.pdf", []), ("c.pdf", pdf)));

@@ -184,7 +184,7 @@ public sealed partial class MainWindow : Window
         internal bool IsChangedKey(string key)
         {
             if (!OriginalValues.TryGetValue(key, out string original) ||
-                !Window.Translations.TryGetValue(key, out string current))
+                !Window.ReviewedFormValues.TryGetValue(key, out string current))
                 return true;
             return original != current;
         }
@@ -282,7 +282,7 @@ public sealed partial class MainWindow : Window
         /// </summary>
         internal bool IsDifferentEntry(KeyValuePair<string, string> entry)
         {
-            if (!Window.Translations.TryGetValue(entry.Key, out string current) ||
+            if (!Window.ReviewedFormValues.TryGetValue(entry.Key, out string current) ||
                 current != entry.Value)
                 return true;
             return false;

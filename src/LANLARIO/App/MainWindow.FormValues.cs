@@ -118,22 +118,22 @@ public sealed partial class MainWindow : Window
     {
         // Without a workspace or translations there is nothing to compare or validate, so
         // submission is refused.
-        if (ReviewWorkspace is null || Translations == null) { ReferenceLabel.Text = Messages.ResolveValidationIssuesBeforeSaving(); return false; }
+        if (ReviewWorkspace is null || ReviewedFormValues == null) { ReferenceLabel.Text = Messages.ResolveValidationIssuesBeforeSaving(); return false; }
         // An unchanged form is not resubmitted. It counts as unchanged only if it has the same
         // number of keys as the stored snapshot and every key maps to an ordinally equal value, so
         // an added or removed row counts as a change. In that case the label shows the stored path
         // and the method returns false.
-        var edited = CollectFormValues(); var original = Resources; if (original != null && edited.Count == original.Count && edited.All(pair => original.TryGetValue(pair.Key, out var value) && string.Equals(pair.Value, value, StringComparison.Ordinal))) { ReferenceLabel.Text = SourcePath; return false; }
+        var edited = CollectFormValues(); var original = FailedFormValues; if (original != null && edited.Count == original.Count && edited.All(pair => original.TryGetValue(pair.Key, out var value) && string.Equals(pair.Value, value, StringComparison.Ordinal))) { ReferenceLabel.Text = FailedStatusText; return false; }
         // The snapshot and path are dropped before validating, so even if validation fails below,
         // the next call cannot take the unchanged shortcut above.
-        Resources = null;
+        FailedFormValues = null;
 
-        SourcePath = null;
-        // The union also checks keys that only Translations knows about, so a field the form no
+        FailedStatusText = null;
+        // The union also checks keys that only ReviewedFormValues knows about, so a field the form no
         // longer produces is still run through TryParseValue.
-        var validationErrors = edited.Keys.Union(Translations.Keys).Where(key => !TryParseValue(key, edited, out _)).ToArray();
+        var validationErrors = edited.Keys.Union(ReviewedFormValues.Keys).Where(key => !TryParseValue(key, edited, out _)).ToArray();
         // Every failing key is listed, one per line.
-        if (validationErrors.Length > 0) { ReferenceLabel.Text = Messages.InvalidValueIn() + string.Join(Environment.NewLine, validationErrors.Select(BuindReviewItemDisplayName)); return false; }
+        if (validationErrors.Length > 0) { ReferenceLabel.Text = Messages.InvalidValueIn() + string.Join(Environment.NewLine, validationErrors.Select(BuildReviewItemDisplayName)); return false; }
         // Only issues with Error severity block submission; warnings pass.
         var exportIssues = CollectValidationIssues(ReviewWorkspace).Where(issue => issue.Severity == ValidationSeverity.Error).ToArray();
         if (exportIssues.Length > 0) { ReportValidationIssues(exportIssues); return false; }
@@ -171,7 +171,7 @@ public sealed partial class MainWindow : Window
         ReferenceLabel.Text = Messages.NothingToSave();
         CurrencyLabel.Text = Messages.NoSourceDocument();
         AmountTextBox.Text = string.Empty;
-        Translations = null;
+        ReviewedFormValues = null;
     }
     private static string DescribeLicenseState(LicenseState state) => state switch { LicenseState.NotRequired => Messages.LicenseNotRequired(), LicenseState.TrialAvailable => Messages.LicenseTrialAvailable(), LicenseState.Active => Messages.LicenseActive(), LicenseState.Expired => Messages.LicenseExpired(), LicenseState.RequiresActivation => Messages.LicenseRequiresActivation(), LicenseState.Blocked => Messages.LicenseBlocked(), _ => state.ToString() };
     private static string GetAppVersion() => typeof(MainWindow).Assembly.GetName().Version?.ToString() ?? Messages.VersionUnknown();
@@ -264,7 +264,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// Cancellation only sets a flag. The button is disabled so the request cannot be made twice.
     /// </summary>
-    private void OnCancelRequested(object? sender, RoutedEventArgs e) { IsDirty = true; ApproveButton.IsEnabled = false; FooterText.Text = Messages.CancellationRequested(); }
+    private void OnCancelRequested(object? sender, RoutedEventArgs e) { ImportCancelRequested = true; ApproveButton.IsEnabled = false; FooterText.Text = Messages.CancellationRequested(); }
     private void WireUpEvents()
     {
         foreach (int column in new[] { 0, 2 })
@@ -277,11 +277,11 @@ public sealed partial class MainWindow : Window
         // Direct plus Bubble makes the handlers fire both for the border itself and for drags over
         // its children.
         IssuesBorder.AddHandler(DragDrop.DragOverEvent, OnDragOver, RoutingStrategies.Direct | RoutingStrategies.Bubble);
-        IssuesBorder.AddHandler(DragDrop.DragLeaveEvent, OnDragOver2, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+        IssuesBorder.AddHandler(DragDrop.DragLeaveEvent, OnDragLeave, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         IssuesBorder.AddHandler(DragDrop.DropEvent, OnFileDropped, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         Closed += CloseDocuments;
         Opened += (_, _) => InitializeWindow();
-        QuinaryButton.Click += (_, _) => UpdateVerificationAsync();
+        QuinaryButton.Click += (_, _) => DownloadUpdateAsync();
         DenaryButtonEighth.Click += (_, _) => LoadProfiles();
         // The tab pages and their buttons carry the same tags, in the same order.
         string[] tabs = [Messages.ReviewTab(), Messages.LineItemsTab(), Messages.AdditionalDetailsTab()];
@@ -310,14 +310,14 @@ public sealed partial class MainWindow : Window
     }
     private void OnSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        // IsLoaded guards against re-entry, because setting SelectedItem in code raises this event
+        // IsSyncingSessionSelection guards against re-entry, because setting SelectedItem in code raises this event
         // again. While busy, the selection is put back on the current session.
-        if (IsLoaded) return;
+        if (IsSyncingSessionSelection) return;
         if (IsBusy)
         {
-            IsLoaded = true;
+            IsSyncingSessionSelection = true;
             ProfileComboBox.SelectedItem = RenderState;
-            IsLoaded = false;
+            IsSyncingSessionSelection = false;
             return;
         }
         if (ProfileComboBox.SelectedItem is ReviewSession session) SelectItem(session);
@@ -329,24 +329,24 @@ public sealed partial class MainWindow : Window
         if (ReferenceEquals(session, RenderState)) return;
         SubmitReview();
         ClearSnapshot();
-        ResetPreview2();
+        ResetPagePreview();
         RenderState = session;
         // The guard is set around this assignment so the selection event it raises is ignored.
-        IsLoaded = true;
+        IsSyncingSessionSelection = true;
         ProfileComboBox.SelectedItem = session;
-        IsLoaded = false;
+        IsSyncingSessionSelection = false;
         ActionStackPanel.IsVisible = false;
         RejectButton.IsEnabled = true;
         ReviewWorkspace = session.GetWorkspace();
         PdfBytes = session.GetPdfBytes();
         // These are cleared so the unchanged-form shortcut in TryPrepareSubmission cannot match a
         // snapshot taken for another session.
-        Translations = null;
-        Resources = null;
-        SourcePath = null;
+        ReviewedFormValues = null;
+        FailedFormValues = null;
+        FailedStatusText = null;
         ErrorText = session.GetReviewStatus()?.Diagnostics;
         ClearErrorHighlights();
-        ResetPreview();
+        ResetProfileBanner();
         SelectTab(Messages.ReviewTab());
         LineItemsScrollViewer.Offset = default(Vector);
         DueDateLabel.Text = Messages.NoDiagnostics();

@@ -138,7 +138,7 @@ public sealed partial class MainWindow : Window
 
     private void OnApplyUpdateClicked(object? sender, RoutedEventArgs e)
     {
-        if (IsBusy || ShowOverlay || !IsInitialized || ExtractionModel == null)
+        if (IsBusy || IsUpdateOperationRunning || !IsUpdateDownloaded || UpdateService == null)
         {
             return;
         }
@@ -154,7 +154,7 @@ public sealed partial class MainWindow : Window
         IsBusy = true;
         try
         {
-            ExtractionModel.ApplyAndRestart();
+            UpdateService.ApplyAndRestart();
         }
         catch (Exception)
         {

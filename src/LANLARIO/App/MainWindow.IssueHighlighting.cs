@@ -25,14 +25,14 @@ public sealed partial class MainWindow : Window
         var textBoxes = new[] { PrimaryInputTextBox, SecondaryInputTextBox };
         foreach (var textBox in textBoxes)
         {
-            textBox.LostFocus += OnChipClicked;
+            textBox.LostFocus += OnReviewFieldEdited;
             textBox.LostFocus += new TextBoxFocusHandler { input = textBox, owner = this }.ValidateOnLostFocus;
         }
 
         // handledEventsToo is true, so edits and selection changes inside row editors are seen
         // even when the inner control marks the event handled.
-        LineItemsStackPanel.AddHandler(TextBox.TextChangedEvent, OnChipClicked, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
-        LineItemsStackPanel.AddHandler(SelectingItemsControl.SelectionChangedEvent, OnChipClicked, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
+        LineItemsStackPanel.AddHandler(TextBox.TextChangedEvent, OnReviewFieldEdited, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
+        LineItemsStackPanel.AddHandler(SelectingItemsControl.SelectionChangedEvent, OnReviewFieldEdited, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
         ReferenceLabel.PropertyChanged += OnSummaryPropertyChanged;
     }
 
@@ -71,7 +71,7 @@ public sealed partial class MainWindow : Window
         }
 
         pendingTooltips.Clear();
-        ZoomLevel = 0;
+        IssueStepIndex = 0;
     }
 
     private void ShowValidationIssues(IReadOnlyList<ValidationIssue> issues)
@@ -130,12 +130,12 @@ public sealed partial class MainWindow : Window
 
     private void HighlightIssueControls(IEnumerable<ValidationIssue> issues)
     {
-        // ClearErrorHighlights resets ZoomLevel to 0, so the step position is saved and restored
+        // ClearErrorHighlights resets IssueStepIndex to 0, so the step position is saved and restored
         // here. Re-highlighting from BringControlIntoView then does not restart SelectNextIssue at
         // the first issue.
-        var savedNavigationIndex = ZoomLevel;
+        var savedNavigationIndex = IssueStepIndex;
         ClearErrorHighlights();
-        ZoomLevel = savedNavigationIndex;
+        IssueStepIndex = savedNavigationIndex;
         foreach (var issue in issues.Where(static issue => issue.Severity != ValidationSeverity.Warning))
         {
             // Each control keeps only the first issue's message. Later issues for the same control
@@ -182,9 +182,9 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        // ZoomLevel is the step index. The post-increment plus modulo wraps around: with 3 issues
-        // and ZoomLevel at 4, index 1 is shown and ZoomLevel becomes 5.
-        var issue = blockingIssues[ZoomLevel++ % blockingIssues.Length];
+        // The post-increment plus modulo wraps around: with 3 issues and IssueStepIndex at 4, index
+        // 1 is shown and IssueStepIndex becomes 5.
+        var issue = blockingIssues[IssueStepIndex++ % blockingIssues.Length];
         var location = FormatIssueLocation(issue);
         if (location is not null)
         {

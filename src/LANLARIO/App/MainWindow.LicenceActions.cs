@@ -38,7 +38,7 @@ public sealed partial class MainWindow : Window
 
     private async void OnImportFirstSourceClicked(object? sender, RoutedEventArgs e)
     {
-        await ImportFileAsync(Localization.Messages.FirstImportSource());
+        await ApplyProfileActionAsync(Localization.Messages.FirstImportSource());
     }
 
     /// <summary>
@@ -300,15 +300,15 @@ public sealed partial class MainWindow : Window
         TertiaryStackPanel.IsVisible = true;
         SenaryCheckBox.IsChecked = false;
 
-        // The loading state is reset only before initialization and while ExportOptions is null.
-        if (!IsInitialized && ExportOptions is null)
+        // The update check runs again only while no update is downloaded and AvailableUpdate is null.
+        if (!IsUpdateDownloaded && AvailableUpdate is null)
         {
-            await SetLoadingAsync(false);
+            await CheckForUpdatesAsync(false);
         }
     }
 
     private async void OnImportSecondSourceClicked(object? sender, RoutedEventArgs e)
     {
-        await ImportFileAsync(Localization.Messages.SecondImportSource());
+        await ApplyProfileActionAsync(Localization.Messages.SecondImportSource());
     }
 }

@@ -22,7 +22,7 @@ public sealed partial class MainWindow : Window
     /// </summary>
     private static readonly CultureInfo displayCulture = CultureInfo.GetCultureInfo(Messages.Hw());
 
-    private static readonly ReviewChoice[] ChargeReasonChoices =
+    private static readonly ReviewChoice[] InvoiceTypeChoices =
     [
         new(Messages.an(), Messages.dH()),
         new(Messages.HX(), Messages.Hx()),
@@ -39,7 +39,7 @@ public sealed partial class MainWindow : Window
         new(Messages.hI(), Messages.hi())
     ];
 
-    private static readonly ReviewChoice[] ExemptionReasonChoices =
+    private static readonly ReviewChoice[] PaymentMeansChoices =
     [
         new(Messages.cK(), Messages.hJ()),
         new(Messages.Cs(), Messages.hj()),
@@ -109,10 +109,10 @@ public sealed partial class MainWindow : Window
     private void CancelAndDispose(object? sender, EventArgs e)
     {
         cancellationSource?.Cancel();
-        (ExtractionModel as IDisposable)?.Dispose();
+        (UpdateService as IDisposable)?.Dispose();
     }
 
-    private void OnDragOver2(object? sender, DragEventArgs e)
+    private void OnDragLeave(object? sender, DragEventArgs e)
     {
         IssuesBorder.BorderBrush = Brush.Parse(Messages.dP());
     }
@@ -220,10 +220,10 @@ public sealed partial class MainWindow : Window
 
     private void OnLoadedReset(object? sender, EventArgs e)
     {
-        ResetPreview2();
+        ResetPagePreview();
     }
 
-    private void OnChipClicked(object? sender, RoutedEventArgs e)
+    private void OnReviewFieldEdited(object? sender, RoutedEventArgs e)
     {
         // Source can be any control under the click, so the class check decides whether it is a
         // chip.
@@ -270,7 +270,7 @@ public sealed partial class MainWindow : Window
         return issue.Severity == ValidationSeverity.Error && FindControlForIssue(issue) is not null;
     }
 
-    private void ScheduleUpdate(int value)
+    private void ReportDownloadProgress(int value)
     {
         var setter = new SliderSetter();
         setter.owner = this;

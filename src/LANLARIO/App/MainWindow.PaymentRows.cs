@@ -112,7 +112,7 @@ public sealed partial class MainWindow : Window
 
     private void OnMatchToggleChanged(object? sender, RoutedEventArgs e)
     {
-        if (IsComparisonConfirmed)
+        if (IsSettingConfirmation)
             return;
 
         if (!ConfirmCheckBox.IsChecked.GetValueOrDefault())
@@ -128,7 +128,7 @@ public sealed partial class MainWindow : Window
         // Reentrancy guard. Setting ConfirmCheckBox.IsChecked below raises this handler again, and
         // the early return at the top stops that nested call from clearing or rebuilding the
         // snapshot. The finally block resets the guard even if validation throws.
-        IsComparisonConfirmed = true;
+        IsSettingConfirmation = true;
         try
         {
             if (IsBusy || !ValidateForm() || !TryPrepareSubmission())
@@ -147,7 +147,7 @@ public sealed partial class MainWindow : Window
         }
         finally
         {
-            IsComparisonConfirmed = false;
+            IsSettingConfirmation = false;
         }
     }
 
@@ -184,14 +184,14 @@ public sealed partial class MainWindow : Window
 
         // The guard keeps the IsChecked change from re-running validation, so a restored snapshot
         // is re-checked without building a new one.
-        IsComparisonConfirmed = true;
+        IsSettingConfirmation = true;
         try
         {
             ConfirmCheckBox.IsChecked = true;
         }
         finally
         {
-            IsComparisonConfirmed = false;
+            IsSettingConfirmation = false;
         }
     }
 
@@ -398,7 +398,7 @@ public sealed partial class MainWindow : Window
         Closed += OnLoadedReset;
     }
 
-    private void ResetPreview2()
+    private void ResetPagePreview()
     {
         // The pending update is cancelled before the bitmap is disposed. Source is cleared first,
         // so the image never refers to a disposed bitmap.

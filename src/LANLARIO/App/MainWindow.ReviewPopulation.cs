@@ -22,8 +22,8 @@ public sealed partial class MainWindow : Window
         // written onto a cleared form.
         StatusBorder.IsVisible = false;
         ClearSnapshot();
-        Resources = null;
-        SourcePath = null;
+        FailedFormValues = null;
+        FailedStatusText = null;
         ShowImportDiagnostics(review);
         ShowWorkspace(review);
 
@@ -44,7 +44,7 @@ public sealed partial class MainWindow : Window
                 displayCulture)
             : string.Empty;
         CostCenterTextBox.Text = FormatAmount(invoice.Header.Currency);
-        var invoiceTypeChoices = ChargeReasonChoices.ToList();
+        var invoiceTypeChoices = InvoiceTypeChoices.ToList();
         var invoiceTypeChoice = invoice.Header.Type.ToString();
         // Single below needs exactly one matching choice. An extracted type missing from the list
         // is appended with a note, so the value is still selected. The preset choice values must
@@ -138,7 +138,7 @@ public sealed partial class MainWindow : Window
         // A null means value becomes an empty string. It then goes through the same
         // append-if-missing step, so Single always finds exactly one match.
         var paymentMeans = InvoicePaymentValidator.ResolveMeans(invoice.Payment) ?? string.Empty;
-        var paymentMeansChoices = ExemptionReasonChoices.ToList();
+        var paymentMeansChoices = PaymentMeansChoices.ToList();
         if (paymentMeansChoices.All(choice => choice.Code != paymentMeans))
         {
             paymentMeansChoices.Add(new ReviewChoice(
@@ -287,7 +287,7 @@ public sealed partial class MainWindow : Window
         HighlightIssueControls(CollectValidationIssues(review));
         // Captured last, so it reflects every field set above. Moving it earlier would record a
         // partly filled form.
-        Translations = CollectFormValues();
+        ReviewedFormValues = CollectFormValues();
         // A note that needs action takes precedence. Otherwise the text reports the page count and
         // the total visible characters; for example, pages with 1200 and 800 characters give 2000.
         // The OCR prefix is used if any page went through OCR.

@@ -94,9 +94,9 @@ public sealed partial class MainWindow : Window
             adjustmentRows.ToArray(),
             receivedPaymentRows.ToArray(),
             supportingDocumentRows.ToArray(),
-            Translations,
-            Resources,
-            SourcePath,
+            ReviewedFormValues,
+            FailedFormValues,
+            FailedStatusText,
             validationIssues,
             ReferenceLabel.Text,
             CurrencyLabel.Text,
@@ -107,8 +107,8 @@ public sealed partial class MainWindow : Window
         // Reports pending changes when there are no reviewed values, when the key counts differ,
         // or when any key is missing or has a different value. Only an exact match on both keys
         // and values counts as up to date.
-        RenderState.StatusText = Translations is null || values.Count != Translations.Count ||
-            values.Any(pair => !Translations.TryGetValue(pair.Key, out var value) || value != pair.Value)
+        RenderState.StatusText = ReviewedFormValues is null || values.Count != ReviewedFormValues.Count ||
+            values.Any(pair => !ReviewedFormValues.TryGetValue(pair.Key, out var value) || value != pair.Value)
             ? Messages.ProfileChangesPending()
             : Messages.ProfileUpToDate();
     }
@@ -124,9 +124,9 @@ public sealed partial class MainWindow : Window
         ReplaceAll(receivedPaymentRows, snapshot.GetReceivedPaymentRows());
         ReplaceAll(supportingDocumentRows, snapshot.GetSupportingDocumentRows());
         snapshot.GetOnComplete()();
-        Translations = snapshot.ReviewedValues;
-        Resources = snapshot.FailedValues;
-        SourcePath = snapshot.FailedMessage;
+        ReviewedFormValues = snapshot.ReviewedValues;
+        FailedFormValues = snapshot.FailedValues;
+        FailedStatusText = snapshot.FailedMessage;
         CurrencyLabel.Text = snapshot.Status;
         var issues = snapshot.Issues;
         // Saved validation issues take priority. The plain message text is shown only when the
@@ -178,19 +178,19 @@ public sealed partial class MainWindow : Window
 
     private void ResetWorkspace()
     {
-        IsLoaded = true;
+        IsSyncingSessionSelection = true;
         ProfileComboBox.SelectedIndex = -1;
-        IsLoaded = false;
+        IsSyncingSessionSelection = false;
         RenderState = null;
         ReviewWorkspace = null;
         PdfBytes = null;
-        ResetPreview2();
+        ResetPagePreview();
         ClearSnapshot();
         ClearErrorHighlights();
-        ResetPreview();
-        Translations = null;
-        Resources = null;
-        SourcePath = null;
+        ResetProfileBanner();
+        ReviewedFormValues = null;
+        FailedFormValues = null;
+        FailedStatusText = null;
         validationIssues = null;
         ErrorText = null;
         invoiceLineRows.Clear();
@@ -255,19 +255,19 @@ public sealed partial class MainWindow : Window
         if (IsBusy || session is null)
             return;
 
-        IsLoaded = true;
+        IsSyncingSessionSelection = true;
         openDocuments.Remove(session);
-        IsLoaded = false;
+        IsSyncingSessionSelection = false;
         // The reader window belongs to the removed session and is closed with it.
         session.GetReaderWindow()?.Close();
-        ResetPreview2();
+        ResetPagePreview();
         ClearSnapshot();
         RenderState = null;
         ReviewWorkspace = null;
         PdfBytes = null;
-        Translations = null;
-        Resources = null;
-        SourcePath = null;
+        ReviewedFormValues = null;
+        FailedFormValues = null;
+        FailedStatusText = null;
         ClearErrorHighlights();
         ActionStackPanel.IsVisible = false;
 
@@ -473,7 +473,7 @@ public sealed partial class MainWindow : Window
     {
     }
 
-    private void ResetPreview()
+    private void ResetProfileBanner()
     {
         ProfileName = null;
         AdjustmentStatusText.Text = Messages.Empty();
@@ -489,7 +489,7 @@ public sealed partial class MainWindow : Window
         // same document again keeps the current banner.
         if (ProfileName != workspace.Document.Sha256)
         {
-            ResetPreview();
+            ResetProfileBanner();
             ProfileName = workspace.Document.Sha256;
         }
 

@@ -15,7 +15,7 @@ public sealed partial class MainWindow : Window
     /// <summary>窗口启动：先加载配置档案，再初始化商业版授权状态。</summary>
     private async void InitializeWindow()
     {
-        SetLoadingAsync(true);
+        CheckForUpdatesAsync(true);
         await LoadProfileAsync(null);
         // A null CommercialAccess means the free shell, so the licence step is skipped and
         // profiles alone are loaded.

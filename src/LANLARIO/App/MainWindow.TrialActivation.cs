@@ -14,14 +14,14 @@ namespace LANLARIO.App;
 
 public sealed partial class MainWindow : Window
 {
-    private async Task SetLoadingAsync(bool silent = false)
+    private async Task CheckForUpdatesAsync(bool silent = false)
     {
         // Any of these three flags ends the call at once, with no message even when not silent.
-        if (this.ShowOverlay || this.IsBusy || this.IsInitialized)
+        if (this.IsUpdateOperationRunning || this.IsBusy || this.IsUpdateDownloaded)
         {
             return;
         }
-        if (this.ExtractionModel == null)
+        if (this.UpdateService == null)
         {
             if (!silent)
             {
@@ -29,7 +29,7 @@ public sealed partial class MainWindow : Window
             }
             return;
         }
-        if (!this.ExtractionModel.IsInstalled)
+        if (!this.UpdateService.IsInstalled)
         {
             if (!silent)
             {
@@ -39,7 +39,7 @@ public sealed partial class MainWindow : Window
         }
         // This is set before the first await, so a second call made while the check is running
         // stops at the guard above.
-        this.ShowOverlay = true;
+        this.IsUpdateOperationRunning = true;
         this.QuaternaryButton.IsEnabled = false;
         // This stays hidden until a non-null result arrives, so a null result or a failed check
         // leaves it hidden.
@@ -47,8 +47,8 @@ public sealed partial class MainWindow : Window
         this.QuaternaryTextBlock.Text = Localization.Messages.lE();
         try
         {
-            // The result is stored in ExportOptions before the branches below use it.
-            UpdateCheckResult? result = (this.ExportOptions = await this.ExtractionModel.CheckAsync());
+            // The result is stored in AvailableUpdate before the branches below use it.
+            UpdateCheckResult? result = (this.AvailableUpdate = await this.UpdateService.CheckAsync());
             string? notes = result?.B();
             // The text is cut to at most 4000 characters. A null or empty value shows cK()
             // instead.
@@ -70,9 +70,9 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception)
         {
-            // ExportOptions is cleared so that a result from an earlier check is not kept after a
+            // AvailableUpdate is cleared so that a result from an earlier check is not kept after a
             // failure.
-            this.ExportOptions = null;
+            this.AvailableUpdate = null;
             this.OpenButton.IsVisible = false;
             this.ExitMenuItem.Header = Localization.Messages.Is();
             this.QuinaryTextBlock.Text = Localization.Messages.cK();
@@ -82,7 +82,7 @@ public sealed partial class MainWindow : Window
         {
             // This runs on every path, including the exception path, so the overlay and the button
             // are always restored.
-            this.ShowOverlay = false;
+            this.IsUpdateOperationRunning = false;
             this.QuaternaryButton.IsEnabled = true;
         }
     }
@@ -231,7 +231,7 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async Task ImportFileAsync(string mappingName)
+    private async Task ApplyProfileActionAsync(string mappingName)
     {
         ProfileDraft draft = new ProfileDraft();
         if (this.IsBusy || this.MappingProfileStore == null)
@@ -318,7 +318,7 @@ public sealed partial class MainWindow : Window
     private async void OnValidateClickedAsync(object? sender, RoutedEventArgs e)
     {
         // Passing false makes the early-exit cases show their messages.
-        await this.SetLoadingAsync(false);
+        await this.CheckForUpdatesAsync(false);
     }
 
     private async void OnDeactivationRequestedAsync(object? sender, RoutedEventArgs e)
@@ -328,6 +328,6 @@ public sealed partial class MainWindow : Window
 
     private async void OnImportClickedAsync(object? sender, RoutedEventArgs e)
     {
-        await this.ImportFileAsync(Localization.Messages.la());
+        await this.ApplyProfileActionAsync(Localization.Messages.la());
     }
 }

@@ -30,7 +30,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// The key itself names a review item.
     /// </summary>
-    private static string BuindReviewItemDisplayName(string key) => key;
+    private static string BuildReviewItemDisplayName(string key) => key;
 
     private void OnCreateClicked(object? sender, RoutedEventArgs e) => CreateAsync();
 
@@ -54,7 +54,7 @@ public sealed partial class MainWindow : Window
     /// </summary>
     private bool RunValidation(Action<IReadOnlyList<ValidationIssue>>? report)
     {
-        if (ReviewWorkspace is null || Translations is null)
+        if (ReviewWorkspace is null || ReviewedFormValues is null)
         {
             ReferenceLabel.Text = Messages.SelectDocumentFirst();
             return false;

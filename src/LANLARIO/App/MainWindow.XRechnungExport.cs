@@ -61,16 +61,16 @@ public sealed partial class MainWindow : Window
         await RunAsyncAction(ExportLicenseRequestAsync);
     }
 
-    private async void UpdateVerificationAsync()
+    private async void DownloadUpdateAsync()
     {
         // Returns early while another operation or overlay is active, or before the options and
         // model exist.
-        if (IsBusy || ShowOverlay || ExportOptions is null || ExtractionModel is null)
+        if (IsBusy || IsUpdateOperationRunning || AvailableUpdate is null || UpdateService is null)
         {
             return;
         }
 
-        IsBusy = ShowOverlay = true;
+        IsBusy = IsUpdateOperationRunning = true;
         cancellationSource = new CancellationTokenSource();
         QuaternaryProgressBar.IsVisible =
             SenaryButton.IsVisible = true;
@@ -81,10 +81,10 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            await ExtractionModel.DownloadAsync(
-                ScheduleUpdate,
+            await UpdateService.DownloadAsync(
+                ReportDownloadProgress,
                 cancellationSource.Token);
-            IsInitialized = true;
+            IsUpdateDownloaded = true;
             SenaryStackPanel.IsVisible = true;
             QuinaryButton.IsVisible = false;
             QuaternaryTextBlock.Text = Messages.UpdateDownloadComplete();
@@ -103,13 +103,13 @@ public sealed partial class MainWindow : Window
             // cancellationSource must allow for null.
             cancellationSource.Dispose();
             cancellationSource = null;
-            IsBusy = ShowOverlay = false;
+            IsBusy = IsUpdateOperationRunning = false;
             QuaternaryProgressBar.IsVisible =
                 SenaryButton.IsVisible = false;
             QuinaryButton.IsEnabled = true;
-            // After a successful download IsInitialized stays true, which keeps this button
+            // After a successful download IsUpdateDownloaded stays true, which keeps this button
             // disabled for later attempts.
-            QuaternaryButton.IsEnabled = !IsInitialized;
+            QuaternaryButton.IsEnabled = !IsUpdateDownloaded;
         }
     }
 

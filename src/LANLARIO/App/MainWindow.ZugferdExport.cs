@@ -153,16 +153,16 @@ public sealed partial class MainWindow : Window
             return;
         }
         // The whole batch is rejected when it would push the open document count past
-        // MaxPreviewPages, so nothing is partly imported.
-        if (openDocuments.Count + files.Count > MaxPreviewPages)
+        // MaxOpenDocuments, so nothing is partly imported.
+        if (openDocuments.Count + files.Count > MaxOpenDocuments)
         {
-            InvoiceNumberLabel.Text = $"{Localization.Messages.MQ()}{MaxPreviewPages}{Localization.Messages.Mq()}";
+            InvoiceNumberLabel.Text = $"{Localization.Messages.MQ()}{MaxOpenDocuments}{Localization.Messages.Mq()}";
             return;
         }
         IsBusy = true;
-        // Cleared here and checked before each file, so setting IsDirty during the import stops
+        // Cleared here and checked before each file, so setting ImportCancelRequested during the import stops
         // the remaining files from loading.
-        IsDirty = false;
+        ImportCancelRequested = false;
         MainGrid.IsEnabled = false;
         FooterBorder.IsVisible = true;
         ApproveButton.IsEnabled = true;
@@ -175,7 +175,7 @@ public sealed partial class MainWindow : Window
         {
             for (var index = 0; index < files.Count; index++)
             {
-                if (IsDirty)
+                if (ImportCancelRequested)
                 {
                     break;
                 }

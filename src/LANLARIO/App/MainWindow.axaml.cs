@@ -25,17 +25,17 @@ public sealed partial class MainWindow : Window
     private readonly Uri DocumentUri = new("https://shop.example/pages/premium.html#account");
     private ReviewWorkspace? ReviewWorkspace;
     private byte[]? PdfBytes;
-    private IReadOnlyDictionary<string, string>? Translations;
+    private IReadOnlyDictionary<string, string>? ReviewedFormValues;
     /// <summary>
     /// The `new` modifier hides the inherited Avalonia member of the same name. Access through a
     /// `Window` or base-typed reference reaches the base member, not this field.
     /// </summary>
-    private new IReadOnlyDictionary<string, string>? Resources;
-    private string SourcePath = "DE";
+    private IReadOnlyDictionary<string, string>? FailedFormValues;
+    private string FailedStatusText = "DE";
     private bool IsBusy;
     private string? StatusText;
     private string? ErrorText;
-    internal const int MaxPreviewPages = 50;
+    internal const int MaxOpenDocuments = 50;
     /// <summary>
     /// Caps the accepted file size at 256 × 1024 × 1024 = 268,435,456 bytes. The `L` suffix keeps
     /// the product a `long`.
@@ -45,8 +45,8 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// This also hides the inherited member, so base-typed code never sees this flag.
     /// </summary>
-    private new bool IsLoaded;
-    private bool IsDirty;
+    private bool IsSyncingSessionSelection;
+    private bool ImportCancelRequested;
     private Func<Stream, Task<ReviewWorkspace>>? OpenWorkspaceFunc;
     private readonly LocalMappingProfileStore MappingProfileStore;
     private string? ProfileName;
@@ -54,26 +54,26 @@ public sealed partial class MainWindow : Window
     private Func<DocumentAnalysis, Invoice, LocalMappingProfile, CancellationToken, Task<AutomaticLearningResult>>? LearnFromInvoiceFunc;
     private const string OriginalComparisonConfirmedText = "Originalvergleich für diese Rechnung bestätigt.";
     private ReviewSnapshot2? ComparisonState;
-    private bool IsComparisonConfirmed;
+    private bool IsSettingConfirmation;
     private Func<Invoice, string, CancellationToken, Task<Invoice>>? ApplyCorrectionFunc;
     private CancellationTokenSource? UpdateCancellation;
     private Bitmap? PreviewBitmap;
     private int CurrentPageIndex;
     private int PageCount;
-    private int ZoomLevel;
+    private int IssueStepIndex;
     /// <summary>
     /// Starts as an empty array rather than null.
     /// </summary>
     private IReadOnlyList<ValidationIssue> validationIssues = Array.Empty<ValidationIssue>();
     private int SelectedIssueIndex;
     private bool IsUpdateCheckRunning;
-    private IUpdateService? ExtractionModel;
-    private UpdateCheckResult? ExportOptions;
-    private bool ShowOverlay;
+    private IUpdateService? UpdateService;
+    private UpdateCheckResult? AvailableUpdate;
+    private bool IsUpdateOperationRunning;
     /// <summary>
     /// This hides the inherited member as well.
     /// </summary>
-    private new bool IsInitialized;
+    private bool IsUpdateDownloaded;
     private CancellationTokenSource? cancellationSource;
     private const string CheckForUpdatesText = "Nach Updates suchen …";
     /// <summary>

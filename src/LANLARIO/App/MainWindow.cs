@@ -50,8 +50,8 @@ public sealed partial class MainWindow : Window
         Title = Messages.WindowTitlePrefix() + GetAppVersion() + Messages.WindowTitleSuffix();
         InvoiceLinesList.ItemsSource = invoiceLineRows;
         ReviewItemsControl.ItemsSource = taxExemptionRows;
-        ExemptionReasonBox.ItemsSource = ExemptionReasonChoices;
-        ChargeReasonBox.ItemsSource = ChargeReasonChoices;
+        ExemptionReasonBox.ItemsSource = PaymentMeansChoices;
+        ChargeReasonBox.ItemsSource = InvoiceTypeChoices;
         PrecedingInvoicesList.ItemsSource = precedingInvoiceRows;
         AdjustmentsList.ItemsSource = adjustmentRows;
         BindCollections();
@@ -72,8 +72,8 @@ public sealed partial class MainWindow : Window
         Title = Messages.WindowTitlePrefix() + GetAppVersion() + Messages.WindowTitleSuffix();
         InvoiceLinesList.ItemsSource = invoiceLineRows;
         ReviewItemsControl.ItemsSource = taxExemptionRows;
-        ExemptionReasonBox.ItemsSource = ExemptionReasonChoices;
-        ChargeReasonBox.ItemsSource = ChargeReasonChoices;
+        ExemptionReasonBox.ItemsSource = PaymentMeansChoices;
+        ChargeReasonBox.ItemsSource = InvoiceTypeChoices;
         PrecedingInvoicesList.ItemsSource = precedingInvoiceRows;
         AdjustmentsList.ItemsSource = adjustmentRows;
         BindCollections();
@@ -82,7 +82,7 @@ public sealed partial class MainWindow : Window
         WireUpEvents();
         HookClosedEvent();
         WireEventHandlers();
-        ExtractionModel = AppUpdater.TryLoad();
+        UpdateService = AppUpdater.TryLoad();
         // Cancellation and disposal on close are hooked up only when built with a coordinator.
         Closed += CancelAndDispose;
         // The purchase button is shown only when a purchase URI was supplied.
@@ -253,8 +253,8 @@ public sealed partial class MainWindow : Window
         var valid = RunValidation(null);
         // After a successful check, both values are reset to null. After a failed one, they keep
         // the entered form values and the current status text.
-        Resources = valid ? null : CollectFormValues();
-        SourcePath = valid ? null : ReferenceLabel.Text;
+        FailedFormValues = valid ? null : CollectFormValues();
+        FailedStatusText = valid ? null : ReferenceLabel.Text;
         return valid;
     }
 }
