@@ -42,8 +42,8 @@ public sealed class UpdatesTests : IAsyncLifetime
 
         var result = await updater.CheckAsync();
 
-        Assert.Equal("1.0.1", result!.a());
-        Assert.Equal(new FileInfo(Path.Combine(feed, "LANLARIO-1.0.1-full.nupkg")).Length, result.b());
+        Assert.Equal("1.0.1", result!.Version());
+        Assert.Equal(new FileInfo(Path.Combine(feed, "LANLARIO-1.0.1-full.nupkg")).Length, result.PackageSize());
     }
 
     [Fact]
@@ -123,6 +123,6 @@ public sealed class ConsoleRequestTests
         Assert.False(File.Exists(paths.ReportFile));
         Assert.False(Directory.Exists(paths.OutputFolder));
         Assert.False(Directory.Exists(paths.ArchiveFolder));
-        Assert.True(File.Exists(paths.LogFile));
+        Assert.True(File.Exists(paths.PageRendererWorker));
     }
 }

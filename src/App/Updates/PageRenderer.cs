@@ -16,7 +16,7 @@ internal static class PageRenderer
     /// </summary>
     internal static async Task<DocumentAnalysisResult> RenderPageAsync(byte[] pdfBytes, int pageIndex, CancellationToken cancellationToken)
     {
-        var workerPath = WorkspacePaths.CreateFromBaseDirectory().GetLogFile();
+        var workerPath = WorkspacePaths.CreateFromBaseDirectory().GetPageRendererWorker();
         var extractedDir = Path.Combine(AppContext.BaseDirectory, ArtifactsPolicy.PayloadPath, AppRuntimePaths.ExtractedDirectory, WorkerAssetLocations.DecoderExe);
         if (!File.Exists(workerPath) || !File.Exists(extractedDir)) throw new InvalidOperationException(WorkerErrorMessages.DecoderNotInstalled);
 

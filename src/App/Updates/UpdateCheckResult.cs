@@ -6,11 +6,11 @@ namespace App.Updates;
 internal sealed record UpdateCheckResult(UpdateInfo Info)
 {
     /// <summary>Version of the offered release.</summary>
-    internal string a() => Info.TargetFullRelease.Version.ToString();
+    internal string Version() => Info.TargetFullRelease.Version.ToString();
     /// <summary>Size of the offered package in bytes.</summary>
-    internal long b() => Info.TargetFullRelease.Size;
+    internal long PackageSize() => Info.TargetFullRelease.Size;
     /// <summary>Release notes.</summary>
-    internal string? B() => Info.TargetFullRelease.NotesMarkdown;
+    internal string? ReleaseNotes() => Info.TargetFullRelease.NotesMarkdown;
     /// <summary>True when the offered release is older than the installed one.</summary>
-    internal bool C() => Info.IsDowngrade;
+    internal bool IsDowngrade() => Info.IsDowngrade;
 }

@@ -7,11 +7,11 @@ using Localization;
 namespace App.Updates;
 
 internal sealed record WorkspacePaths(
-    string SettingsFile,
-    string RulesFile,
-    string TemplatesFile,
-    string CacheFile,
-    string LogFile,
+    string JavaLauncher,
+    string ValidatorWorker,
+    string ValidatorScenarios,
+    string EInvoiceWorker,
+    string PageRendererWorker,
     string ReportFile,
     string OutputFolder,
     string ArchiveFolder)
@@ -24,11 +24,11 @@ internal sealed record WorkspacePaths(
     }
 
     // The window and the page renderer read the paths through these.
-    public string GetSettingsFile() => SettingsFile;
-    public string GetRulesFile() => RulesFile;
-    public string GetTemplatesFile() => TemplatesFile;
-    public string GetCacheFile() => CacheFile;
-    public string GetLogFile() => LogFile;
+    public string GetJavaLauncher() => JavaLauncher;
+    public string GetValidatorWorker() => ValidatorWorker;
+    public string GetValidatorScenarios() => ValidatorScenarios;
+    public string GetEInvoiceWorker() => EInvoiceWorker;
+    public string GetPageRendererWorker() => PageRendererWorker;
 
     public static WorkspacePaths CreateFromBaseDirectory()
     {
@@ -46,11 +46,11 @@ internal sealed record WorkspacePaths(
             Path.Combine(productDirectory, Messages.UserFolderName, Messages.WorkspaceFolderName, Messages.WorkspaceFileName));
     }
 
-    public IReadOnlyList<string> GetPrimaryPaths() =>
-        GetMissingFiles(SettingsFile, RulesFile, TemplatesFile);
+    public IReadOnlyList<string> GetMissingValidatorFiles() =>
+        GetMissingFiles(JavaLauncher, ValidatorWorker, ValidatorScenarios);
 
-    public IReadOnlyList<string> GetSecondaryPaths() =>
-        GetMissingFiles(SettingsFile, CacheFile);
+    public IReadOnlyList<string> GetMissingEInvoiceWorkerFiles() =>
+        GetMissingFiles(JavaLauncher, EInvoiceWorker);
 
     /// <summary>
     /// Missing files come first, then missing folders in a fixed order; an empty list means
@@ -58,7 +58,7 @@ internal sealed record WorkspacePaths(
     /// </summary>
     public IReadOnlyList<string> GetPendingPaths()
     {
-        var paths = GetMissingFiles(LogFile, ReportFile).ToList();
+        var paths = GetMissingFiles(PageRendererWorker, ReportFile).ToList();
         if (!Directory.Exists(OutputFolder))
         {
             paths.Add(OutputFolder);

@@ -145,9 +145,9 @@ public sealed class EInvoiceReaderWindow : Window
             {
                 // Any entry here throws. The general catch below turns that into the failure
                 // message.
-                if (paths.GetPrimaryPaths().Count > 0)
+                if (paths.GetMissingValidatorFiles().Count > 0)
                     throw new FileNotFoundException();
-                results.Add(await new LocalKositValidatorClient(paths.GetSettingsFile(), paths.GetRulesFile(), paths.GetTemplatesFile(), null)
+                results.Add(await new LocalKositValidatorClient(paths.GetJavaLauncher(), paths.GetValidatorWorker(), paths.GetValidatorScenarios(), null)
                     .ValidateXmlAsync(_generateXml, _closed.Token));
             }
 
@@ -155,9 +155,9 @@ public sealed class EInvoiceReaderWindow : Window
             // validators can add results.
             if (isImportExtension || (!_invoice.IsXRechnung && _invoice.Syntax == Localization.Messages.ImportValidationSyntaxText()))
             {
-                if (paths.GetSecondaryPaths().Count > 0)
+                if (paths.GetMissingEInvoiceWorkerFiles().Count > 0)
                     throw new FileNotFoundException();
-                results.Add(await new ImportedInvoiceValidator(paths.GetSettingsFile(), paths.GetCacheFile())
+                results.Add(await new ImportedInvoiceValidator(paths.GetJavaLauncher(), paths.GetEInvoiceWorker())
                     .ValidateAsync(_original, _closed.Token));
             }
 

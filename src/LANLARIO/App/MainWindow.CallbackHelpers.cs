@@ -335,7 +335,7 @@ public sealed partial class MainWindow : Window
             // The PDF must already be on disk at outputPath, because the worker reads it from
             // there. This first write ignores the token, so a cancel only takes effect once
             // generation starts.
-            var built = await new LocalZugferdWorkerClient(paths.GetSettingsFile(), paths.GetCacheFile(), null, permit).GenerateAsync(owner.ReviewWorkspace.Invoice, outputPath, sellerName, cancellationToken);
+            var built = await new LocalZugferdWorkerClient(paths.GetJavaLauncher(), paths.GetEInvoiceWorker(), null, permit).GenerateAsync(owner.ReviewWorkspace.Invoice, outputPath, sellerName, cancellationToken);
             // The archive copy is streamed from the file the worker built, so it matches the
             // generated e-invoice byte for byte.
             await FileAccessor.WriteOutputFile(archivePath, async (Stream stream, CancellationToken token) => { await using var source = File.OpenRead(built.FullPath); await source.CopyToAsync(stream, token); }, cancellationToken);

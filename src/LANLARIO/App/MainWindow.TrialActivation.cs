@@ -49,7 +49,7 @@ public sealed partial class MainWindow : Window
         {
             // The result is stored in AvailableUpdate before the branches below use it.
             UpdateCheckResult? result = (this.AvailableUpdate = await this.UpdateService.CheckAsync());
-            string? notes = result?.B();
+            string? notes = result?.ReleaseNotes();
             // The text is cut to at most 4000 characters. A null or empty value shows cK()
             // instead.
             this.QuinaryTextBlock.Text = notes != null && notes.Length > 0 ? notes.Substring(0, Math.Min(notes.Length, 4000)) : Localization.Messages.cK();
@@ -62,9 +62,9 @@ public sealed partial class MainWindow : Window
             else
             {
                 this.OpenButton.IsVisible = true;
-                this.ExitMenuItem.Header = Localization.Messages.lF() + result.a() + Localization.Messages.lf();
+                this.ExitMenuItem.Header = Localization.Messages.lF() + result.Version() + Localization.Messages.lf();
                 // b() is divided by 2^20 and rounded up, so 5,500,000 gives 5.245… and then 6.
-                this.QuaternaryTextBlock.Text = Localization.Messages.lG() + result.a() + Localization.Messages.lg() + (result.C() ? Localization.Messages.lh() : Localization.Messages.lH()) + Localization.Messages.lI() + $"{Math.Ceiling(result.b() / 1048576.0)}" + Localization.Messages.li();
+                this.QuaternaryTextBlock.Text = Localization.Messages.lG() + result.Version() + Localization.Messages.lg() + (result.IsDowngrade() ? Localization.Messages.lh() : Localization.Messages.lH()) + Localization.Messages.lI() + $"{Math.Ceiling(result.PackageSize() / 1048576.0)}" + Localization.Messages.li();
                 this.QuinaryButton.IsVisible = true;
             }
         }

@@ -155,7 +155,7 @@ public sealed partial class MainWindow : Window
             var paths = WorkspacePaths.CreateFromBaseDirectory();
             // Any entry returned here counts as incomplete validation setup and stops the export
             // before the file picker opens.
-            if (paths.GetPrimaryPaths().Count > 0)
+            if (paths.GetMissingValidatorFiles().Count > 0)
             {
                 ReferenceLabel.Text = Messages.ValidationSetupIncomplete();
                 return;
@@ -196,9 +196,9 @@ public sealed partial class MainWindow : Window
                         ReviewWorkspace.Invoice,
                         EInvoiceProfile.XRechnungUbl));
                 var validation = await new LocalKositValidatorClient(
-                    paths.GetSettingsFile(),
-                    paths.GetRulesFile(),
-                    paths.GetTemplatesFile()).ValidateAsync(invoice);
+                    paths.GetJavaLauncher(),
+                    paths.GetValidatorWorker(),
+                    paths.GetValidatorScenarios()).ValidateAsync(invoice);
                 // An invalid result becomes the same exception as a generator failure, so both are
                 // shown through ShowValidationIssues.
                 if (!validation.IsValid)

@@ -55,7 +55,7 @@ public sealed partial class MainWindow : Window
                 return;
             }
             context.paths = WorkspacePaths.CreateFromBaseDirectory();
-            if (context.paths.GetSecondaryPaths().Count > 0)
+            if (context.paths.GetMissingEInvoiceWorkerFiles().Count > 0)
             {
                 ReferenceLabel.Text = Localization.Messages.Mk();
                 return;
