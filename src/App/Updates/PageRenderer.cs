@@ -17,8 +17,8 @@ internal static class PageRenderer
     internal static async Task<DocumentAnalysisResult> RenderPageAsync(byte[] pdfBytes, int pageIndex, CancellationToken cancellationToken)
     {
         var workerPath = WorkspacePaths.CreateFromBaseDirectory().GetPageRendererWorker();
-        var extractedDir = Path.Combine(AppContext.BaseDirectory, ArtifactsPolicy.PayloadPath, AppRuntimePaths.ExtractedDirectory, WorkerAssetLocations.DecoderExe);
-        if (!File.Exists(workerPath) || !File.Exists(extractedDir)) throw new InvalidOperationException(WorkerErrorMessages.DecoderNotInstalled);
+        var decoderPath = Path.Combine(AppContext.BaseDirectory, ArtifactsPolicy.PayloadPath, AppRuntimePaths.ExtractedDirectory, WorkerAssetLocations.DecoderExe);
+        if (!File.Exists(workerPath) || !File.Exists(decoderPath)) throw new InvalidOperationException(WorkerErrorMessages.DecoderNotInstalled);
 
         // A fresh GUID folder per call keeps concurrent renders from sharing input or output
         // files.
@@ -43,7 +43,7 @@ internal static class PageRenderer
             {
                 AppIdentityLiterals.WorkerBinaryDecodeArgument,
                 AppRuntimePaths.ExtractedDirectory,
-                extractedDir,
+                decoderPath,
                 sourcePath,
                 outputPath,
                 pageIndex.ToString(System.Globalization.CultureInfo.InvariantCulture),

@@ -19,9 +19,9 @@ public sealed class EInvoiceReaderWindow : Window
 {
     private readonly EInvoiceOriginal _original;
     private readonly ReadEInvoice _invoice;
-    private readonly byte[] _generateXml;
+    private readonly byte[] _xmlToValidate;
     private readonly CancellationTokenSource _closed = new();
-    private readonly TextBox _form = Text(Localization.Messages.EInvoiceValidatingText());
+    private readonly TextBox _validationReport = Text(Localization.Messages.EInvoiceValidatingText());
     private readonly TextBlock _saveStatus = new() { TextWrapping = TextWrapping.Wrap };
 
     private readonly Button _export = new()
@@ -36,7 +36,7 @@ public sealed class EInvoiceReaderWindow : Window
         _invoice = invoice;
         // Keeps its own copy so that later changes to the caller's array cannot alter the bytes
         // that get validated.
-        _generateXml = (byte[])xml.Clone();
+        _xmlToValidate = (byte[])xml.Clone();
         Title = Localization.Messages.EInvoiceReaderTitle();
         using (var icon = AssetLoader.Open(new Uri(Localization.Messages.AppIconUri())))
         {
@@ -75,7 +75,7 @@ public sealed class EInvoiceReaderWindow : Window
             ItemsSource = new[]
             {
                 new TabItem { Header = Localization.Messages.SummaryText(), Content = Text(invoice.DisplayText) },
-                new TabItem { Header = Localization.Messages.ValidationText(), Content = _form },
+                new TabItem { Header = Localization.Messages.ValidationText(), Content = _validationReport },
                 new TabItem { Header = Localization.Messages.RawXMLText(), Content = Text(invoice.Xml.Length <= 250000 ? invoice.Xml : invoice.Xml[..250000] + Localization.Messages.NewLineOmissionText()) }
             }
         };
@@ -148,7 +148,7 @@ public sealed class EInvoiceReaderWindow : Window
                 if (paths.GetMissingValidatorFiles().Count > 0)
                     throw new FileNotFoundException();
                 results.Add(await new LocalKositValidatorClient(paths.GetJavaLauncher(), paths.GetValidatorWorker(), paths.GetValidatorScenarios(), null)
-                    .ValidateXmlAsync(_generateXml, _closed.Token));
+                    .ValidateXmlAsync(_xmlToValidate, _closed.Token));
             }
 
             // The extension alone is enough to run this validator, even for XRechnung, so both
@@ -188,7 +188,7 @@ public sealed class EInvoiceReaderWindow : Window
         // it.
         messages.Insert(0, row.Text ?? Localization.Messages.NullText());
         messages.Add(Localization.Messages.KosITValidatorValidText());
-        _form.Text = string.Join(Localization.Messages.NewLine(), messages);
+        _validationReport.Text = string.Join(Localization.Messages.NewLine(), messages);
     }
 
     private static TextBox Text(string text)

@@ -163,8 +163,8 @@ public sealed class InvoiceAmountsValidator
         if (invoice.Lines.Count > 0 && invoice.Lines.All(line => line.NetAmount.HasValue))
         {
             // The null-forgiving operator relies on the All check above.
-            var grossTotal = invoice.Lines.Sum(line => line.NetAmount!.Value);
-            if (totals.LineNetAmount.HasValue && grossTotal != totals.LineNetAmount.Value) Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.LineTotal, EInvoiceValidator.DocTotal, ref issues);
+            var lineNetTotal = invoice.Lines.Sum(line => line.NetAmount!.Value);
+            if (totals.LineNetAmount.HasValue && lineNetTotal != totals.LineNetAmount.Value) Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.LineTotal, EInvoiceValidator.DocTotal, ref issues);
             // Adjustment sums are compared only when every adjustment has an amount. An absent
             // BT-107 or BT-108 counts as 0, so adjustments without a total are flagged.
             if (invoice.Adjustments.All(adjustment => adjustment.Amount.HasValue))
@@ -173,7 +173,7 @@ public sealed class InvoiceAmountsValidator
                 var charges = invoice.Adjustments.Where(adjustment => adjustment.IsCharge).Sum(adjustment => adjustment.Amount!.Value);
                 if ((totals.AllowanceTotal.HasValue ? totals.AllowanceTotal.Value : 0) != allowances) Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.DocumentTotal, EInvoiceValidator.BT107, ref issues);
                 if ((totals.ChargeTotal.HasValue ? totals.ChargeTotal.Value : 0) != charges) Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.CountIntegerExpected, EInvoiceValidator.BT108, ref issues);
-                var bt109 = grossTotal - allowances + charges;
+                var bt109 = lineNetTotal - allowances + charges;
                 if (totals.TaxExclusiveAmount.HasValue && bt109 != totals.TaxExclusiveAmount.Value)
                 {
                     // A fixed culture keeps the message's number format independent of the host's
@@ -181,8 +181,8 @@ public sealed class InvoiceAmountsValidator
                     var culture = CultureInfo.GetCultureInfo(EInvoiceValidator.CultureId);
                     // The gap is absolute. For example, 970.00 computed against 970.05 found gives
                     // 0.05.
-                    var tolerance = Math.Abs(totals.TaxExclusiveAmount.Value - bt109);
-                    Add(EInvoiceValidator.ErrorTax, string.Create(culture, $"{EInvoiceValidator.Bt109Existing}{bt109.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.Found}{totals.TaxExclusiveAmount.Value.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.AcceptedTolerance}{tolerance.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.BR15TaxExclusiveAmount}"), EInvoiceValidator.BT109, ref issues);
+                    var difference = Math.Abs(totals.TaxExclusiveAmount.Value - bt109);
+                    Add(EInvoiceValidator.ErrorTax, string.Create(culture, $"{EInvoiceValidator.Bt109Existing}{bt109.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.Found}{totals.TaxExclusiveAmount.Value.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.AcceptedTolerance}{difference.ToString(EInvoiceValidator.Standard2, culture)}{EInvoiceValidator.BR15TaxExclusiveAmount}"), EInvoiceValidator.BT109, ref issues);
                 }
             }
 
@@ -190,7 +190,7 @@ public sealed class InvoiceAmountsValidator
             // rate may be absent for NotSubject), and every adjustment has an amount.
             if (invoice.Lines.All(line => line.VatCategory.HasValue && (line.VatRate.HasValue || line.VatCategory.Value == AdjustmentVatCategoryCodes.NotSubject)) && invoice.Adjustments.All(adjustment => adjustment.Amount.HasValue && adjustment.VatCategory.HasValue && (adjustment.VatRate.HasValue || adjustment.VatCategory.Value == AdjustmentVatCategoryCodes.NotSubject)))
             {
-                // The comparison is exact, with no tolerance.
+                // The comparison is exact, with no difference.
                 if (totals.TaxAmount.HasValue && InvoiceTaxSummary.Build(invoice).Sum(breakdown => breakdown.TaxAmount) != totals.TaxAmount.Value)
                     Add(EInvoiceValidator.ErrorTax, EInvoiceValidator.TaxTotal, EInvoiceValidator.BT110, ref issues);
             }

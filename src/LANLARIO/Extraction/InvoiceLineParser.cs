@@ -20,7 +20,7 @@ public sealed partial class InvoiceLineParser
     /// <summary>
     /// Used by TryDecimal whenever a dot is not the last separator in the number.
     /// </summary>
-    private static readonly CultureInfo Invariant = CultureInfo.GetCultureInfo("de-DE");
+    private static readonly CultureInfo GermanCulture = CultureInfo.GetCultureInfo("de-DE");
 
     public IReadOnlyList<InvoiceLine> Parse(DocumentAnalysis document)
     {
@@ -167,7 +167,7 @@ public sealed partial class InvoiceLineParser
         var lastComma = trimmed.LastIndexOf(',');
         var lastDot = trimmed.LastIndexOf('.');
         // Example: "1'234.50" becomes "1234.50", the dot is last, so it parses as 1234.50.
-        var culture = lastDot > lastComma && lastDot >= 0 ? CultureInfo.InvariantCulture : Invariant;
+        var culture = lastDot > lastComma && lastDot >= 0 ? CultureInfo.InvariantCulture : GermanCulture;
         return decimal.TryParse(trimmed, NumberStyles.Number, culture, out result);
     }
 

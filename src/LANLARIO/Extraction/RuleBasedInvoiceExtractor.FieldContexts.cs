@@ -231,7 +231,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             {
                 return StringTable.GetText125();
             }
-            return CompareTotalsStatus(row, Rows, FirstParty, SecondParty);
+            return ClassifyNearestParty(row, Rows, FirstParty, SecondParty);
         }
 
         internal (string, PositionedText, string) ToResolvedRow((string, string, PositionedText) candidate)
@@ -368,13 +368,13 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
         internal bool IsPlaceholderRow((string, PositionedText) candidate)
         {
-            var status = CompareTotalsStatus(candidate.Item2, Rows, BuyerParty, SellerParty);
+            var status = ClassifyNearestParty(candidate.Item2, Rows, BuyerParty, SellerParty);
             return status == StringTable.GetText257() || status == StringTable.GetText256();
         }
 
         internal bool IsPlaceholderRow((string, string, PositionedText) candidate)
         {
-            var status = CompareTotalsStatus(candidate.Item3, Rows, BuyerParty, SellerParty);
+            var status = ClassifyNearestParty(candidate.Item3, Rows, BuyerParty, SellerParty);
             return status == StringTable.GetText257() || status == StringTable.GetText256();
         }
 
@@ -383,7 +383,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             // This label comparison is ordinal and case-sensitive, unlike the OrdinalIgnoreCase
             // comparisons in the other label matchers. LabelRows must be non-empty.
             return candidate.Item1 == LabelRows[0].Item1
-                   && CompareTotalsStatus(candidate.Item3, Rows, BuyerParty, SellerParty) == StringTable.GetText125();
+                   && ClassifyNearestParty(candidate.Item3, Rows, BuyerParty, SellerParty) == StringTable.GetText125();
         }
     }
 

@@ -237,7 +237,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         };
     }
 
-    private static string CompareTotalsStatus(
+    private static string ClassifyNearestParty(
         PositionedText? row, IReadOnlyList<PositionedText> rows, Party firstParty, Party secondParty)
     {
         var context = new AmountComparisonContext();

@@ -103,7 +103,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             {
                 // Owner is checked only for lines that passed. Either listed result skips the line
                 // even when it is labelled.
-                var owner = CompareTotalsStatus(line, lines, seller, buyer);
+                var owner = ClassifyNearestParty(line, lines, seller, buyer);
                 skip = owner == StringTable.GetText125() || owner == StringTable.GetText126();
             }
             if (skip) continue;
