@@ -195,9 +195,8 @@ public sealed partial class MainWindow : Window
 
         internal bool MatchesRowTag(Control control)
         {
-            // The cast to object forces reference equality, so only the control bound to this
-            // exact row instance matches, not an equal copy.
-            return control.DataContext == (object)row && control.Tag as string == tag;
+            // Reference equality: only the control bound to this exact row instance matches.
+            return control.DataContext == row && control.Tag as string == tag;
         }
     }
 
@@ -359,7 +358,7 @@ public sealed partial class MainWindow : Window
 
         internal bool IsFieldForRow(TextBox box)
         {
-            return box.DataContext == (object)row && box.Tag as string == Messages.LineFieldTag();
+            return box.DataContext == row && box.Tag as string == Messages.LineFieldTag();
         }
     }
 

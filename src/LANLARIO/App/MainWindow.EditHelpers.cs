@@ -374,10 +374,10 @@ public sealed partial class MainWindow : Window
                 int read;
                 while ((read = await stream.ReadAsync(buffer)) != 0)
                 {
-                    // Reject the file as soon as the running total would pass 16777216 bytes (16
-                    // MiB), before the chunk is written. The ArgumentException is caught below and
-                    // its message shown, so nothing is added.
-                    if (content.Length + read > 16777216L)
+                    // Reject the file as soon as the running total would pass the supporting
+                    // document limit (16 MiB), before the chunk is written. The ArgumentException is
+                    // caught below and its message shown, so nothing is added.
+                    if (content.Length + read > InvoiceSupportingDocumentsValidator.MaximumDocumentBytes)
                         throw new ArgumentException(Localization.Messages.Lx());
                     await content.WriteAsync(buffer.AsMemory(0, read));
                 }

@@ -236,12 +236,10 @@ public sealed partial class MainWindow : Window
                     : HighlightIssueControls(exemption.Reason.Evidence.Concat(exemption.ReasonCode.Evidence))
             });
         }
-        // Only the controls listed here get a source tooltip in this loop. The cast on the first
-        // entry fixes the element type as TextBox, so every control added here must convert to
-        // TextBox.
+        // Only the controls listed here get a source tooltip in this loop; each is a TextBox.
         var evidenceSources = new[]
         {
-            (Control: (TextBox)GrossAmountTextBox, Evidence: invoice.Header.InvoiceDate.Evidence),
+            (Control: GrossAmountTextBox, Evidence: invoice.Header.InvoiceDate.Evidence),
             (AccountTextBox, invoice.Header.DeliveryCountryCode.Evidence),
             (OrderNumberTextBox, invoice.Header.DeliveryStreet.Evidence),
             (DeliveryNoteTextBox, invoice.Header.DeliveryPostalCode.Evidence),

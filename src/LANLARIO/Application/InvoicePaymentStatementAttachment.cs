@@ -38,8 +38,8 @@ public sealed class InvoicePaymentStatementAttachment
                 "статемента не відповідає поточній структурованій платіжній картці", nameof(source));
         }
 
-        // Accepts 1 to 16 * 1024 * 1024 = 16,777,216 bytes.
-        if (pdfBytes.Length == 0 || pdfBytes.Length > 16 * 1024 * 1024)
+        // Accepts 1 byte up to the supporting document limit (16 MiB).
+        if (pdfBytes.Length == 0 || pdfBytes.Length > InvoiceSupportingDocumentsValidator.MaximumDocumentBytes)
         {
             throw new ArgumentException("статемента порожня або завелика", nameof(pdfBytes));
         }

@@ -23,7 +23,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         // The label is inserted as regex syntax, not as literal text.
         matcher.Pattern = new Regex(StringTable.GetText311() + label + StringTable.GetText312(), RegexOptions.IgnoreCase);
         (PositionedText, string, bool, decimal)[] array = context.Items
-            .Select(new Func<PositionedText, (PositionedText, Match)>(matcher.ProjectMatch))
+            .Select(matcher.ProjectMatch)
             .Where(DelegateCache.MatchSucceeded ?? (DelegateCache.MatchSucceeded = DelegateCache.Instance.BuildLabelParts))
             .ToArray()
             .Select(DelegateCache.CandidateWithMatchedGroup ?? (DelegateCache.CandidateWithMatchedGroup = DelegateCache.Instance.CandidateTextFirst))
@@ -51,7 +51,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         }
 
         (PositionedText, string, bool, decimal)[] candidates = context.Lines
-            .Select(new Func<PositionedText, (PositionedText, Match)>(search.ToRowMatch))
+            .Select(search.ToRowMatch)
             .Where(DelegateCache.AmountMatchFound ?? (DelegateCache.AmountMatchFound = DelegateCache.Instance.MatchSucceededAlt))
             .Select(DelegateCache.CandidateWithParsedAmountAlt ?? (DelegateCache.CandidateWithParsedAmountAlt = DelegateCache.Instance.CandidateWithParsedGroup))
             .Where(DelegateCache.ParsedAmountFlagged ?? (DelegateCache.ParsedAmountFlagged = DelegateCache.Instance.DateSourceText))
@@ -70,11 +70,11 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         }
 
         search.Anchor = candidates[0];
-        TextElement[] array = context.Analysis.Pages.Where(new Func<DocumentPage, bool>(search.IsRowPage)).SelectMany(new Func<DocumentPage, IEnumerable<TextElement>>(search.SelectRowElements)).ToArray();
-        EvidenceReference[] array2 = array.Select(new Func<TextElement, EvidenceReference>(search.ToRowEvidence)).ToArray();
+        TextElement[] rowElements = context.Analysis.Pages.Where(search.IsRowPage).SelectMany(search.SelectRowElements).ToArray();
+        EvidenceReference[] rowEvidence = rowElements.Select(search.ToRowEvidence).ToArray();
         // Confidence is the lowest element confidence, capped at 0.84, and 0.84 when the row has
         // no elements.
-        return new DetectedField<decimal>(search.Anchor.Item4, Math.Min(0.84, array.Select(DelegateCache.ElementSpacing ?? (DelegateCache.ElementSpacing = DelegateCache.Instance.ElementConfidenceValue)).DefaultIfEmpty(0.84).Min()), FieldStatus.Detected, DetectionMethod.Inference, search.Anchor.Item1.Text, array2, false, fieldName);
+        return new DetectedField<decimal>(search.Anchor.Item4, Math.Min(0.84, rowElements.Select(DelegateCache.ElementSpacing ?? (DelegateCache.ElementSpacing = DelegateCache.Instance.ElementConfidenceValue)).DefaultIfEmpty(0.84).Min()), FieldStatus.Detected, DetectionMethod.Inference, search.Anchor.Item1.Text, rowEvidence, false, fieldName);
     }
 
     internal static string NormalizeText2(string s)
@@ -105,7 +105,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         // Defaults apply only when exactly one distinct positive rate is found and reproduces the
         // VAT total. For example, net 100.00 at rate 19 gives 19.00, so a VAT total of 19.02
         // passes and 19.03 does not.
-        if (context.DefaultVatRates.Length != 1 || context.DefaultVatRates[0] <= 0m || Math.Abs(decimal.Round(netAmount.Value * context.DefaultVatRates[0] / new decimal(100L), 2, MidpointRounding.AwayFromZero) - vatAmount.Value) > 0.02m || lines.Any(new Func<InvoiceLine, bool>(context.NeedsVatDefaults)))
+        if (context.DefaultVatRates.Length != 1 || context.DefaultVatRates[0] <= 0m || Math.Abs(decimal.Round(netAmount.Value * context.DefaultVatRates[0] / 100m, 2, MidpointRounding.AwayFromZero) - vatAmount.Value) > 0.02m || lines.Any(context.NeedsVatDefaults))
         {
             return lines;
         }
@@ -113,7 +113,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         // Running the same regex on the same input as the rate search, which yielded one rate,
         // guarantees a first match exists.
         context.PageSourceTag = regex.Matches(text + StringTable.GetText134() + totalsText).First().Value;
-        return lines.Select(new Func<InvoiceLine, InvoiceLine>(context.ApplyVatDefaults)).ToArray();
+        return lines.Select(context.ApplyVatDefaults).ToArray();
     }
 
     private sealed record EvidenceCandidate(EvidenceReference Evidence, TextElementSource Source, double Score);
