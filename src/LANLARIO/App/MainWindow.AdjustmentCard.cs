@@ -11,7 +11,7 @@ public sealed partial class MainWindow : Avalonia.Controls.Window
 {
     private partial class ContentBuilder
     {
-        public static object BuildContent2(IServiceProvider serviceProvider)
+        public static object BuildAdjustmentCard(IServiceProvider serviceProvider)
         {
             var context = CreateContext(serviceProvider);
 

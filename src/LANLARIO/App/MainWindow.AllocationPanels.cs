@@ -16,7 +16,7 @@ public sealed partial class MainWindow : Window
         /// source, so each path resolves against the DataContext the panel inherits, and a
         /// misspelled path fails silently rather than throwing.
         /// </summary>
-        public static Control BuildFormPanel(MainWindow owner)
+        public static Control BuildAllocationPanel(MainWindow owner)
         {
             var panel = new StackPanel
             {
@@ -97,7 +97,7 @@ public sealed partial class MainWindow : Window
         /// Builds one supporting document panel per call, bound against the inherited DataContext
         /// in the same way as the allocation panel.
         /// </summary>
-        public static Control BuildInfoPanel(MainWindow owner)
+        public static Control BuildSupportingDocumentPanel(MainWindow owner)
         {
             // The bottom margin here is 12 rather than 10, which separates consecutive document
             // panels slightly more.

@@ -177,14 +177,14 @@ public sealed partial class MainWindow : Window
     private static string GetAppVersion() => typeof(MainWindow).Assembly.GetName().Version?.ToString() ?? Messages.VersionUnknown();
     private static string BuildSafeFileName(DetectedField<string> senderName, string suffix)
     {
-        string text = (senderName.HasValue ? senderName.Value : Messages.NotAvailable());
+        string rawName = (senderName.HasValue ? senderName.Value : Messages.NotAvailable());
         HashSet<char> invalidFileNameChars = Path.GetInvalidFileNameChars().ToHashSet();
         // Each invalid file-name character becomes an underscore, and the result is then trimmed.
         // For example, "A/B" with suffix ".xml" gives "A_B.xml". The suffix is appended after the
         // blank check, so a name made only of spaces still ends up as the fallback text plus the
         // suffix.
-        string text2 = new string(text.Select((char character) => (!invalidFileNameChars.Contains(character)) ? character : '_').ToArray()).Trim();
-        return ((!string.IsNullOrWhiteSpace(text2)) ? text2 : Messages.NotAvailable()) + suffix;
+        string sanitizedName = new string(rawName.Select((char character) => (!invalidFileNameChars.Contains(character)) ? character : '_').ToArray()).Trim();
+        return ((!string.IsNullOrWhiteSpace(sanitizedName)) ? sanitizedName : Messages.NotAvailable()) + suffix;
     }
     private static void DeleteDirectoryIfExists(string path)
     {

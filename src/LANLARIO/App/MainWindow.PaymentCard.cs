@@ -16,7 +16,7 @@ public sealed partial class MainWindow : Window
         /// Builds one payment card. Every binding has no source, so it resolves against the
         /// DataContext the card inherits from the payment item it is shown for.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider)
+        public static object BuildPaymentCard(IServiceProvider serviceProvider)
         {
             var context = CreateContext(serviceProvider);
             MainWindow window = context.RootObject;
@@ -84,7 +84,7 @@ public sealed partial class MainWindow : Window
             var allocationsList = new ItemsControl
             {
                 ItemTemplate = new FuncDataTemplate<ReceivedPaymentAllocationReviewRow>(
-                    (_, _) => BuildFormPanel(window))
+                    (_, _) => BuildAllocationPanel(window))
             };
             allocationsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Allocations"));
             panel.Children.Add(allocationsList);

@@ -200,9 +200,9 @@ public sealed partial class MainWindow : Window
         SuggestionsItemsControl.ItemsSource = receivedPaymentRows;
         MappingItemsControl.ItemsSource = supportingDocumentRows;
         InvoiceLinesList.ItemTemplate = ContentBuilder.Template<InvoiceLineReviewRow>(this, ContentBuilder.Build2);
-        AdjustmentsList.ItemTemplate = ContentBuilder.Template<InvoiceAdjustmentReviewRow>(this, ContentBuilder.BuildContent2);
-        SuggestionsItemsControl.ItemTemplate = ContentBuilder.Template<ReceivedPaymentReviewRow>(this, ContentBuilder.BuildContent);
-        MappingItemsControl.ItemTemplate = new FuncDataTemplate<SupportingDocumentReviewRow>((_, _) => ContentBuilder.BuildInfoPanel(this));
+        AdjustmentsList.ItemTemplate = ContentBuilder.Template<InvoiceAdjustmentReviewRow>(this, ContentBuilder.BuildAdjustmentCard);
+        SuggestionsItemsControl.ItemTemplate = ContentBuilder.Template<ReceivedPaymentReviewRow>(this, ContentBuilder.BuildPaymentCard);
+        MappingItemsControl.ItemTemplate = new FuncDataTemplate<SupportingDocumentReviewRow>((_, _) => ContentBuilder.BuildSupportingDocumentPanel(this));
     }
 
     private void OnAddPaymentClicked(object? sender, RoutedEventArgs e)
