@@ -300,7 +300,7 @@ public sealed partial class MainWindow : Window
         }
         if (field.StartsWith("Buyer", StringComparison.Ordinal))
         {
-            return filterTextBox;
+            return BuyerNameBox;
         }
         if (field.StartsWith("Line", StringComparison.Ordinal))
         {

@@ -35,15 +35,14 @@ public sealed partial class MainWindow : Window
         AmountTextBox.Text = string.Join(
             Environment.NewLine + Environment.NewLine,
             document.Pages.Select(page => page.Text));
-        // This box holds the invoice number, not an amount. The control names in this method do
-        // not always match the value they show.
-        VatAmountTextBox.Text = FormatAmount(invoice.Header.InvoiceNumber);
-        GrossAmountTextBox.Text = invoice.Header.InvoiceDate.HasValue
+        // The control names in this method do not always match the value they show.
+        InvoiceNumberBox.Text = FormatAmount(invoice.Header.InvoiceNumber);
+        IssueDateBox.Text = invoice.Header.InvoiceDate.HasValue
             ? invoice.Header.InvoiceDate.Value.ToString(
                 Localization.Messages.ReviewDateFormat(),
                 displayCulture)
             : string.Empty;
-        CostCenterTextBox.Text = FormatAmount(invoice.Header.Currency);
+        CurrencyCodeBox.Text = FormatAmount(invoice.Header.Currency);
         var invoiceTypeChoices = InvoiceTypeChoices.ToList();
         var invoiceTypeChoice = invoice.Header.Type.ToString();
         // Single below needs exactly one matching choice. An extracted type missing from the list
@@ -56,8 +55,8 @@ public sealed partial class MainWindow : Window
                 invoiceTypeChoice + Localization.Messages.ValuePresentChoiceNote()));
         }
 
-        ChargeReasonBox.ItemsSource = invoiceTypeChoices;
-        ChargeReasonBox.SelectedItem = invoiceTypeChoices.Single(
+        DocumentTypeBox.ItemsSource = invoiceTypeChoices;
+        DocumentTypeBox.SelectedItem = invoiceTypeChoices.Single(
             choice => choice.Code == invoiceTypeChoice);
         NetAmountTextBox.Text = FormatAmount(invoice.Header.Note);
         FilterTextBox.Text = FormatAmount(invoice.References.Contract);
@@ -87,7 +86,7 @@ public sealed partial class MainWindow : Window
         }
 
         IssuesItemsControl.Text = FormatAmount(invoice.References.BuyerReference);
-        SortTextBox.Text = FormatAmount(invoice.References.Project);
+        ProjectReferenceBox.Text = FormatAmount(invoice.References.Project);
         ProjectNameText.Text = FormatAmount(invoice.References.ProjectName);
         // With no delivery date, the invoice date from GetInvoiceDateIfValid is used. If that is
         // also null, the box is empty.
@@ -110,7 +109,7 @@ public sealed partial class MainWindow : Window
                 Localization.Messages.ReviewDateFormat(),
                 displayCulture)
             : string.Empty;
-        SearchTextBox.Text = FormatAmount(invoice.References.PurchaseOrder);
+        PurchaseOrderNumberBox.Text = FormatAmount(invoice.References.PurchaseOrder);
         SellerNameText.Text = FormatAmount(invoice.Seller.Name);
         SellerStreetText.Text = FormatAmount(invoice.Seller.Address.Street);
         // A missing flag counts as false and leaves the box unchecked.
@@ -125,7 +124,7 @@ public sealed partial class MainWindow : Window
         SellerContactText.Text = FormatAmount(invoice.Seller.ContactName);
         SellerEmailText.Text = FormatAmount(invoice.Seller.Email);
         SellerPhoneText.Text = FormatAmount(invoice.Seller.Phone);
-        filterTextBox.Text = FormatAmount(invoice.Buyer.Name);
+        BuyerNameBox.Text = FormatAmount(invoice.Buyer.Name);
         BuyerStreetText.Text = FormatAmount(invoice.Buyer.Address.Street);
         BuyerLargeAddressCheckBox.IsChecked = invoice.Buyer.Address.LargeCustomerAddress.HasValue
             && invoice.Buyer.Address.LargeCustomerAddress.Value;
@@ -239,7 +238,7 @@ public sealed partial class MainWindow : Window
         // Only the controls listed here get a source tooltip in this loop; each is a TextBox.
         var evidenceSources = new[]
         {
-            (Control: GrossAmountTextBox, Evidence: invoice.Header.InvoiceDate.Evidence),
+            (Control: IssueDateBox, Evidence: invoice.Header.InvoiceDate.Evidence),
             (AccountTextBox, invoice.Header.DeliveryCountryCode.Evidence),
             (OrderNumberTextBox, invoice.Header.DeliveryStreet.Evidence),
             (DeliveryNoteTextBox, invoice.Header.DeliveryPostalCode.Evidence),
@@ -268,7 +267,7 @@ public sealed partial class MainWindow : Window
             (SellerContactText, invoice.Seller.ContactName.Evidence),
             (SellerEmailText, invoice.Seller.Email.Evidence),
             (SellerPhoneText, invoice.Seller.Phone.Evidence),
-            (filterTextBox, invoice.Buyer.Name.Evidence),
+            (BuyerNameBox, invoice.Buyer.Name.Evidence),
             (BuyerStreetText, invoice.Buyer.Address.Street.Evidence),
             (BuyerPostalCodeText, invoice.Buyer.Address.PostalCode.Evidence),
             (BuyerCityText, invoice.Buyer.Address.City.Evidence),

@@ -75,15 +75,15 @@ public sealed partial class MainWindow : Window
         string Text(TextBox box) => box.Text ?? string.Empty;
 
         var invoice = ReviewWorkspace.Invoice;
-        if (Any(Messages.VatAmount())) invoice = reviewEditor.SetInvoiceNumber(invoice, Text(VatAmountTextBox));
-        if (Any(Messages.GrossAmount()) && Date(GrossAmountTextBox.Text, Messages.GrossAmount()) is { } invoiceDate) invoice = reviewEditor.SetInvoiceDate(invoice, invoiceDate);
-        if (Any(Messages.CostCenter())) invoice = reviewEditor.SetCurrency(invoice, Text(CostCenterTextBox));
-        if (Any(Messages.ChargeReason()) && Enum.TryParse<InvoiceType>((ChargeReasonBox.SelectedItem as ReviewChoice)?.Code, out var type)) invoice = reviewEditor.SetDocumentType(invoice, type);
+        if (Any(Messages.VatAmount())) invoice = reviewEditor.SetInvoiceNumber(invoice, Text(InvoiceNumberBox));
+        if (Any(Messages.GrossAmount()) && Date(IssueDateBox.Text, Messages.GrossAmount()) is { } invoiceDate) invoice = reviewEditor.SetInvoiceDate(invoice, invoiceDate);
+        if (Any(Messages.CostCenter())) invoice = reviewEditor.SetCurrency(invoice, Text(CurrencyCodeBox));
+        if (Any(Messages.ChargeReason()) && Enum.TryParse<InvoiceType>((DocumentTypeBox.SelectedItem as ReviewChoice)?.Code, out var type)) invoice = reviewEditor.SetDocumentType(invoice, type);
         if (Any(Messages.InvoiceNetAmount())) invoice = reviewEditor.SetDocumentNote(invoice, Text(NetAmountTextBox));
         if (Any(Messages.Filter())) invoice = reviewEditor.SetContract(invoice, Text(FilterTextBox));
         if (Any(Messages.Issues())) invoice = reviewEditor.SetBuyerReference(invoice, Text(IssuesItemsControl));
-        if (Any(Messages.Search())) invoice = reviewEditor.SetPurchaseOrder(invoice, Text(SearchTextBox));
-        if (Any(Messages.Sort())) invoice = reviewEditor.SetProject(invoice, Text(SortTextBox));
+        if (Any(Messages.Search())) invoice = reviewEditor.SetPurchaseOrder(invoice, Text(PurchaseOrderNumberBox));
+        if (Any(Messages.Sort())) invoice = reviewEditor.SetProject(invoice, Text(ProjectReferenceBox));
         if (Any(Messages.OriginatorDocumentReference())) invoice = reviewEditor.SetProjectName(invoice, Text(ProjectNameText));
         if (Any(Messages.Note(), Messages.Customer(), Messages.PaymentTerms()))
             invoice = reviewEditor.SetServiceDates(invoice, Date(NoteTextBox.Text, Messages.Note()), Date(CustomerTextBox.Text, Messages.Customer()), Date(PaymentTermsTextBox.Text, Messages.PaymentTerms()));
@@ -100,7 +100,7 @@ public sealed partial class MainWindow : Window
         if (Any(Messages.TransactionTypes(), Messages.ReceiverContactName(), Messages.ReceiverContactEmail(), Messages.ReceiverContactTelephone()))
             invoice = reviewEditor.SetSellerElectronicContact(invoice, Text(SellerAddressText), Text(SellerContactText), Text(SellerEmailText), Text(SellerPhoneText));
         if (Any(Messages.OmissionIdentifier())) invoice = reviewEditor.SetSellerElectronicAddressScheme(invoice, Text(SellerAddressSchemeText));
-        if (Any(Messages.FilterTerm())) invoice = reviewEditor.SetBuyerName(invoice, Text(filterTextBox));
+        if (Any(Messages.FilterTerm())) invoice = reviewEditor.SetBuyerName(invoice, Text(BuyerNameBox));
         if (Any(Messages.ReceiverPostalAddress(), Messages.ReceiverTaxPostalAddress(), Messages.ReceiverLegalSeat(), Messages.ReceiverTaxRegisteredIn()))
             invoice = reviewEditor.SetBuyerAddress(invoice, Text(BuyerStreetText), Text(BuyerPostalCodeText), Text(BuyerCityText), Text(BuyerCountryText));
         if (Any(Messages.ReceiverIntermediaryIdentification())) invoice = reviewEditor.SetLargeCustomerAddress(invoice, false, BuyerLargeAddressCheckBox.IsChecked == true);

@@ -83,13 +83,6 @@ public sealed partial class MainWindow : Window
 
     // One control per review field: PopulateReview writes and CollectFormValues reads these
     // names, and each pair denotes the same control of MainWindow.axaml.
-    private TextBox VatAmountTextBox => InvoiceNumberBox;
-    private TextBox GrossAmountTextBox => IssueDateBox;
-    private TextBox CostCenterTextBox => CurrencyCodeBox;
-    private ComboBox ChargeReasonBox => DocumentTypeBox;
-    private TextBox SearchTextBox => PurchaseOrderNumberBox;
-    private TextBox SortTextBox => ProjectReferenceBox;
-    private TextBox filterTextBox => BuyerNameBox;
     private TextBox ProjectNameText => OriginatorDocumentReferenceTextBox;
     private TextBox SellerNameText => SellerNameBox;
     private TextBox SellerLegalEntityDescriptionTextBox => SellerNameBox;

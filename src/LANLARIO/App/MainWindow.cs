@@ -51,7 +51,7 @@ public sealed partial class MainWindow : Window
         InvoiceLinesList.ItemsSource = invoiceLineRows;
         ReviewItemsControl.ItemsSource = taxExemptionRows;
         ExemptionReasonBox.ItemsSource = PaymentMeansChoices;
-        ChargeReasonBox.ItemsSource = InvoiceTypeChoices;
+        DocumentTypeBox.ItemsSource = InvoiceTypeChoices;
         PrecedingInvoicesList.ItemsSource = precedingInvoiceRows;
         AdjustmentsList.ItemsSource = adjustmentRows;
         BindCollections();
@@ -73,7 +73,7 @@ public sealed partial class MainWindow : Window
         InvoiceLinesList.ItemsSource = invoiceLineRows;
         ReviewItemsControl.ItemsSource = taxExemptionRows;
         ExemptionReasonBox.ItemsSource = PaymentMeansChoices;
-        ChargeReasonBox.ItemsSource = InvoiceTypeChoices;
+        DocumentTypeBox.ItemsSource = InvoiceTypeChoices;
         PrecedingInvoicesList.ItemsSource = precedingInvoiceRows;
         AdjustmentsList.ItemsSource = adjustmentRows;
         BindCollections();
