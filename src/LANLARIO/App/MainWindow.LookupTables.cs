@@ -172,37 +172,37 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// Any of these changes makes the snapshot stale, so it is cleared.
     /// </summary>
-    private void OnSearchTextChanging(object? sender, TextChangingEventArgs e)
+    private void OnReviewTextChanging(object? sender, TextChangingEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnDocumentsChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnInvoiceLineRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnSelectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnTaxExemptionRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnFiltersChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnPrecedingInvoiceRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnPendingChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnAdjustmentRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnSummaryChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnReceivedPaymentRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }
 
-    private void OnResultsChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    private void OnSupportingDocumentRowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         ClearSnapshot();
     }

@@ -55,16 +55,16 @@ public sealed partial class MainWindow : Window
         const RoutingStrategies strategies = RoutingStrategies.Direct | RoutingStrategies.Bubble;
         // handledEventsToo is true, so edits still invalidate the snapshot when an inner control
         // marks the event handled.
-        LineItemsStackPanel.AddHandler<TextChangingEventArgs>(TextBox.TextChangingEvent, OnSearchTextChanging, strategies, true);
+        LineItemsStackPanel.AddHandler<TextChangingEventArgs>(TextBox.TextChangingEvent, OnReviewTextChanging, strategies, true);
         LineItemsStackPanel.AddHandler<TextChangedEventArgs>(TextBox.TextChangedEvent, OnReconciliationChanged, strategies, true);
         LineItemsStackPanel.AddHandler<SelectionChangedEventArgs>(SelectingItemsControl.SelectionChangedEvent, OnReconciliationChanged, strategies, true);
         LineItemsStackPanel.AddHandler<RoutedEventArgs>(ToggleButton.IsCheckedChangedEvent, OnReconciliationChanged, strategies, true);
-        invoiceLineRows.CollectionChanged += OnDocumentsChanged;
-        taxExemptionRows.CollectionChanged += OnSelectionChanged;
-        precedingInvoiceRows.CollectionChanged += OnFiltersChanged;
-        adjustmentRows.CollectionChanged += OnPendingChanged;
-        receivedPaymentRows.CollectionChanged += OnSummaryChanged;
-        supportingDocumentRows.CollectionChanged += OnResultsChanged;
+        invoiceLineRows.CollectionChanged += OnInvoiceLineRowsChanged;
+        taxExemptionRows.CollectionChanged += OnTaxExemptionRowsChanged;
+        precedingInvoiceRows.CollectionChanged += OnPrecedingInvoiceRowsChanged;
+        adjustmentRows.CollectionChanged += OnAdjustmentRowsChanged;
+        receivedPaymentRows.CollectionChanged += OnReceivedPaymentRowsChanged;
+        supportingDocumentRows.CollectionChanged += OnSupportingDocumentRowsChanged;
     }
 
     private void OnReconciliationChanged(object? sender, RoutedEventArgs e)
