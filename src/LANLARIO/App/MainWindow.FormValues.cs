@@ -193,7 +193,7 @@ public sealed partial class MainWindow : Window
         // the delete is also ignored.
         try { if (Directory.Exists(path)) Directory.Delete(path, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
-    private static string FormatAmount(DetectedField<string> field) => field.HasValue ? field.Value : string.Empty;
+    private static string FormatText(DetectedField<string> field) => field.HasValue ? field.Value : string.Empty;
     private static DateOnly? GetInvoiceDateIfValid(ReviewWorkspace workspace)
     {
         InvoiceHeader header = workspace.Invoice.Header;

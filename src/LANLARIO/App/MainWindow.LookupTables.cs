@@ -207,7 +207,7 @@ public sealed partial class MainWindow : Window
         ClearSnapshot();
     }
 
-    internal static string FormatAmount(DetectedField<DateOnly> field)
+    internal static string FormatDate(DetectedField<DateOnly> field)
     {
         // A missing value shows as empty text rather than a default date.
         if (!field.HasValue)

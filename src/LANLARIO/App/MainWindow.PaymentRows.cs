@@ -288,11 +288,11 @@ public sealed partial class MainWindow : Window
         {
             var row = new ReceivedPaymentReviewRow { Id = payment.Id };
             row.Received = payment.Received.HasValue ? payment.Received.Value : null;
-            row.InvoiceNumber = FormatAmount(payment.InvoiceNumber);
-            row.InvoiceDate = FormatAmount(payment.InvoiceDate);
-            row.PaymentDate = FormatAmount(payment.PaymentDate);
+            row.InvoiceNumber = FormatText(payment.InvoiceNumber);
+            row.InvoiceDate = FormatDate(payment.InvoiceDate);
+            row.PaymentDate = FormatDate(payment.PaymentDate);
             row.PaymentMonth = payment.PaymentMonth.HasValue ? InvoiceReceiptTiming.DisplayMonth(payment.PaymentMonth.Value) : string.Empty;
-            row.ReceiptReference = FormatAmount(payment.ReceiptReference);
+            row.ReceiptReference = FormatText(payment.ReceiptReference);
             row.SourceHint = HighlightIssueControls(payment.Received.Evidence
                 .Concat(payment.InvoiceNumber.Evidence)
                 .Concat(payment.InvoiceDate.Evidence)
@@ -305,13 +305,13 @@ public sealed partial class MainWindow : Window
                 row.Allocations.Add(new ReceivedPaymentAllocationReviewRow
                 {
                     Id = allocation.Id,
-                    VatCategory = FormatAmount(allocation.VatCategory),
+                    VatCategory = FormatText(allocation.VatCategory),
                     VatRate = FormatPlainDecimal(allocation.VatRate),
                     NetAmount = FormatAmount(allocation.NetAmount),
                     TaxAmount = FormatAmount(allocation.TaxAmount),
                     GrossAmount = FormatAmount(allocation.GrossAmount),
-                    ExemptionReason = FormatAmount(allocation.ExemptionReason),
-                    ExemptionReasonCode = FormatAmount(allocation.ExemptionReasonCode),
+                    ExemptionReason = FormatText(allocation.ExemptionReason),
+                    ExemptionReasonCode = FormatText(allocation.ExemptionReasonCode),
                     SourceHint = HighlightIssueControls(allocation.NetAmount.Evidence
                         .Concat(allocation.TaxAmount.Evidence)
                         .Concat(allocation.GrossAmount.Evidence))
@@ -326,10 +326,10 @@ public sealed partial class MainWindow : Window
         {
             supportingDocumentRows.Add(new SupportingDocumentReviewRow(document.Id, document.Content)
             {
-                Reference = FormatAmount(document.Reference),
-                Description = FormatAmount(document.Description),
-                FileName = FormatAmount(document.FileName),
-                MimeType = FormatAmount(document.MimeType),
+                Reference = FormatText(document.Reference),
+                Description = FormatText(document.Description),
+                FileName = FormatText(document.FileName),
+                MimeType = FormatText(document.MimeType),
                 SourceHint = HighlightIssueControls(document.Reference.Evidence
                     .Concat(document.FileName.Evidence)
                     .Concat(document.Description.Evidence))

@@ -36,13 +36,13 @@ public sealed partial class MainWindow : Window
             Environment.NewLine + Environment.NewLine,
             document.Pages.Select(page => page.Text));
         // The control names in this method do not always match the value they show.
-        InvoiceNumberBox.Text = FormatAmount(invoice.Header.InvoiceNumber);
+        InvoiceNumberBox.Text = FormatText(invoice.Header.InvoiceNumber);
         IssueDateBox.Text = invoice.Header.InvoiceDate.HasValue
             ? invoice.Header.InvoiceDate.Value.ToString(
                 Localization.Messages.ReviewDateFormat(),
                 displayCulture)
             : string.Empty;
-        CurrencyCodeBox.Text = FormatAmount(invoice.Header.Currency);
+        CurrencyCodeBox.Text = FormatText(invoice.Header.Currency);
         var invoiceTypeChoices = InvoiceTypeChoices.ToList();
         var invoiceTypeChoice = invoice.Header.Type.ToString();
         // Single below needs exactly one matching choice. An extracted type missing from the list
@@ -58,8 +58,8 @@ public sealed partial class MainWindow : Window
         DocumentTypeBox.ItemsSource = invoiceTypeChoices;
         DocumentTypeBox.SelectedItem = invoiceTypeChoices.Single(
             choice => choice.Code == invoiceTypeChoice);
-        NetAmountTextBox.Text = FormatAmount(invoice.Header.Note);
-        FilterTextBox.Text = FormatAmount(invoice.References.Contract);
+        NetAmountTextBox.Text = FormatText(invoice.Header.Note);
+        FilterTextBox.Text = FormatText(invoice.References.Contract);
         // The label and hint switch together, so a credit note asks for a receipt note and any
         // other type asks for the buyer's order reference.
         PoLabel.Text = invoice.Header.Type == InvoiceType.CreditNote
@@ -75,7 +75,7 @@ public sealed partial class MainWindow : Window
         {
             precedingInvoiceRows.Add(new PrecedingInvoiceReviewRow
             {
-                Number = FormatAmount(reference.Number),
+                Number = FormatText(reference.Number),
                 IssueDate = reference.IssueDate.HasValue
                     ? reference.IssueDate.Value.ToString(
                         Localization.Messages.ReviewDateFormat(),
@@ -85,9 +85,9 @@ public sealed partial class MainWindow : Window
             });
         }
 
-        IssuesItemsControl.Text = FormatAmount(invoice.References.BuyerReference);
-        ProjectReferenceBox.Text = FormatAmount(invoice.References.Project);
-        ProjectNameText.Text = FormatAmount(invoice.References.ProjectName);
+        IssuesItemsControl.Text = FormatText(invoice.References.BuyerReference);
+        ProjectReferenceBox.Text = FormatText(invoice.References.Project);
+        ProjectNameText.Text = FormatText(invoice.References.ProjectName);
         // With no delivery date, the invoice date from GetInvoiceDateIfValid is used. If that is
         // also null, the box is empty.
         NoteTextBox.Text = (invoice.Header.DeliveryDate.HasValue
@@ -95,10 +95,10 @@ public sealed partial class MainWindow : Window
             : GetInvoiceDateIfValid(review))?.ToString(
             Localization.Messages.ReviewDateFormat(),
             displayCulture) ?? string.Empty;
-        AccountTextBox.Text = FormatAmount(invoice.Header.DeliveryCountryCode);
-        OrderNumberTextBox.Text = FormatAmount(invoice.Header.DeliveryStreet);
-        DeliveryNoteTextBox.Text = FormatAmount(invoice.Header.DeliveryPostalCode);
-        ProjectTextBox.Text = FormatAmount(invoice.Header.DeliveryCity);
+        AccountTextBox.Text = FormatText(invoice.Header.DeliveryCountryCode);
+        OrderNumberTextBox.Text = FormatText(invoice.Header.DeliveryStreet);
+        DeliveryNoteTextBox.Text = FormatText(invoice.Header.DeliveryPostalCode);
+        ProjectTextBox.Text = FormatText(invoice.Header.DeliveryCity);
         CustomerTextBox.Text = invoice.Header.ServicePeriodStart.HasValue
             ? invoice.Header.ServicePeriodStart.Value.ToString(
                 Localization.Messages.ReviewDateFormat(),
@@ -109,31 +109,31 @@ public sealed partial class MainWindow : Window
                 Localization.Messages.ReviewDateFormat(),
                 displayCulture)
             : string.Empty;
-        PurchaseOrderNumberBox.Text = FormatAmount(invoice.References.PurchaseOrder);
-        SellerNameText.Text = FormatAmount(invoice.Seller.Name);
-        SellerStreetText.Text = FormatAmount(invoice.Seller.Address.Street);
+        PurchaseOrderNumberBox.Text = FormatText(invoice.References.PurchaseOrder);
+        SellerNameText.Text = FormatText(invoice.Seller.Name);
+        SellerStreetText.Text = FormatText(invoice.Seller.Address.Street);
         // A missing flag counts as false and leaves the box unchecked.
         SellerLargeAddressCheckBox.IsChecked = invoice.Seller.Address.LargeCustomerAddress.HasValue
             && invoice.Seller.Address.LargeCustomerAddress.Value;
-        SellerPostalCodeText.Text = FormatAmount(invoice.Seller.Address.PostalCode);
-        SellerCityText.Text = FormatAmount(invoice.Seller.Address.City);
-        SellerCountryText.Text = FormatAmount(invoice.Seller.Address.CountryCode);
-        SellerVatIdText.Text = FormatAmount(invoice.Seller.VatId);
-        SellerAddressText.Text = FormatAmount(invoice.Seller.ElectronicAddress);
-        SellerAddressSchemeText.Text = FormatAmount(invoice.Seller.ElectronicAddressScheme);
-        SellerContactText.Text = FormatAmount(invoice.Seller.ContactName);
-        SellerEmailText.Text = FormatAmount(invoice.Seller.Email);
-        SellerPhoneText.Text = FormatAmount(invoice.Seller.Phone);
-        BuyerNameBox.Text = FormatAmount(invoice.Buyer.Name);
-        BuyerStreetText.Text = FormatAmount(invoice.Buyer.Address.Street);
+        SellerPostalCodeText.Text = FormatText(invoice.Seller.Address.PostalCode);
+        SellerCityText.Text = FormatText(invoice.Seller.Address.City);
+        SellerCountryText.Text = FormatText(invoice.Seller.Address.CountryCode);
+        SellerVatIdText.Text = FormatText(invoice.Seller.VatId);
+        SellerAddressText.Text = FormatText(invoice.Seller.ElectronicAddress);
+        SellerAddressSchemeText.Text = FormatText(invoice.Seller.ElectronicAddressScheme);
+        SellerContactText.Text = FormatText(invoice.Seller.ContactName);
+        SellerEmailText.Text = FormatText(invoice.Seller.Email);
+        SellerPhoneText.Text = FormatText(invoice.Seller.Phone);
+        BuyerNameBox.Text = FormatText(invoice.Buyer.Name);
+        BuyerStreetText.Text = FormatText(invoice.Buyer.Address.Street);
         BuyerLargeAddressCheckBox.IsChecked = invoice.Buyer.Address.LargeCustomerAddress.HasValue
             && invoice.Buyer.Address.LargeCustomerAddress.Value;
-        BuyerPostalCodeText.Text = FormatAmount(invoice.Buyer.Address.PostalCode);
-        BuyerCityText.Text = FormatAmount(invoice.Buyer.Address.City);
-        BuyerCountryText.Text = FormatAmount(invoice.Buyer.Address.CountryCode);
-        BuyerAddressText.Text = FormatAmount(invoice.Buyer.ElectronicAddress);
-        BuyerAddressSchemeText.Text = FormatAmount(invoice.Buyer.ElectronicAddressScheme);
-        PaymentIbanText.Text = FormatAmount(invoice.Payment.Iban);
+        BuyerPostalCodeText.Text = FormatText(invoice.Buyer.Address.PostalCode);
+        BuyerCityText.Text = FormatText(invoice.Buyer.Address.City);
+        BuyerCountryText.Text = FormatText(invoice.Buyer.Address.CountryCode);
+        BuyerAddressText.Text = FormatText(invoice.Buyer.ElectronicAddress);
+        BuyerAddressSchemeText.Text = FormatText(invoice.Buyer.ElectronicAddressScheme);
+        PaymentIbanText.Text = FormatText(invoice.Payment.Iban);
         // A null means value becomes an empty string. It then goes through the same
         // append-if-missing step, so Single always finds exactly one match.
         var paymentMeans = InvoicePaymentValidator.ResolveMeans(invoice.Payment) ?? string.Empty;
@@ -148,24 +148,24 @@ public sealed partial class MainWindow : Window
         ExemptionReasonBox.ItemsSource = paymentMeansChoices;
         ExemptionReasonBox.SelectedItem = paymentMeansChoices.Single(
             choice => choice.Code == paymentMeans);
-        PaymentMandateText.Text = FormatAmount(invoice.Payment.MandateReference);
-        CreditorIdentifierText.Text = FormatAmount(invoice.Payment.CreditorIdentifier);
-        PaymentDebtorIbanText.Text = FormatAmount(invoice.Payment.DebtorIban);
-        SellerTaxNumberText.Text = FormatAmount(invoice.Seller.TaxNumber);
-        searchTextBox.Text = FormatAmount(invoice.Seller.Identifier);
-        SellerLegalRegistrationText.Text = FormatAmount(invoice.Seller.LegalRegistrationIdentifier);
-        BuyerVatIdText.Text = FormatAmount(invoice.Buyer.VatId);
-        BuyerIdentifierText.Text = FormatAmount(invoice.Buyer.Identifier);
-        BuyerLegalRegistrationText.Text = FormatAmount(invoice.Buyer.LegalRegistrationIdentifier);
-        PaymentBicText.Text = FormatAmount(invoice.Payment.Bic);
-        PaymentAccountText.Text = FormatAmount(invoice.Payment.AccountName);
-        PaymentReferenceText.Text = FormatAmount(invoice.Payment.PaymentReference);
+        PaymentMandateText.Text = FormatText(invoice.Payment.MandateReference);
+        CreditorIdentifierText.Text = FormatText(invoice.Payment.CreditorIdentifier);
+        PaymentDebtorIbanText.Text = FormatText(invoice.Payment.DebtorIban);
+        SellerTaxNumberText.Text = FormatText(invoice.Seller.TaxNumber);
+        searchTextBox.Text = FormatText(invoice.Seller.Identifier);
+        SellerLegalRegistrationText.Text = FormatText(invoice.Seller.LegalRegistrationIdentifier);
+        BuyerVatIdText.Text = FormatText(invoice.Buyer.VatId);
+        BuyerIdentifierText.Text = FormatText(invoice.Buyer.Identifier);
+        BuyerLegalRegistrationText.Text = FormatText(invoice.Buyer.LegalRegistrationIdentifier);
+        PaymentBicText.Text = FormatText(invoice.Payment.Bic);
+        PaymentAccountText.Text = FormatText(invoice.Payment.AccountName);
+        PaymentReferenceText.Text = FormatText(invoice.Payment.PaymentReference);
         PaymentDueText.Text = invoice.Payment.DueDate.HasValue
             ? invoice.Payment.DueDate.Value.ToString(
                 Localization.Messages.ReviewDateFormat(),
                 displayCulture)
             : string.Empty;
-        PaymentTermsText.Text = FormatAmount(invoice.Payment.PaymentTerms);
+        PaymentTermsText.Text = FormatText(invoice.Payment.PaymentTerms);
         TaxExclusiveText.Text = FormatAmount(invoice.Totals.TaxExclusiveAmount);
         TaxAmountText.Text = FormatAmount(invoice.Totals.TaxAmount);
         TaxInclusiveText.Text = FormatAmount(invoice.Totals.TaxInclusiveAmount);
@@ -183,8 +183,8 @@ public sealed partial class MainWindow : Window
             adjustmentRows.Add(new InvoiceAdjustmentReviewRow
             {
                 Kind = adjustment.IsCharge ? Localization.Messages.ChargeValue() : Localization.Messages.DiscountValue(),
-                Amount = FormatAmount(adjustment.Amount), Reason = FormatAmount(adjustment.Reason),
-                ReasonCode = FormatAmount(adjustment.ReasonCode), VatCategory = FormatAmount(adjustment.VatCategory),
+                Amount = FormatAmount(adjustment.Amount), Reason = FormatText(adjustment.Reason),
+                ReasonCode = FormatText(adjustment.ReasonCode), VatCategory = FormatText(adjustment.VatCategory),
                 VatRate = FormatPlainDecimal(adjustment.VatRate), BaseAmount = FormatAmount(adjustment.BaseAmount),
                 Percentage = FormatPlainDecimal(adjustment.Percentage),
                 SourceHint = HighlightIssueControls(adjustment.Amount.Evidence.Concat(adjustment.Reason.Evidence))
@@ -200,14 +200,14 @@ public sealed partial class MainWindow : Window
                 SourceHint = HighlightIssueControls(line.Description.Evidence.Concat(line.Quantity.Evidence)
                     .Concat(line.UnitPrice.Evidence).Concat(line.NetAmount.Evidence)
                     .Concat(line.UnitCode.Evidence).Concat(line.VatRate.Evidence).Concat(line.VatCategory.Evidence)),
-                Description = FormatAmount(line.Description), Quantity = FormatPlainDecimal(line.Quantity),
-                UnitCode = UnitCodeNormalizer.Display(FormatAmount(line.UnitCode)),
+                Description = FormatText(line.Description), Quantity = FormatPlainDecimal(line.Quantity),
+                UnitCode = UnitCodeNormalizer.Display(FormatText(line.UnitCode)),
                 UnitPrice = FormatAmount(line.UnitPrice),
                 PriceBaseQuantity = FormatPlainDecimal(line.PriceBaseQuantity), Discount = FormatAmount(line.Discount),
-                Charge = FormatAmount(line.Charge), DiscountReason = FormatAmount(line.DiscountReason),
-                ChargeReason = FormatAmount(line.ChargeReason), NetAmount = FormatAmount(line.NetAmount),
+                Charge = FormatAmount(line.Charge), DiscountReason = FormatText(line.DiscountReason),
+                ChargeReason = FormatText(line.ChargeReason), NetAmount = FormatAmount(line.NetAmount),
                 VatCategory = line.VatCategory.HasValue
-                    ? FormatAmount(line.VatCategory)
+                    ? FormatText(line.VatCategory)
                     : line.VatRate.HasValue && line.VatRate.Value == 0m
                         ? Localization.Messages.ExemptTaxCategory()
                         : Localization.Messages.StandardTaxCategory(),
