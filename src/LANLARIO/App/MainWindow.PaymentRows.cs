@@ -293,7 +293,7 @@ public sealed partial class MainWindow : Window
             row.PaymentDate = FormatDate(payment.PaymentDate);
             row.PaymentMonth = payment.PaymentMonth.HasValue ? InvoiceReceiptTiming.DisplayMonth(payment.PaymentMonth.Value) : string.Empty;
             row.ReceiptReference = FormatText(payment.ReceiptReference);
-            row.SourceHint = HighlightIssueControls(payment.Received.Evidence
+            row.SourceHint = JoinEvidenceText(payment.Received.Evidence
                 .Concat(payment.InvoiceNumber.Evidence)
                 .Concat(payment.InvoiceDate.Evidence)
                 .Concat(payment.PaymentDate.Evidence)
@@ -312,7 +312,7 @@ public sealed partial class MainWindow : Window
                     GrossAmount = FormatAmount(allocation.GrossAmount),
                     ExemptionReason = FormatText(allocation.ExemptionReason),
                     ExemptionReasonCode = FormatText(allocation.ExemptionReasonCode),
-                    SourceHint = HighlightIssueControls(allocation.NetAmount.Evidence
+                    SourceHint = JoinEvidenceText(allocation.NetAmount.Evidence
                         .Concat(allocation.TaxAmount.Evidence)
                         .Concat(allocation.GrossAmount.Evidence))
                 });
@@ -330,7 +330,7 @@ public sealed partial class MainWindow : Window
                 Description = FormatText(document.Description),
                 FileName = FormatText(document.FileName),
                 MimeType = FormatText(document.MimeType),
-                SourceHint = HighlightIssueControls(document.Reference.Evidence
+                SourceHint = JoinEvidenceText(document.Reference.Evidence
                     .Concat(document.FileName.Evidence)
                     .Concat(document.Description.Evidence))
             });

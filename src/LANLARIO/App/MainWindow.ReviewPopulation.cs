@@ -81,7 +81,7 @@ public sealed partial class MainWindow : Window
                         Localization.Messages.ReviewDateFormat(),
                         displayCulture)
                     : string.Empty,
-                SourceHint = HighlightIssueControls(reference.Number.Evidence.Concat(reference.IssueDate.Evidence))
+                SourceHint = JoinEvidenceText(reference.Number.Evidence.Concat(reference.IssueDate.Evidence))
             });
         }
 
@@ -187,7 +187,7 @@ public sealed partial class MainWindow : Window
                 ReasonCode = FormatText(adjustment.ReasonCode), VatCategory = FormatText(adjustment.VatCategory),
                 VatRate = FormatPlainDecimal(adjustment.VatRate), BaseAmount = FormatAmount(adjustment.BaseAmount),
                 Percentage = FormatPlainDecimal(adjustment.Percentage),
-                SourceHint = HighlightIssueControls(adjustment.Amount.Evidence.Concat(adjustment.Reason.Evidence))
+                SourceHint = JoinEvidenceText(adjustment.Amount.Evidence.Concat(adjustment.Reason.Evidence))
             });
         }
 
@@ -197,7 +197,7 @@ public sealed partial class MainWindow : Window
             invoiceLineRows.Add(new InvoiceLineReviewRow
             {
                 DisplayNumber = invoiceLineRows.Count + 1, LineNumber = line.LineNumber,
-                SourceHint = HighlightIssueControls(line.Description.Evidence.Concat(line.Quantity.Evidence)
+                SourceHint = JoinEvidenceText(line.Description.Evidence.Concat(line.Quantity.Evidence)
                     .Concat(line.UnitPrice.Evidence).Concat(line.NetAmount.Evidence)
                     .Concat(line.UnitCode.Evidence).Concat(line.VatRate.Evidence).Concat(line.VatCategory.Evidence)),
                 Description = FormatText(line.Description), Quantity = FormatPlainDecimal(line.Quantity),
@@ -232,7 +232,7 @@ public sealed partial class MainWindow : Window
                 ReasonCode = tax.ExemptionReasonCode ?? string.Empty,
                 SourceHint = exemption is null
                     ? string.Empty
-                    : HighlightIssueControls(exemption.Reason.Evidence.Concat(exemption.ReasonCode.Evidence))
+                    : JoinEvidenceText(exemption.Reason.Evidence.Concat(exemption.ReasonCode.Evidence))
             });
         }
         // Only the controls listed here get a source tooltip in this loop; each is a TextBox.
@@ -275,7 +275,7 @@ public sealed partial class MainWindow : Window
         };
         foreach (var source in evidenceSources)
         {
-            ToolTip.SetTip(source.Item1, HighlightIssueControls(source.Evidence));
+            ToolTip.SetTip(source.Item1, JoinEvidenceText(source.Evidence));
         }
 
         // This runs after all direct assignments above, and before issues are highlighted and the
@@ -305,7 +305,7 @@ public sealed partial class MainWindow : Window
     /// Repeated references are dropped by the type's equality before joining, so a quote cited
     /// twice shows once. No evidence gives an empty string.
     /// </summary>
-    private static string HighlightIssueControls(IEnumerable<EvidenceReference> evidence) =>
+    private static string JoinEvidenceText(IEnumerable<EvidenceReference> evidence) =>
         string.Join(
             Environment.NewLine,
             evidence.Distinct().Select(item => item.Text));

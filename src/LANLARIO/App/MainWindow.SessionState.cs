@@ -516,7 +516,7 @@ public sealed partial class MainWindow : Window
             };
             var textBox = this.FindControl<TextBox>(controlName);
             if (textBox is not null && evidence.Any())
-                ToolTip.SetTip(textBox, HighlightIssueControls(evidence));
+                ToolTip.SetTip(textBox, JoinEvidenceText(evidence));
         }
     }
 
