@@ -45,7 +45,7 @@ public sealed partial class MainWindow : Window
 
         internal Task<DocumentAnalysisResult> ParseAsync()
         {
-            return owner.DocumentAnalyzer(data, length, cancellationSource.Token);
+            return owner.PageRenderFunc(data, length, cancellationSource.Token);
         }
     }
 

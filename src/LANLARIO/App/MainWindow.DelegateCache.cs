@@ -149,7 +149,7 @@ public sealed partial class MainWindow : Window
         /// </summary>
         internal long GetContentLength(ReviewSession session) => session.GetPdfBytes()?.Length ?? 0;
 
-        internal bool HasContent(ReviewSession session) => session.GetStatusMessage() != null;
+        internal bool HasStatusMessage(ReviewSession session) => session.GetStatusMessage() != null;
 
         /// <summary>
         /// Suffix match is ordinal. Unnamed controls never match.

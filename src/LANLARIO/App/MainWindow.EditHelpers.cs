@@ -164,7 +164,7 @@ public sealed partial class MainWindow : Window
     private sealed class ChangedFieldFilter
     {
         public IReadOnlyDictionary<string, string> ExpectedValues;
-        public IReadOnlyDictionary<string, string> OriginalValues;
+        public IReadOnlyDictionary<string, string> EditedValues;
         public MainWindow Window;
 
         /// <summary>
@@ -183,7 +183,7 @@ public sealed partial class MainWindow : Window
         /// </summary>
         internal bool IsChangedKey(string key)
         {
-            if (!OriginalValues.TryGetValue(key, out string original) ||
+            if (!EditedValues.TryGetValue(key, out string original) ||
                 !Window.ReviewedFormValues.TryGetValue(key, out string current))
                 return true;
             return original != current;

@@ -161,7 +161,7 @@ public sealed partial class MainWindow : Window
     private void ShowLoadError(string message)
     {
         ClearSnapshot();
-        ErrorText = null;
+        DiagnosticsText = null;
         DueDateTextBox.Text = string.Empty;
         DueDateLabel.Text = string.Empty;
         ActionButton.IsEnabled = false;
@@ -213,13 +213,13 @@ public sealed partial class MainWindow : Window
     private static bool TryParseDate(string? text, out DateOnly value) => DateOnly.TryParseExact(text, new[] { Messages.IsoDateFormat(), Messages.DefaultDateFormat(), Messages.DotDateFormat() }, displayCulture, global::System.Globalization.DateTimeStyles.None, out value);
     private void SelectInputFile(string displayName, string path)
     {
-        StatusText = Path.GetFullPath(path); DenaryTextBlockFourth.Text = displayName + Messages.FileSelectedSuffix(); DenaryTextBoxThird.Text = StatusText; FileMenuItem.IsEnabled = true; ShowReadyState();
+        SavedFilePath = Path.GetFullPath(path); DenaryTextBlockFourth.Text = displayName + Messages.FileSelectedSuffix(); DenaryTextBoxThird.Text = SavedFilePath; FileMenuItem.IsEnabled = true; ShowReadyState();
     }
     private void ShowReadyState() { DenaryTextBlockFifth.IsVisible = false; MainGrid.IsEnabled = false; MainMenu.IsEnabled = false; DenaryBorder.IsVisible = true; DenaryButtonEleventh.Focus(); }
     /// <summary>
     /// The ready overlay comes back only if a file is selected and no work is running.
     /// </summary>
-    private void OnDialogClosed(object? sender, RoutedEventArgs e) { if (StatusText != null && !IsBusy) ShowReadyState(); }
+    private void OnDialogClosed(object? sender, RoutedEventArgs e) { if (SavedFilePath != null && !IsBusy) ShowReadyState(); }
     /// <summary>
     /// The grid is re-enabled only when no work is running and the secondary overlay is hidden.
     /// </summary>
@@ -227,8 +227,8 @@ public sealed partial class MainWindow : Window
     private void OnKeyDownReturn(object? sender, KeyEventArgs e) { if (e.Key == Key.Escape) { ReturnToFileSelection(sender, e); e.Handled = true; } }
     private void OpenContainingFolder(object? sender, RoutedEventArgs e)
     {
-        if (StatusText == null) return;
-        string reviewDirectory = Path.GetDirectoryName(StatusText);
+        if (SavedFilePath == null) return;
+        string reviewDirectory = Path.GetDirectoryName(SavedFilePath);
         try
         {
             // Throwing here sends a missing folder into the same catch, so it shows the same
@@ -247,19 +247,19 @@ public sealed partial class MainWindow : Window
         }
     }
     /// <summary>
-    /// Diagnostics are built only once and reused. SelectItem resets ErrorText from the session's
+    /// Diagnostics are built only once and reused. SelectItem resets DiagnosticsText from the session's
     /// stored diagnostics.
     /// </summary>
-    private void ShowImportDiagnostics(ReviewWorkspace workspace) { ErrorText ??= ImportDiagnostics.Create(workspace, GetAppVersion()); DueDateTextBox.Text = ErrorText; ActionButton.IsEnabled = true; }
+    private void ShowImportDiagnostics(ReviewWorkspace workspace) { DiagnosticsText ??= ImportDiagnostics.Create(workspace, GetAppVersion()); DueDateTextBox.Text = DiagnosticsText; ActionButton.IsEnabled = true; }
     internal Func<Stream, Task<ReviewWorkspace>> WorkspaceReader
     {
         get => OpenWorkspaceFunc;
         set => OpenWorkspaceFunc = value;
     }
-    internal Func<string, byte[], Task<DocumentResult>> FileSaver
+    internal Func<string, byte[], Task<DocumentResult>> DocumentReader
     {
-        get => documentParser;
-        set => documentParser = value;
+        get => documentReader;
+        set => documentReader = value;
     }
     /// <summary>
     /// Cancellation only sets a flag. The button is disabled so the request cannot be made twice.
@@ -316,7 +316,7 @@ public sealed partial class MainWindow : Window
         if (IsBusy)
         {
             IsSyncingSessionSelection = true;
-            ProfileComboBox.SelectedItem = RenderState;
+            ProfileComboBox.SelectedItem = CurrentSession;
             IsSyncingSessionSelection = false;
             return;
         }
@@ -326,11 +326,11 @@ public sealed partial class MainWindow : Window
     {
         // Reselecting the current session does nothing. Otherwise the review is submitted before
         // any state is cleared, so it still sees the previous session's values.
-        if (ReferenceEquals(session, RenderState)) return;
+        if (ReferenceEquals(session, CurrentSession)) return;
         SubmitReview();
         ClearSnapshot();
         ResetPagePreview();
-        RenderState = session;
+        CurrentSession = session;
         // The guard is set around this assignment so the selection event it raises is ignored.
         IsSyncingSessionSelection = true;
         ProfileComboBox.SelectedItem = session;
@@ -344,7 +344,7 @@ public sealed partial class MainWindow : Window
         ReviewedFormValues = null;
         FailedFormValues = null;
         FailedStatusText = null;
-        ErrorText = session.GetReviewStatus()?.Diagnostics;
+        DiagnosticsText = session.GetReviewStatus()?.Diagnostics;
         ClearErrorHighlights();
         ResetProfileBanner();
         SelectTab(Messages.ReviewTab());
@@ -367,7 +367,7 @@ public sealed partial class MainWindow : Window
             byte[] pdfBytes = PdfBytes;
             // Analysis is started only when auto-validation is on and the PDF bytes exist, and it
             // is not awaited here.
-            if (pdfBytes != null && isAutoValidationEnabled) AnalyzeDocumentAsync(pdfBytes, 0);
+            if (pdfBytes != null && isAutoValidationEnabled) RenderPreviewPageAsync(pdfBytes, 0);
         }
         else
         {

@@ -28,17 +28,17 @@ public sealed partial class MainWindow : Window
             new ControlEntry(BottomGrid, Localization.Messages.FX(), Localization.Messages.Fx()),
         };
         // Hidden controls are dropped from the steps; with none left, the tour does not start.
-        rowSlots = entries.Where(entry => entry.GetControl().IsVisible).ToArray();
-        if (rowSlots.Length == 0)
+        tourSteps = entries.Where(entry => entry.GetControl().IsVisible).ToArray();
+        if (tourSteps.Length == 0)
         {
             return false;
         }
 
-        SelectedIssueIndex = 0;
+        TourStepIndex = 0;
         IsUpdateCheckRunning = true;
         RightGrid.IsVisible = true;
         // Re-run the cutout after every layout pass so the highlight follows its control through
-        // resizes; EndTour must unhook this before emptying rowSlots.
+        // resizes; EndTour must unhook this before emptying tourSteps.
         RightGrid.LayoutUpdated += UpdateCutout;
         ShowCurrentStep();
         TertiaryButton.Focus();
@@ -47,12 +47,12 @@ public sealed partial class MainWindow : Window
 
     private void ShowCurrentStep()
     {
-        var entry = rowSlots[SelectedIssueIndex];
-        RightTextBlock.Text = $"{Localization.Messages.FY()}{SelectedIssueIndex + 1}{Localization.Messages.dz()}{rowSlots.Length}";
+        var entry = tourSteps[TourStepIndex];
+        RightTextBlock.Text = $"{Localization.Messages.FY()}{TourStepIndex + 1}{Localization.Messages.dz()}{tourSteps.Length}";
         LeftTextBlock.Text = entry.GetName();
         CenterTextBlock.Text = entry.GetTag();
-        SecondaryButton.IsEnabled = SelectedIssueIndex > 0;
-        TertiaryButton.Content = SelectedIssueIndex + 1 == rowSlots.Length
+        SecondaryButton.IsEnabled = TourStepIndex > 0;
+        TertiaryButton.Content = TourStepIndex + 1 == tourSteps.Length
             ? Localization.Messages.FZ()
             : Localization.Messages.Fy();
         // Draw the cutout now rather than waiting for the next layout pass.
@@ -61,7 +61,7 @@ public sealed partial class MainWindow : Window
 
     private void UpdateCutout(object? sender, EventArgs e)
     {
-        var target = rowSlots[SelectedIssueIndex].GetControl();
+        var target = tourSteps[TourStepIndex].GetControl();
         // A null result means the control cannot be placed against the overlay, so the previous
         // cutout stays.
         if (target.TranslatePoint(default, RightGrid) is not { } origin)
@@ -91,30 +91,30 @@ public sealed partial class MainWindow : Window
     {
         RightGrid.LayoutUpdated -= UpdateCutout;
         RightGrid.IsVisible = false;
-        rowSlots = Array.Empty<ControlEntry>();
+        tourSteps = Array.Empty<ControlEntry>();
         RefreshButton.Focus();
     }
 
     private void OnNextClicked(object? sender, RoutedEventArgs e)
     {
-        if (SelectedIssueIndex + 1 >= rowSlots.Length)
+        if (TourStepIndex + 1 >= tourSteps.Length)
         {
             EndTour();
             return;
         }
 
-        SelectedIssueIndex++;
+        TourStepIndex++;
         ShowCurrentStep();
     }
 
     private void OnPreviousClicked(object? sender, RoutedEventArgs e)
     {
-        if (SelectedIssueIndex == 0)
+        if (TourStepIndex == 0)
         {
             return;
         }
 
-        SelectedIssueIndex--;
+        TourStepIndex--;
         ShowCurrentStep();
     }
 

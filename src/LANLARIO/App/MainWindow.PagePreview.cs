@@ -134,30 +134,30 @@ public sealed partial class MainWindow : Window
 
         byte[]? data = PdfBytes;
         if (data is null || ReviewWorkspace is null) return;
-        await AnalyzeDocumentAsync(data, CurrentPageIndex);
+        await RenderPreviewPageAsync(data, CurrentPageIndex);
     }
 
     private async void OnPreviousPageClicked(object? sender, RoutedEventArgs e)
     {
         byte[]? data = PdfBytes;
         if (data is null || CurrentPageIndex <= 0) return;
-        await AnalyzeDocumentAsync(data, CurrentPageIndex - 1);
+        await RenderPreviewPageAsync(data, CurrentPageIndex - 1);
     }
 
     private async void OnNextPageClicked(object? sender, RoutedEventArgs e)
     {
         byte[]? data = PdfBytes;
         if (data is null || CurrentPageIndex + 1 >= PageCount) return;
-        await AnalyzeDocumentAsync(data, CurrentPageIndex + 1);
+        await RenderPreviewPageAsync(data, CurrentPageIndex + 1);
     }
 
-    private async Task AnalyzeDocumentAsync(byte[] pdfBytes, int pageIndex)
+    private async Task RenderPreviewPageAsync(byte[] pdfBytes, int pageIndex)
     {
         // Cancelling the previous render keeps only one render current, and the token source is
         // disposed when this method exits.
-        UpdateCancellation?.Cancel();
+        PreviewRenderCancellation?.Cancel();
         using CancellationTokenSource newCancellation = new();
-        UpdateCancellation = newCancellation;
+        PreviewRenderCancellation = newCancellation;
         ZoomOutButton.IsEnabled = false;
         CloseButton.IsEnabled = false;
         ProgressIndicator.IsVisible = true;
@@ -198,9 +198,9 @@ public sealed partial class MainWindow : Window
         {
             // Only the latest render restores the controls, so an older render finishing late
             // cannot hide the progress of a newer one.
-            if (ReferenceEquals(UpdateCancellation, newCancellation))
+            if (ReferenceEquals(PreviewRenderCancellation, newCancellation))
             {
-                UpdateCancellation = null;
+                PreviewRenderCancellation = null;
                 ProgressIndicator.IsVisible = false;
                 // The two buttons are enabled only when a previous or a next page exists.
                 ZoomOutButton.IsEnabled = CurrentPageIndex > 0;

@@ -385,12 +385,12 @@ public sealed partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Internal so the analysis step can be replaced. It reads and writes imageReader.
+    /// Internal so the page render step can be replaced. It reads and writes pageRenderFunc.
     /// </summary>
-    internal Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> DocumentAnalyzer
+    internal Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> PageRenderFunc
     {
-        get => imageReader;
-        set => imageReader = value;
+        get => pageRenderFunc;
+        set => pageRenderFunc = value;
     }
 
     private void HookClosedEvent()
@@ -402,8 +402,8 @@ public sealed partial class MainWindow : Window
     {
         // The pending update is cancelled before the bitmap is disposed. Source is cleared first,
         // so the image never refers to a disposed bitmap.
-        UpdateCancellation?.Cancel();
-        UpdateCancellation = null;
+        PreviewRenderCancellation?.Cancel();
+        PreviewRenderCancellation = null;
         PreviewImage.Source = null;
         PreviewBitmap?.Dispose();
         PreviewBitmap = null;

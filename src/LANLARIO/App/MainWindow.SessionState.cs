@@ -23,7 +23,7 @@ public sealed partial class MainWindow : Window
 {
     private void SubmitReview()
     {
-        if (RenderState is null || ReviewWorkspace is null)
+        if (CurrentSession is null || ReviewWorkspace is null)
             return;
 
         if (!IsSnapshotCurrent())
@@ -65,7 +65,7 @@ public sealed partial class MainWindow : Window
         var showDetails = DetailsBorder.IsVisible;
         var showExport = ExportButton.IsVisible;
         var scrollOffset = LineItemsScrollViewer.Offset;
-        var activeTag = initialStatus;
+        var activeTag = activeTabTag;
         callbacks.Add(() =>
         {
             AdjustmentStatusText.Text = statusText;
@@ -81,8 +81,8 @@ public sealed partial class MainWindow : Window
             LineItemsScrollViewer.Offset = scrollOffset;
         });
 
-        RenderState.SetWorkspace(ReviewWorkspace);
-        RenderState.SetReviewStatus(new ReviewSnapshot(
+        CurrentSession.SetWorkspace(ReviewWorkspace);
+        CurrentSession.SetReviewStatus(new ReviewSnapshot(
             () =>
             {
                 foreach (var callback in callbacks)
@@ -100,14 +100,14 @@ public sealed partial class MainWindow : Window
             validationIssues,
             ReferenceLabel.Text,
             CurrencyLabel.Text,
-            ErrorText,
+            DiagnosticsText,
             ComparisonState));
 
         var values = CollectFormValues();
         // Reports pending changes when there are no reviewed values, when the key counts differ,
         // or when any key is missing or has a different value. Only an exact match on both keys
         // and values counts as up to date.
-        RenderState.StatusText = ReviewedFormValues is null || values.Count != ReviewedFormValues.Count ||
+        CurrentSession.StatusText = ReviewedFormValues is null || values.Count != ReviewedFormValues.Count ||
             values.Any(pair => !ReviewedFormValues.TryGetValue(pair.Key, out var value) || value != pair.Value)
             ? Messages.ProfileChangesPending()
             : Messages.ProfileUpToDate();
@@ -140,7 +140,7 @@ public sealed partial class MainWindow : Window
 
     private void OpenEInvoiceReader(object? sender, RoutedEventArgs e)
     {
-        var session = RenderState;
+        var session = CurrentSession;
         // The reader opens only when the e-invoice, its XML and the PDF bytes are all available.
         if (IsBusy || session is null ||
             session.GetEInvoice() is not { } einvoice ||
@@ -181,7 +181,7 @@ public sealed partial class MainWindow : Window
         IsSyncingSessionSelection = true;
         ProfileComboBox.SelectedIndex = -1;
         IsSyncingSessionSelection = false;
-        RenderState = null;
+        CurrentSession = null;
         ReviewWorkspace = null;
         PdfBytes = null;
         ResetPagePreview();
@@ -192,7 +192,7 @@ public sealed partial class MainWindow : Window
         FailedFormValues = null;
         FailedStatusText = null;
         validationIssues = null;
-        ErrorText = null;
+        DiagnosticsText = null;
         invoiceLineRows.Clear();
         taxExemptionRows.Clear();
         adjustmentRows.Clear();
@@ -240,7 +240,7 @@ public sealed partial class MainWindow : Window
     private void OnPanelEntered(object? sender, RoutedEventArgs e)
     {
         // The action panel appears on hover only when a document is loaded and nothing is running.
-        if (!IsBusy && RenderState is not null)
+        if (!IsBusy && CurrentSession is not null)
             ActionStackPanel.IsVisible = true;
     }
 
@@ -251,7 +251,7 @@ public sealed partial class MainWindow : Window
 
     private void OnRemoveClicked(object? sender, RoutedEventArgs e)
     {
-        var session = RenderState;
+        var session = CurrentSession;
         if (IsBusy || session is null)
             return;
 
@@ -262,7 +262,7 @@ public sealed partial class MainWindow : Window
         session.GetReaderWindow()?.Close();
         ResetPagePreview();
         ClearSnapshot();
-        RenderState = null;
+        CurrentSession = null;
         ReviewWorkspace = null;
         PdfBytes = null;
         ReviewedFormValues = null;
@@ -293,8 +293,8 @@ public sealed partial class MainWindow : Window
         if (!LineItemsStackPanel.Children.Any(child => child.Tag as string == tag))
             return;
 
-        var tagChanged = initialStatus != tag;
-        initialStatus = tag;
+        var tagChanged = activeTabTag != tag;
+        activeTabTag = tag;
         foreach (var child in LineItemsStackPanel.Children)
             child.IsVisible = child.Tag as string == tag;
         foreach (var button in TagsWrapPanel.Children.OfType<Button>())
@@ -475,7 +475,7 @@ public sealed partial class MainWindow : Window
 
     private void ResetProfileBanner()
     {
-        ProfileName = null;
+        ShownDocumentSha256 = null;
         AdjustmentStatusText.Text = Messages.Empty();
         HeaderSeparatorBorder.IsVisible = false;
         NoticeText.IsVisible = true;
@@ -487,10 +487,10 @@ public sealed partial class MainWindow : Window
     {
         // The banner and preview are reset only when a different document is shown. Rendering the
         // same document again keeps the current banner.
-        if (ProfileName != workspace.Document.Sha256)
+        if (ShownDocumentSha256 != workspace.Document.Sha256)
         {
             ResetProfileBanner();
-            ProfileName = workspace.Document.Sha256;
+            ShownDocumentSha256 = workspace.Document.Sha256;
         }
 
         // Copying requires a mapping profile store.

@@ -175,7 +175,7 @@ public sealed partial class MainWindow : Window
 
     private async void OnCopyErrorClicked(object? sender, RoutedEventArgs e)
     {
-        if (this.ErrorText == null)
+        if (this.DiagnosticsText == null)
         {
             return;
         }
@@ -188,7 +188,7 @@ public sealed partial class MainWindow : Window
                 // copy.
                 throw new InvalidOperationException();
             }
-            await clipboard.SetTextAsync(this.ErrorText);
+            await clipboard.SetTextAsync(this.DiagnosticsText);
             this.DueDateLabel.Text = Localization.Messages.lO();
         }
         catch (Exception)

@@ -60,7 +60,7 @@ public sealed partial class MainWindow : Window
             return false;
         }
         var edited = CollectFormValues();
-        var changed = new ChangedFieldFilter { OriginalValues = edited, Window = this };
+        var changed = new ChangedFieldFilter { EditedValues = edited, Window = this };
         var issues = new List<ValidationIssue>();
         var factory = new AdjustmentEditFactory { issues = issues };
         decimal? Number(string text, string label) => factory.ParseNullableDecimal(text, label);

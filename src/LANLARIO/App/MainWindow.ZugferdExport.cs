@@ -206,7 +206,7 @@ public sealed partial class MainWindow : Window
                     {
                         throw new InvalidDataException(Localization.Messages.Mt());
                     }
-                    var result = await FileSaver(file.GetSourceName(), loader.AnalysisInput);
+                    var result = await DocumentReader(file.GetSourceName(), loader.AnalysisInput);
                     loader.InvoiceBytes = result.GetXmlBytes();
                     if (loader.InvoiceBytes is not null)
                     {
@@ -252,7 +252,7 @@ public sealed partial class MainWindow : Window
             }
             await LoadProfileAsync(null);
             SelectItem(added.First());
-            var flagged = added.Count(DelegateCache.Instance.HasContent);
+            var flagged = added.Count(DelegateCache.Instance.HasStatusMessage);
             InvoiceNumberLabel.Text = flagged != 0
                 ? $"{added.Count - flagged}{Localization.Messages.Mv()}{flagged}{Localization.Messages.MW()}"
                 : $"{added.Count}{Localization.Messages.Mw()}";

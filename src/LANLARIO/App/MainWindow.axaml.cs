@@ -33,15 +33,15 @@ public sealed partial class MainWindow : Window
     private IReadOnlyDictionary<string, string>? FailedFormValues;
     private string FailedStatusText = "DE";
     private bool IsBusy;
-    private string? StatusText;
-    private string? ErrorText;
+    private string? SavedFilePath;
+    private string? DiagnosticsText;
     internal const int MaxOpenDocuments = 50;
     /// <summary>
     /// Caps the accepted file size at 256 × 1024 × 1024 = 268,435,456 bytes. The `L` suffix keeps
     /// the product a `long`.
     /// </summary>
     internal const long MaxFileSizeBytes = 256L * 1024 * 1024;
-    private ReviewSession? RenderState;
+    private ReviewSession? CurrentSession;
     /// <summary>
     /// This also hides the inherited member, so base-typed code never sees this flag.
     /// </summary>
@@ -49,14 +49,14 @@ public sealed partial class MainWindow : Window
     private bool ImportCancelRequested;
     private Func<Stream, Task<ReviewWorkspace>>? OpenWorkspaceFunc;
     private readonly LocalMappingProfileStore MappingProfileStore;
-    private string? ProfileName;
+    private string? ShownDocumentSha256;
     private CancellationTokenSource? AnalysisCancellation;
     private Func<DocumentAnalysis, Invoice, LocalMappingProfile, CancellationToken, Task<AutomaticLearningResult>>? LearnFromInvoiceFunc;
     private const string OriginalComparisonConfirmedText = "Originalvergleich für diese Rechnung bestätigt.";
     private ReviewSnapshot2? ComparisonState;
     private bool IsSettingConfirmation;
     private Func<Invoice, string, CancellationToken, Task<Invoice>>? ApplyCorrectionFunc;
-    private CancellationTokenSource? UpdateCancellation;
+    private CancellationTokenSource? PreviewRenderCancellation;
     private Bitmap? PreviewBitmap;
     private int CurrentPageIndex;
     private int PageCount;
@@ -65,7 +65,7 @@ public sealed partial class MainWindow : Window
     /// Starts as an empty array rather than null.
     /// </summary>
     private IReadOnlyList<ValidationIssue> validationIssues = Array.Empty<ValidationIssue>();
-    private int SelectedIssueIndex;
+    private int TourStepIndex;
     private bool IsUpdateCheckRunning;
     private IUpdateService? UpdateService;
     private UpdateCheckResult? AvailableUpdate;

@@ -27,18 +27,18 @@ public sealed partial class MainWindow : Window
     private readonly ObservableCollection<InvoiceAdjustmentReviewRow> adjustmentRows = new ObservableCollection<InvoiceAdjustmentReviewRow>();
     private Action<ProcessStartInfo> processStartHandler = DelegateCache.Instance.StartProcess;
     private readonly ObservableCollection<ReviewSession> openDocuments = new ObservableCollection<ReviewSession>();
-    private Func<string, byte[], Task<DocumentResult>> documentParser = DelegateCache.Instance.LoadDocumentAsync;
-    private string initialStatus = Messages.InitialStatus();
+    private Func<string, byte[], Task<DocumentResult>> documentReader = DelegateCache.Instance.LoadDocumentAsync;
+    private string activeTabTag = Messages.InitialStatus();
     private Func<Uri, bool> purchaseUriValidator = DelegateCache.Instance.OpenUriInBrowser;
     private IReadOnlyList<LocalMappingProfile> mappingProfiles = Array.Empty<LocalMappingProfile>();
     private TimeSpan operationTimeout = TimeSpan.FromSeconds(20);
     private readonly ObservableCollection<ReceivedPaymentReviewRow> receivedPaymentRows = new ObservableCollection<ReceivedPaymentReviewRow>();
     private readonly ObservableCollection<SupportingDocumentReviewRow> supportingDocumentRows = new ObservableCollection<SupportingDocumentReviewRow>();
     private bool isAutoValidationEnabled = true;
-    private Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> imageReader = PageRenderer.RenderPageAsync;
+    private Func<byte[], int, CancellationToken, Task<DocumentAnalysisResult>> pageRenderFunc = PageRenderer.RenderPageAsync;
     private readonly List<(Control, string)> pendingTooltips = new List<(Control, string)>();
     private readonly ConditionalWeakTable<DocumentAnalysis, Dictionary<string, string>> analysisFieldCache = new ConditionalWeakTable<DocumentAnalysis, Dictionary<string, string>>();
-    private ControlEntry[] rowSlots = Array.Empty<ControlEntry>();
+    private ControlEntry[] tourSteps = Array.Empty<ControlEntry>();
 
     public MainWindow()
     {
