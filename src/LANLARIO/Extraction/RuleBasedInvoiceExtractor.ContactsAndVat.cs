@@ -26,7 +26,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             var anchorFilter = new RightOfAnchorFilter { Anchor = anchor };
             var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var sources = new List<PositionedText>();
-            foreach (var cell in texts.Where(anchorFilter.IsJustBelowAnchor).OrderBy(DelegateCache.Instance.CandidateDistance))
+            foreach (var cell in texts.Where(anchorFilter.IsJustBelowAnchor).OrderBy(DelegateCache.Instance.LineTop))
             {
                 var columnFilter = new ColumnRightFilter { Anchor = cell };
                 // The first excluded line ends the scan below this anchor rather than being
@@ -45,7 +45,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 // A label with no value takes its value from the nearest text to its right.
                 if (value.Length == 0)
                 {
-                    var neighbour = texts.Where(columnFilter.IsRightOfAnchor).MinBy(DelegateCache.Instance.CandidateBaseline);
+                    var neighbour = texts.Where(columnFilter.IsRightOfAnchor).MinBy(DelegateCache.Instance.LineLeft);
                     if (neighbour == null)
                         continue;
                     value = neighbour.Text;

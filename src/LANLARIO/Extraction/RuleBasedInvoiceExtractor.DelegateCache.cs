@@ -69,13 +69,13 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         /// <summary>
         /// A date that matched but fits no format is Invalid; it flags the whole rule.
         /// </summary>
-        internal bool DateFieldIsConfirmed(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
+        internal bool DateFieldIsInvalid(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
 
         internal bool DateFieldHasValueSecond(DetectedField<DateOnly> field) => field.HasValue;
 
         internal DateOnly DateFieldValueSecond(DetectedField<DateOnly> field) => field.Value;
 
-        internal bool DateFieldIsConfirmedSecond(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
+        internal bool DateFieldIsInvalidSecond(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
 
         internal bool DateFieldHasValueThird(DetectedField<DateOnly> field) => field.HasValue;
 
@@ -93,7 +93,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 
         internal DateOnly DateFieldValueFifth(DetectedField<DateOnly> field) => field.Value;
 
-        internal bool DateFieldIsConfirmedThird(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
+        internal bool DateFieldIsInvalidThird(DetectedField<DateOnly> field) => field.Status == FieldStatus.Invalid;
 
         /// <summary>
         /// The issue-date pattern the caller sets just before.
@@ -117,9 +117,9 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         internal bool CandidateIsRatePattern(PositionedText line) =>
             Regex.IsMatch(line.Text, StringTable.GetText309(), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-        internal double CandidateDistance(PositionedText line) => line.Top;
+        internal double LineTop(PositionedText line) => line.Top;
 
-        internal double CandidateBaseline(PositionedText line) => line.Left;
+        internal double LineLeft(PositionedText line) => line.Left;
 
         internal (string, string, string) BuildLabelParts((string Name, string Phone, string Email, IReadOnlyList<PositionedText> Lines) candidate) =>
             (candidate.Name, candidate.Phone, candidate.Email);

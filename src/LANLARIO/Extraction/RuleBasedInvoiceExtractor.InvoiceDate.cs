@@ -61,7 +61,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 .GroupBy(field => DelegateCache.Instance.DateFieldValueGet(field))
                 .ToArray();
 
-            if (fieldsOnly.Any(field => DelegateCache.Instance.DateFieldIsConfirmed(field)) || distinct.Length > 1)
+            if (fieldsOnly.Any(field => DelegateCache.Instance.DateFieldIsInvalid(field)) || distinct.Length > 1)
             {
                 return Detected.Missing<DateOnly>(StringTable.GetText137());
             }
@@ -86,7 +86,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             .Where(field => DelegateCache.Instance.DateFieldHasValueSecond(field))
             .GroupBy(field => DelegateCache.Instance.DateFieldValueSecond(field))
             .ToArray();
-        if (genericGlobal.Any(field => DelegateCache.Instance.DateFieldIsConfirmedSecond(field)) || genericGroups.Length > 1)
+        if (genericGlobal.Any(field => DelegateCache.Instance.DateFieldIsInvalidSecond(field)) || genericGroups.Length > 1)
         {
             return Detected.Missing<DateOnly>(StringTable.GetText137());
         }
@@ -147,7 +147,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 .Where(field => DelegateCache.Instance.DateFieldHasValueFifth(field))
                 .GroupBy(field => DelegateCache.Instance.DateFieldValueFifth(field))
                 .ToArray();
-            if (candidates.Any(field => DelegateCache.Instance.DateFieldIsConfirmedThird(field)) || distinct.Length > 1)
+            if (candidates.Any(field => DelegateCache.Instance.DateFieldIsInvalidThird(field)) || distinct.Length > 1)
             {
                 return Detected.Missing<DateOnly>(StringTable.GetText137());
             }

@@ -9,12 +9,12 @@ namespace LANLARIO.Extraction;
 
 public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
 {
-    private static CandidateRow? ExtractLabeledParty(string line, bool except)
+    private static CandidateRow? ExtractLabeledParty(string line, bool isSeller)
     {
         // Blank entries are kept here. On a platform whose newline is "\n", "A\r\nB" splits into
         // "A", "", "B", so blank lines are skipped explicitly below.
         var lines = line.Split(new[] { Environment.NewLine, "\n", "\r" }, StringSplitOptions.None).Select(candidateLine => candidateLine.Trim()).ToArray();
-        var regex = except ? SellerLabelPattern() : BuyerLabelPattern();
+        var regex = isSeller ? SellerLabelPattern() : BuyerLabelPattern();
         for (var i = 0; i < lines.Length; i++)
         {
             var match = regex.Match(lines[i]);
@@ -40,7 +40,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
                 // Stops at the next seller or buyer label so the other party's address is not
                 // absorbed.
                 if (SellerLabelPattern().IsMatch(currentLine) || BuyerLabelPattern().IsMatch(currentLine)) break;
-                var streetMatch = PostalAddressPattern().Match(currentLine);
+                var streetMatch = StreetOrPostBoxPattern().Match(currentLine);
                 // Only the first street-like line is kept, and later ones fall through to the
                 // postal and country checks.
                 if (street is null && streetMatch.Success)
@@ -74,7 +74,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         return null;
     }
 
-    private static CandidateRow? ExtractUnlabeledParty(string line, bool except)
+    private static CandidateRow? ExtractUnlabeledParty(string line, bool isSeller)
     {
         var lines = line.Split(new[] { Environment.NewLine, "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries).Select(candidateLine => candidateLine.Trim()).ToArray();
         var results = new List<CandidateRow>();
@@ -85,7 +85,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
             // Scanning stops at the first invoice-number line, so address blocks below the invoice
             // header are never counted.
             if (InvoiceNumberPattern().IsMatch(lines[i]) || InvoiceNumberLinePattern().IsMatch(lines[i])) break;
-            var street = PostalAddressPattern().Match(lines[i]);
+            var street = StreetOrPostBoxPattern().Match(lines[i]);
             var postcode = PostalCityPattern().Match(lines[i + 1]);
             if (!street.Success || !postcode.Success) continue;
             var name = lines[i - 1];
@@ -99,8 +99,8 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
         }
 
         // Requires exactly two address blocks above the invoice number: the first is taken when
-        // except is true, the second otherwise. Zero, one, or three or more blocks give null.
-        return results.Count == 2 ? results[except ? 0 : 1] : null;
+        // isSeller is true, the second otherwise. Zero, one, or three or more blocks give null.
+        return results.Count == 2 ? results[isSeller ? 0 : 1] : null;
     }
 
     private static string? NormalizeCountryCode(string value)
@@ -187,7 +187,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     /// 5a" or "Ring 3-5".
     /// </summary>
     [GeneratedRegex(@"^(?<value>(?:Postfach[ \t\u00A0]*(?:Nr\.?[ \t\u00A0]*)?[:\-]?[ \t\u00A0]*\d(?:[\d \t\u00A0]*\d)?|.+?(?:straße|str\.?|weg|allee|platz|gasse|ring|damm|ufer|chaussee)\s+\d+[A-Z]?(?:[-/]\d+[A-Z]?)?))$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial Regex PostalAddressPattern();
+    private static partial Regex StreetOrPostBoxPattern();
 
     /// <summary>
     /// Five-digit postcode with an optional "DE " or "D-" prefix, and the city must start with a

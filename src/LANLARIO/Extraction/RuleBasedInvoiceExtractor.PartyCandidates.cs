@@ -150,7 +150,7 @@ public sealed partial class RuleBasedInvoiceExtractor : IInvoiceExtractor
     /// <summary>
     /// It accepts labels such as "PO: 12/345" or "Order no A-0123/4".
     /// </summary>
-    private static bool IsLabelLine(string text) => PostalAddressPattern().IsMatch(text) || Regex.IsMatch(text, @"^(?:order\s*no|p\.?o\.?\s*(?:number|box)?|purchase\s+order)\.?\s*:?\s*(?:\d{1,2}\s*/\s*\d+|[A-Z]-0*[1-9]\d{2}/\d+)\s*$", RegexOptions.IgnoreCase);
+    private static bool IsLabelLine(string text) => StreetOrPostBoxPattern().IsMatch(text) || Regex.IsMatch(text, @"^(?:order\s*no|p\.?o\.?\s*(?:number|box)?|purchase\s+order)\.?\s*:?\s*(?:\d{1,2}\s*/\s*\d+|[A-Z]-0*[1-9]\d{2}/\d+)\s*$", RegexOptions.IgnoreCase);
 
     private static bool IsPlausibleName(string text)
     {
