@@ -270,9 +270,9 @@ public sealed partial class MainWindow : Window
     private static SupportingDocumentEdit ToSupportingDocumentEdit(SupportingDocumentReviewRow row)
         => new(row.Id, row.Reference, row.Description, row.FileName, row.MimeType, row.Content);
 
-    private Invoice ApplyReviewToInvoice(Invoice invoice, Func<string, string, decimal?> number, Action<string, string> reportInvalid)
+    private Invoice ApplyReviewToInvoice(Invoice invoice, Func<string, string, decimal?> parseAmount, Action<string, string> reportInvalid)
     {
-        var calculator = new AmountCalculator { InvalidInputReporter = reportInvalid, AmountParser = number };
+        var calculator = new AmountCalculator { InvalidInputReporter = reportInvalid, AmountParser = parseAmount };
         // The invoice returned from the payments step is passed into the documents step. ToArray
         // runs BuildReceivedPaymentEdit once per row before the editor is called.
         invoice = reviewEditor.SetReceivedPayments(invoice, receivedPaymentRows.Select(calculator.BuildReceivedPaymentEdit).ToArray());

@@ -73,7 +73,7 @@ internal static class EInvoiceValidator
     public const string LinePathPrefix = "Lines[";
     public const string LineQuantity = nameof(InvoiceLine.Quantity);
     public const string LineUnitPrice = nameof(InvoiceLine.UnitPrice);
-    public const string LineGross = "LineNetAmount";
+    public const string LineNetAmount = "LineNetAmount";
     public const string LineDiscount = nameof(InvoiceLine.Discount);
     public const string LineCharge = nameof(InvoiceLine.Charge);
     public const string LinePriceBaseQuantity = nameof(InvoiceLine.PriceBaseQuantity);

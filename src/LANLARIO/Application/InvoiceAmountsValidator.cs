@@ -69,7 +69,7 @@ public sealed class InvoiceAmountsValidator
             // base quantity skip the two-decimal check. They get the 18-decimal check below.
             RequireField<decimal>(line.Quantity, path + EInvoiceValidator.LineQuantity, required: true, ref issues);
             RequireField<decimal>(line.UnitPrice, path + EInvoiceValidator.LineUnitPrice, required: true, ref issues);
-            RequireField(line.NetAmount, path + EInvoiceValidator.LineGross, required: true, ref issues);
+            RequireField(line.NetAmount, path + EInvoiceValidator.LineNetAmount, required: true, ref issues);
             RequireField(line.Discount, path + EInvoiceValidator.LineDiscount, required: false, ref issues);
             RequireField(line.Charge, path + EInvoiceValidator.LineCharge, required: false, ref issues);
             RequireField<decimal>(line.PriceBaseQuantity, path + EInvoiceValidator.LinePriceBaseQuantity, required: false, ref issues);
@@ -114,11 +114,11 @@ public sealed class InvoiceAmountsValidator
                     // here and is reported as a range issue instead of escaping Validate.
                     _ = line.Quantity.Value * line.UnitPrice.Value;
                     if (!InvoiceLineArithmetic.MatchesOriginal(line.Quantity.Value, line.UnitPrice.Value, basis, line.Discount.HasValue ? line.Discount.Value : 0, line.Charge.HasValue ? line.Charge.Value : 0, line.NetAmount.Value))
-                        Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.LineArithmetic, path + EInvoiceValidator.LineGross, ref issues);
+                        Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.LineArithmetic, path + EInvoiceValidator.LineNetAmount, ref issues);
                 }
                 catch (OverflowException)
                 {
-                    Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.AmountRange, path + EInvoiceValidator.LineGross, ref issues);
+                    Add(EInvoiceValidator.ErrorSemantic, EInvoiceValidator.AmountRange, path + EInvoiceValidator.LineNetAmount, ref issues);
                 }
             }
         }
