@@ -71,7 +71,7 @@ public sealed record DetectedField<T>
     {
         builder.Append("HasValue = ").Append(HasValue);
         if (HasValue)
-            builder.Append(", Value = ").Append((object?)Value);
+            builder.Append(", Value = ").Append(Value);
         builder.Append(", Confidence = ").Append(Confidence);
         builder.Append(", Status = ").Append(Status);
         builder.Append(", DetectionMethod = ").Append(DetectionMethod);
