@@ -43,9 +43,12 @@ public class ExtractionTests
     {
         var lines = new InvoiceLineParser().Parse(Document(
             "1 | Service | 1.5 | parsec | 1'234.50 | 1'851.75 | 0",
-            "2 | Broken | x | h | 1,00 | 1,00 | 7"));
+            "2 | Broken | x | h | 1,00 | 1,00 | 7",
+            "3 | Beratung | 2,5 | h | 1 234,50 | 3 086,25 | 19"));
 
-        var line = Assert.Single(lines);
+        Assert.Equal(["1", "3"], lines.Select(item => item.Id));
+        Assert.Equal((2.5m, 1234.50m, 3086.25m), (lines[1].Quantity.Value, lines[1].UnitPrice.Value, lines[1].NetAmount.Value));
+        var line = lines[0];
         Assert.Equal(1234.50m, line.UnitPrice.Value);
         Assert.Equal(FieldStatus.Invalid, line.UnitCode.Status);
         Assert.Equal("parsec", line.UnitCode.OriginalText);

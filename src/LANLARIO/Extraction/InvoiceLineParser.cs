@@ -162,11 +162,13 @@ public sealed partial class InvoiceLineParser
     private static bool TryDecimal(string value, out decimal result)
     {
         var trimmed = value.Trim()
+         .Replace(" ", string.Empty, StringComparison.Ordinal)
          .Replace("'", string.Empty, StringComparison.Ordinal)
          .Replace("’", string.Empty, StringComparison.Ordinal);
         var lastComma = trimmed.LastIndexOf(',');
         var lastDot = trimmed.LastIndexOf('.');
-        // Example: "1'234.50" becomes "1234.50", the dot is last, so it parses as 1234.50.
+        // Example: "1'234.50" becomes "1234.50", the dot is last, so it parses as 1234.50; "1 234,50"
+        // becomes "1234,50" and parses with the decimal comma.
         var culture = lastDot > lastComma && lastDot >= 0 ? CultureInfo.InvariantCulture : GermanCulture;
         return decimal.TryParse(trimmed, NumberStyles.Number, culture, out result);
     }
