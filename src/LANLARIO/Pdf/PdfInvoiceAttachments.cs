@@ -1,4 +1,5 @@
 using System.Buffers;
+using System.IO.Compression;
 
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Tokens;
@@ -151,11 +152,14 @@ public static class PdfInvoiceAttachments
 
         const int MaximumFileSize = 16 * 1024 * 1024;
         const int MaximumTotalSize = 50 * 1024 * 1024;
-        // A declared Size over the per-file limit fails before decoding; the decoded length is
-        // still checked below because Size may be absent or understate the data.
+        // A declared Size over the per-file limit fails before decoding. Size may be absent or
+        // understate the data, so a FlateDecode stream is also inflated into a count that stops
+        // one byte past the limit before PdfPig decodes it; the decoded length is checked below.
         if (Resolve(stream.StreamDictionary, "Params", ref state) is DictionaryToken parameters &&
             Resolve(parameters, "Size", ref state) is NumericToken declaredSize &&
-            declaredSize.Double > MaximumFileSize)
+            declaredSize.Double > MaximumFileSize ||
+            Resolve(stream.StreamDictionary, "Filter", ref state) is NameToken { Data: "FlateDecode" } &&
+            InflatedLength(stream.Data, MaximumFileSize + 1) > MaximumFileSize)
         {
             throw new InvalidDataException(
                 "An embedded PDF file exceeds the file size limit.");
@@ -170,6 +174,32 @@ public static class PdfInvoiceAttachments
         }
 
         state.Attachments.Add(new PdfXmlAttachment(name, decoded.ToArray()));
+    }
+
+    /// <summary>
+    /// Counts the bytes zlib data inflates to, up to limit. The two-byte header is skipped and the
+    /// checksum is not read; data that can't be inflated ends the count, and PdfPig decides what
+    /// such data decodes to.
+    /// </summary>
+    private static long InflatedLength(ReadOnlyMemory<byte> data, long limit)
+    {
+        using var inflater = new DeflateStream(new MemoryStream(data.Length > 2 ? data[2..].ToArray() : []), CompressionMode.Decompress);
+        var buffer = ArrayPool<byte>.Shared.Rent(81920);
+        long length = 0;
+        try
+        {
+            for (int read; length < limit && (read = inflater.Read(buffer, 0, buffer.Length)) > 0;) length += read;
+        }
+        catch (InvalidDataException)
+        {
+            // Damaged data: the count so far stands.
+        }
+        finally
+        {
+            ArrayPool<byte>.Shared.Return(buffer);
+        }
+
+        return length;
     }
 
     private static void ReadNameTree(IToken? token, int depth, ref ReadState state)
